@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Lazily created singleton around the Java permissions plugin; building it binds the plugin to the

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Debug = Jet.Debug;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;

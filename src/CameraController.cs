@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Jet;
 using Jet.Menus;
-using Jet.Menus.Controllers;
-using Dest.Math;
 
 /// <summary>
 /// Drives the main camera from touch and mouse: pan with momentum, pinch zoom and rotate, tap and

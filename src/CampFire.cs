@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Jet;
-using Jet.Singleton;
 using Jet.SVG;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

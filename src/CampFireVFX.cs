@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using MathUtils;
+using static MathUtils;
 
 /// <summary>
 /// Drives the campfire visuals: picks the particle prefab from the wellbeing level, fires boost

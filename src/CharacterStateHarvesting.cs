@@ -1,5 +1,4 @@
 using UnityEngine;
-using PeopleManager;
 using Jet;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using PeopleManager;
 using Jet;
 using Debug = Jet.Debug;
 

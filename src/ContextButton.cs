@@ -36,7 +36,7 @@ public class ContextButton
 	/// <summary>
 	/// m_Title is not set here and stays empty unless assigned afterwards.
 	/// </summary>
-	public ContextButton(string ID, string icon, bool allowOnDamagedBuilding, bool greyOut = false, bool autoOpen = false)
+	public ContextButton(string ID, string icon, bool allowOnDamagedBuilding = true, bool greyOut = false, bool autoOpen = false)
 	{
 		m_AutoOpenIfOnlyOption = autoOpen;
 		m_ID = ID;

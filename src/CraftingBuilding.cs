@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
-using ConfigData;
 using Jet;
-using Jet.Singleton;
 using Jet.SVG;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -194,7 +192,7 @@ public class CraftingBuilding : Building
 		return true;
 	}
 	
-	public void StartCrafting(CraftingData data, int numPeople)
+	public void StartCrafting(CraftingData data, int numPeople = 1)
 	{
 		if (HasRoomInQueue())
 		{

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Jet.SVG;
-using PelveRelCommon;
 
 
 /// <summary>

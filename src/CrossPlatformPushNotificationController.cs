@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using OneSignalPush.MiniJSON;
 using UnityEngine.Purchasing;
 
 public class CrossPlatformPushNotificationController : MonoBehaviour

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Jet;
-using Jet.Singleton;
 using Jet.SVG;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

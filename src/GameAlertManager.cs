@@ -68,7 +68,7 @@ public class GameAlertManager : Jet.Singleton<GameAlertManager>
 		m_SessionAlertHistory.Add( newAlert );
 	}
 	
-	public void AddAlert( string title, string message, Transform tapTarget )
+	public void AddAlert( string title, string message, Transform tapTarget = null )
 	{
 		if( m_SuppressionTimer > 0f )
 			return;

@@ -6,7 +6,6 @@ using System;
 using Jet;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using Stores;
 
 public class GameWorld : MonoBehaviour {
 
@@ -1311,6 +1310,13 @@ public class GameWorld : MonoBehaviour {
     /// Returns the highest TerrainTier surface under the point, cast down from y=40. Returns -1
     /// where there is no terrain.
     /// </summary>
+    public float GetTerrainHeight(float xPos, float zPos, out Vector3 normal)
+    {
+        float height = GetTerrainHeight(xPos, zPos);
+        normal = Vector3.Cross(new Vector3(0.0f, GetTerrainHeight(xPos, zPos + 0.1f) - height, 0.1f), new Vector3(0.1f, GetTerrainHeight(xPos + 0.1f, zPos) - height, 0.0f)).normalized;
+        return height;
+    }
+
     public float GetTerrainHeight(float xPos, float zPos)
     {
         Ray ray = new Ray(new Vector3(xPos, 40.0f, zPos), new Vector3(0.0f, -1.0f, 0.0f));

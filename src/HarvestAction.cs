@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using PelveRelCommon;
 
 /// <summary>
 /// A harvest action: amounts, times and water costs by number of workers, plus per-season

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Jet.SVG;
-using PelveRelCommon;
 
 /// <summary>
 /// A purchasable product from the sheet. Store metadata, once attached through m_Product, replaces

@@ -102,12 +102,12 @@ public class LODManager : Singleton<LODManager>
 	
 	public void DBGKillBuildingRender()
 	{
-		Jet.EventManager.Instance().TriggerEvent("loddisall",null);
+		EventManager.Instance().TriggerEvent("loddisall",null);
 	}
 	
 	public void DBGResetBuildings()
 	{
-		Jet.EventManager.Instance().TriggerEvent("refall",null);
+		EventManager.Instance().TriggerEvent("refall",null);
 	}
 	
 	public void DBGTogglePost()

@@ -5,7 +5,6 @@ using Jet;
 using Jet.Menus;
 using Jet.SVG;
 
-using Map;
 
 public class MenuLayer2DParticles : MenuLayer
 {

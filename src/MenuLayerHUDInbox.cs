@@ -1,6 +1,5 @@
 using Jet.Menus;
 using Jet.SVG;
-using Jet.Utilities;
 using System.Collections.Generic;
 
 public class MenuLayerHUDInbox : MenuLayerYZMenu

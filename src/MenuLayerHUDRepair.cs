@@ -1,6 +1,5 @@
 using Jet.SVG;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Repair prompt for one building, held in a static field so ShowMenu can set it before the menu

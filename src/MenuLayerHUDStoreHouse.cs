@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
-using ObjectCameraCalculustors;
-using TrialPayPlugin;
 using Jet;
 using Jet.Menus;
 using Jet.SVG;
-using Jet.SVG.Extensions;
 
 /// <summary>
 /// Storehouse panel: lists stored goods sorted by amount, or every tool, and lets the player

@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
-using ObjectCameraCalculustors;
-using TrialPayPlugin;
 using Jet;
 using Jet.Menus;
 using Jet.SVG;
-using Jet.SVG.Extensions;
 
 /// <summary>
 /// Tool shed panel: lists every tool, one per scroll row, with only an exit action.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine.Purchasing;
-using UnityEngine.UI;
 using UnityEngine;
 using Jet.SVG;
 using Jet.Menus;

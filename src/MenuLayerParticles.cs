@@ -109,7 +109,7 @@ public class MenuLayerParticles : MenuLayer
 		base.Process();
 
 		// pop up is in front of this!!
-		if (Jet.Menus.MenuRoot.Instance().IsPopupShown())
+		if (MenuRoot.Instance().IsPopupShown())
 		{
 			// While a popup is shown, flights, particle cleanup and text fades all pause. Rewards
 			// still in flight are not yet added to the Economy.

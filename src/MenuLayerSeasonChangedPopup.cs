@@ -1,6 +1,5 @@
 using UnityEngine;
-using EC;
-using Jet.Types;
+using Jet;
 using Jet.Menus;
 using Jet.SVG;
 
@@ -85,6 +84,11 @@ public class MenuLayerSeasonChangedPopup : MenuLayerMessageBox
 					break;
 			}
 		}
+	}
+
+	private enum MenuAction
+	{
+		eConfirm = 10000,
 	}
 
 	public void Dismiss()

@@ -2,7 +2,6 @@ using UnityEngine;
 using Jet;
 using Jet.SVG;
 using Jet.Menus;
-using UnityEngine.UI;
 
 public class MenuLayerSlideOutMenu : MenuLayerHUDBase
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
-using EC;
-using Jet.Types;
+using Jet;
 using Jet.Menus;
 using Jet.SVG;
 

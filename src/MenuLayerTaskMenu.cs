@@ -1,10 +1,8 @@
 using UnityEngine;
+using Jet;
 using System.Collections.Generic;
-using EC;
-using Jet.Types;
 using Jet.Menus;
 using Jet.SVG;
-using Enums;
 
 /// <summary>
 /// Task list that speeds up single in-progress jobs or all of them at a discount.

@@ -1,6 +1,4 @@
 using UnityEngine;
-using EC;
-using Jet.Types;
 using Jet.Menus;
 using Jet.SVG;
 

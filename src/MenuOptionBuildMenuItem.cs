@@ -4,11 +4,7 @@ using System.Xml;
 using UnityEngine;
 using Jet;
 using Jet.SVG;
-using Jet.VFX;
 using Jet.Menus;
-using Jet.Sound;
-using Jet.Managers.Sound;
-using Jet.Managers.AnalyticsManagers;
 
 /// <summary>
 /// One entry in the build menu. Entries are reused: each Refresh rewrites every element's

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Coalition;
 using Jet.SVG;
 
 

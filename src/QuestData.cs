@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.ObjectModel;
 using Jet.SVG;
-using PelveRelCommon;
 
 /// <summary>
 /// One quest row: requirements, fixed or level-scaled rewards, timer, trigger data and text links.

@@ -9,7 +9,7 @@ public class QuestTypeTutorial : QuestType
 	/// Returns a random value within plus or minus percentage of value. With the default 0.15, a
 	/// value of 10 gives 8.5 to 11.5.
 	/// </summary>
-	protected float GetFuzzyFloat(float value, float percentage = 0.15f)
+	protected static float GetFuzzyFloat(float value, float percentage = 0.15f)
 	{
 		float tempVal = value * percentage;
 		

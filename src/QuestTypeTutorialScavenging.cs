@@ -1,4 +1,5 @@
 using UnityEngine;
+using Jet;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Jet;
 
 /// <summary>
 /// Storehouse tutorial, started when the store reports full: selects the store and adds 3 Grass so

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Jet;
-using SimpleJSON;
 
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Debug = Jet.Debug;
 using Jet;
 using Newtonsoft;
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Jet.Database;
 using System;
 using Jet;
 using Newtonsoft.Json;

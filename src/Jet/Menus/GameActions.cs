@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Map.Menus;
 using Jet;
 namespace Jet.Menus
 {

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Reflection;
 using System.Collections.Generic;
 using Jet.SVG;
-using Jet.Content;
 
 namespace Jet.Menus
 {

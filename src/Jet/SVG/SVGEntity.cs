@@ -296,9 +296,9 @@ namespace Jet.SVG
 		m_Flags.m_Type = (int)type;
 	}
 
-	public void SetShouldFlushText(bool flush)
+	public void SetShouldFlushText(bool bFlushText)
 	{
-		m_ShouldFlushText = flush;
+		m_ShouldFlushText = bFlushText;
 	}
 	
 	#endregion
@@ -384,8 +384,9 @@ namespace Jet.SVG
 	}
 	#region find
 	
-	public SVGEntity Find(SVGEntity entity, string name, Type myType )
+	public SVGEntity Find(SVGEntity entity, string name, Type myType = null )
 	{
+		myType = myType ?? typeof(SVGEntity);
 		SVGMetrics.BeginFindTimer();
 		SVGMetrics.FindCalls++;
 		
@@ -631,10 +632,10 @@ namespace Jet.SVG
 		m_Flags.m_Visible = vis;
 	}
 	
-	public void SetVisible( bool vis )
+	public void SetVisible( bool visible )
 	{
 		TouchVisible();
-        m_Flags.m_Visible = !vis ? (int)SVGVisibility.SVGVisibility_Hidden : (int)SVGVisibility.SVGVisibility_Visible;
+        m_Flags.m_Visible = !visible ? (int)SVGVisibility.SVGVisibility_Hidden : (int)SVGVisibility.SVGVisibility_Visible;
 	}
 	
 	public bool IsVisible()

@@ -22,6 +22,11 @@ namespace Jet.SVG
 			m_TexCoord[0] = new Vector2(0f, 0f);
 			m_TexCoord[1] = new Vector2(1f, 1f);
 		}
+		public new float GetRotation()
+		{
+			return base.GetRotation().eulerAngles.z * Mathf.Deg2Rad;
+		}
+
 		public SVGImage(SVGImage pTemplate)
 		{
 			SetSVGEntityType(SVGEntityType.SVGEntityType_Image);

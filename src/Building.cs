@@ -3894,7 +3894,14 @@ public class Building : MonoBehaviour
 		/// <summary>
 		/// Count is a sentinel for loops and unknown save IDs, not a real state.
 		/// </summary>
-		eBuildState_Count
+		eBuildState_Count,
+		/// <summary>
+		/// Aliases. Default is the state a building starts in. Building is the build in progress.
+		/// Dead is a building that never got placed, so the tech tree never counted it.
+		/// </summary>
+		eBuildState_Default = eBuildState_NotPlaced,
+		eBuilding = eBuildState_Building,
+		eDead = eBuildState_NotPlaced
 	}
 	
 }

@@ -44,4 +44,18 @@ public class EventManager
 	{
 		m_callBacks.TriggerCallBack( eventID, data );
 	}
+	
+	/// <summary>
+	/// The menu event id (MenuVars.MenuEvent) of a named menu action; 0, no event, for an unknown
+	/// name.
+	/// </summary>
+	public static int GetEventID( string eventName )
+	{
+		switch( eventName )
+		{
+		case "OpenBuildMenu":	return (int)MenuLayerHUDBuildMenu.MenuAction.eOpen;
+		case "CloseBuildMenu":	return (int)MenuLayerHUDBuildMenu.MenuAction.eClose;
+		}
+		return 0;
+	}
 }

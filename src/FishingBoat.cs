@@ -21,7 +21,8 @@ public class FishingBoat : MonoBehaviour
 		eOnShore,
 		eReturningToShore,
 		eOnWayToSpot,
-		eAtFishingSpot
+		eAtFishingSpot,
+		AT_SPOT = eAtFishingSpot
 	}
 
 	private BoatState m_State;

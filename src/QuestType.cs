@@ -12,7 +12,8 @@ public class QuestType
 		Expired,
 		Canceled,
 		Complete,
-		Claimed
+		Claimed,
+		InProgress = Active
 	};
 
 	protected QuestData 	m_Data;

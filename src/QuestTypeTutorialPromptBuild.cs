@@ -46,7 +46,7 @@ public class QuestTypeTutorialPromptBuild : QuestType
 			m_BuildMenu.RemovePulsingMenuItem(m_BuildingId);
 			m_State = QuestState.Claimed;
 		}
-		else if (TechTree.Instance().GetUpgradeAvailability(m_BuildingId) == TechTree.UpgradeAvailability.eAvailable)
+		else if (TechTree.Instance().GetUpgradeAvailability(m_BuildingId) == TechTree.UpgradePotential.Availability.eAvailableToBuild)
 		{	
 			if (m_AddedMenuItemPulse == false)
 			{

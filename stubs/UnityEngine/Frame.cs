@@ -31,7 +31,7 @@ namespace UnityEngine
             Compact();
         }
 
-        /// <summary>Destroys every live object at once and resets Time, Input, Random and the Resources cache.</summary>
+        /// <summary>Destroys every live object at once and resets Time, Input, Random, the Resources cache and the on-screen keyboard.</summary>
         public static void Reset()
         {
             foreach (var go in s_Objects.ToArray())
@@ -42,6 +42,7 @@ namespace UnityEngine
             Input.ResetInput();
             Random.InitState(Random.DefaultSeed);
             Resources.ClearCache();
+            TouchScreenKeyboard.ResetHost();
         }
 
         internal static void Register(Component c) { if (Magic.Of(c.GetType()).PerFrame) s_Live.Add(c); }

@@ -141,7 +141,7 @@ namespace UnityEngine
         static bool IsEngineBase(Type t) => t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject) || t == typeof(object);
 
         // Copies what Unity serialises: public or [SerializeField] fields of the game's types (plus the fields a prefab file set),
-        // and every field of the stand-in's own engine components. References into the copied hierarchy are remapped.
+        // and every field of the stand-in's own engine components but their [NonSerialized] run-time state. References into the copied hierarchy are remapped.
         static void CopyFields(Component src, Component dst, Dictionary<object, object> map)
         {
             if (src is Behaviour sb) ((Behaviour)dst).m_Enabled = sb.m_Enabled;
@@ -152,7 +152,7 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
                     if (f.IsInitOnly || f.IsLiteral) continue;
-                    bool ser = engine || IsSerialized(f) || (src.m_PrefabFields != null && src.m_PrefabFields.Contains(f));
+                    bool ser = (engine && !f.IsDefined(typeof(NonSerializedAttribute), false)) || IsSerialized(f) || (src.m_PrefabFields != null && src.m_PrefabFields.Contains(f));
                     if (ser && TryCopyValue(f.GetValue(src), f.FieldType, map, 0, engine, out var v)) f.SetValue(dst, v);
                 }
             }

@@ -118,7 +118,7 @@ namespace UnityEngine
             string fileKind = file == null ? null : KindOfFile(file), wanted = WantedKind(want);
             if (wanted == null) return fileKind ?? GuessKind(path);
             if (fileKind == wanted) return wanted;
-            switch (wanted) { case "GameObject": case "Texture2D": case "Material": case "AudioClip": case "Mesh": case "Shader": return wanted; }
+            switch (wanted) { case "GameObject": case "Texture2D": case "Material": case "AudioClip": case "Mesh": case "Shader": case "AnimationClip": return wanted; }
             return null;
         }
         // For an untyped Load of a missing file: a placeholder whose kind the path suggests, or null.
@@ -150,6 +150,7 @@ namespace UnityEngine
                 case "AudioClip": return new AudioClip(name, 1f);
                 case "Mesh": return new Mesh { name = name };
                 case "Shader": return Shader.Find(name);
+                case "AnimationClip": return new AnimationClip(name, 1f);
             }
             return null;
         }

@@ -129,6 +129,7 @@ namespace UnityEngine
         public Vector4 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
         public void Normalize() { this = normalized; }
         public static float SqrMagnitude(Vector4 v) => v.sqrMagnitude;
+        public float SqrMagnitude() => sqrMagnitude;
         public static float Magnitude(Vector4 v) => v.magnitude;
         public static float Dot(Vector4 a, Vector4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
         public static float Distance(Vector4 a, Vector4 b) => (a - b).magnitude;

@@ -173,6 +173,8 @@ namespace Jet.Menus
 
         private SVGEntity m_HitBox;
 
+        private bool m_Active = true;
+
 		public static string s_LastMenuOptionPressedName = string.Empty;
 
 		public MenuOption()
@@ -197,6 +199,34 @@ namespace Jet.Menus
 	    public bool CanHaveFocus()
 	    {
 	        return m_CanBeFocused;
+	    }
+
+	    /// <summary>
+	    /// An inactive option takes no touches and does not fire.
+	    /// </summary>
+	    public void SetActive(bool active)
+	    {
+	        m_Active = active;
+	    }
+
+	    public bool IsActive()
+	    {
+	        return m_Active;
+	    }
+
+	    /// <summary>
+	    /// The touch area: the hit box named by the markup if the view has it, else the option's
+	    /// entity.
+	    /// </summary>
+	    public override bool GetBounds(out Vector2 tl, out Vector2 br)
+	    {
+	        SVGEntity area = (m_HitBox != null) ? m_HitBox : m_SVGEntity;
+	        if (area == null)
+	        {
+	            return base.GetBounds(out tl, out br);
+	        }
+	        area.GetBounds(out tl, out br);
+	        return true;
 	    }
 
 		public MenuLayer GetLayer()
@@ -782,7 +812,7 @@ namespace Jet.Menus
 	    {
 	        base.Process();
 
-	        if (!GetLayer().HasFocus())
+	        if (!m_Active || !GetLayer().HasFocus())
 	        {
 	            return;
 	        }

@@ -68,6 +68,8 @@ namespace Jet.SVG
 
 		bool m_ShouldFlushText = false;
 
+		int m_AnimationId = -1;
+
         protected bool m_ClipBox;
         protected bool m_ClipBoxSuppressesRender;
         protected GeSyncState m_ClipSyncState = new GeSyncState();
@@ -590,6 +592,14 @@ namespace Jet.SVG
 		}
 	}
 
+	/// <summary>
+	/// The same scale on x and y; z stays 1.
+	/// </summary>
+	public void SetScale( float scale )
+	{
+		SetScale( new Vector4( scale, scale, 1, 1 ) );
+	}
+
 	public void SetRotation(float z)
 	{
 		TouchBounds();
@@ -742,6 +752,24 @@ namespace Jet.SVG
         Debug.ProfilerEnd();
     }
 
+    /// <summary>
+    /// World bounds of this entity's own rectangle (anchor to anchor plus size), children left out.
+    /// </summary>
+    public void GetBoundsExlcudeChildren( out Vector2 tl, out Vector2 br )
+    {
+        List<Vector2> outline = GetOutline();
+
+        tl = outline[0];
+        br = outline[0];
+        for (int i = 1; i < outline.Count; i++)
+        {
+            tl.x = System.Math.Min(tl.x, outline[i].x);
+            tl.y = System.Math.Min(tl.y, outline[i].y);
+            br.x = System.Math.Max(br.x, outline[i].x);
+            br.y = System.Math.Max(br.y, outline[i].y);
+        }
+    }
+
     public List<Vector2> GetOutline()
     {
 		
@@ -861,6 +889,14 @@ namespace Jet.SVG
 	public SVGSourceFormat GetSVGSourceFormat()
 	{
 		return m_SVGSourceFormat;
+	}
+
+	/// <summary>
+	/// Binding index given by SVGResource.BindHierarchyToAnimation; -1 when unbound.
+	/// </summary>
+	public void SetAnimationId( int id )
+	{
+		m_AnimationId = id;
 	}
 	#endregion
 	#region updating

@@ -1,0 +1,86 @@
+// The host: does Unity's part and no more. It sets the screen, creates the object that holds the
+// game's start (Game), steps frames at 30 a second and applies the input read from standard input
+// (or the file named as the first argument), one command a line, between frames:
+//   frames N | tap X Y | drag X1 Y1 X2 Y2 N | hold X Y N | key NAME | text STRING | quit
+// Screen pixels, (0,0) bottom left. At the end of the input it stops.
+using System;
+using System.IO;
+using UnityEngine;
+
+public static class Program
+{
+	const float c_FrameTime = 1f / 30f;
+
+	static void Step(int frames = 1)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			Frame.Step(c_FrameTime);
+		}
+	}
+
+	static void Press(float x, float y, bool down)
+	{
+		Input.SetMouse(new Vector3(x, y, 0f), down);
+	}
+
+	public static int Main(string[] args)
+	{
+		TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+		Screen.SetResolution(1024, 768, false);
+		new GameObject("Game").AddComponent<Game>();
+
+		string line;
+		while ((line = input.ReadLine()) != null)
+		{
+			string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#"))
+			{
+				continue;
+			}
+			float[] n = Array.ConvertAll(words, w => float.TryParse(w, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : 0f);
+			switch (words[0])
+			{
+				case "frames":
+					Step((int)n[1]);
+					break;
+				case "tap":
+					Press(n[1], n[2], true);
+					Step();
+					Press(n[1], n[2], false);
+					Step();
+					break;
+				case "hold":
+					Press(n[1], n[2], true);
+					Step(Math.Max(1, (int)n[3]));
+					Press(n[1], n[2], false);
+					Step();
+					break;
+				case "drag":
+					int steps = Math.Max(1, (int)n[5]);
+					for (int i = 0; i <= steps; i++)
+					{
+						Press(Mathf.Lerp(n[1], n[3], i / (float)steps), Mathf.Lerp(n[2], n[4], i / (float)steps), true);
+						Step();
+					}
+					Press(n[3], n[4], false);
+					Step();
+					break;
+				case "key":
+					Input.PressKey(words[1]);
+					Step(2);
+					break;
+				case "text":
+					TouchScreenKeyboard.SetHostText(line.Trim().Substring(4).Trim());
+					Step();
+					break;
+				case "quit":
+					return 0;
+				default:
+					Console.Error.WriteLine("Host: unknown command: " + line);
+					break;
+			}
+		}
+		return 0;
+	}
+}

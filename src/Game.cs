@@ -1,9 +1,12 @@
 using UnityEngine;
 using Jet;
+using Jet.SVG;
 
 /// <summary>
-/// The start of the game, the object the Unity scene holds. It knows the sub-scenes and their
-/// controllers, loads them under the sub-scene root and runs the active scene's controller.
+/// The start of the game, the object the Unity scene holds. It creates the scene's objects, runs
+/// the boot (dictionary and fonts, the cloud database, analytics, the databases, the menus), then
+/// pumps the managers and the active scene's controller every frame. It knows the sub-scenes and
+/// their controllers, and loads them under the sub-scene root.
 /// </summary>
 public class Game : MonoBehaviour
 {
@@ -18,6 +21,8 @@ public class Game : MonoBehaviour
 
 	private static SceneInfo[] s_Scenes = null;
 
+	private bool m_Booted = false;
+	private GameObject m_AppRoot = null;
 	private SceneID m_CurrentScene = SceneID.eNone;
 	private SceneController m_SceneController = null;
 	private bool m_LoadingScene = false;
@@ -58,6 +63,116 @@ public class Game : MonoBehaviour
 	private void Awake()
 	{
 		s_Instance = this;
+		m_AppRoot = gameObject;
+
+		new DictionaryManager().LoadDictionary("Localization.xml");
+		new FontManager();
+		CloudDatabaseManager.Instance().Init();
+	}
+
+	/// <summary>
+	/// Runs once the cloud database has settled, so its setting overrides are in before the
+	/// databases load.
+	/// </summary>
+	private void Boot()
+	{
+		m_Booted = true;
+		Singleton<Analytics>.Instance().InitDeltaDNA();
+		ABTestingManager.Instance().FetchABTest();
+		LoadDatabases();
+		LODManager.Instance().Init();
+
+		WebViewManager.C4_LOGIN_URL = SettingsDatabase.Instance().GetStringSetting("C4LoginURL");
+		WebViewManager.C4_REGISTER_URL = SettingsDatabase.Instance().GetStringSetting("C4RegisterURL");
+		WebViewManager.C4_SUCCESS_URL = SettingsDatabase.Instance().GetStringSetting("C4SuccessURL");
+		WebViewManager.Instance().Init(m_AppRoot);
+
+		CreateSceneObjects();
+		new MenuRoot();
+		LoadSubScene(SceneID.eInGame, false);
+	}
+
+	/// <summary>
+	/// Harvest actions come before the economy rows that name them, and the economy before the
+	/// quests that ask for its resources.
+	/// </summary>
+	private void LoadDatabases()
+	{
+		SettingsDatabase.Instance().LoadDatabase();
+		ObjectDatabase.Instance().LoadDatabase();
+		CharacterDatabase.Instance().LoadDatabase();
+		HarvestDatabase.Instance().LoadDatabase();
+		EconomyDatabase.Instance().LoadDatabase();
+		CraftingDatabase.Instance().LoadDatabase();
+		ResourceIconsDatabase.Instance().LoadDatabase();
+		ResourceXPDatabase.Instance().LoadDatabase();
+		ScavengeDatabase.Instance().LoadDatabase();
+		DailyRewardDatabase.Instance().LoadDatabase();
+		IAPDatabase.Instance().LoadDatabase();
+		CoinPackDatabase.Instance().LoadDatabase();
+		OffersDatabase.Instance().LoadDatabase();
+		ExperienceDatabase.Instance().LoadDatabase();
+		QuestDatabase.Instance().LoadDatabase();
+		StoryDatabase.Instance().LoadDatabase();
+		CharacterMessageDatabase.Instance().LoadDatabase();
+		AchievementsDatabase.Instance().LoadDatabase();
+		BoatHouseDatabase.Instance().LoadDatabase();
+		CampFireDatabase.Instance().LoadDatabase();
+		CropAssetsDatabase.Instance().LoadDatabase();
+		DecalDatabase.Instance().LoadDatabase();
+		WeatherDatabase.Instance().LoadDatabase();
+	}
+
+	/// <summary>
+	/// What the scene holds: the world, the camera, the decal and billboard managers, the weather
+	/// and sky, flat ground that can be built on, the sub-scene root, the fishing boat's route and
+	/// the reward crates.
+	/// </summary>
+	private void CreateSceneObjects()
+	{
+		new GameObject(SUB_SCENE_ROOT_NAME, typeof(SubSceneRoot));
+		new GameObject("GameWorld", typeof(GameWorld));
+
+		GameObject ground = new GameObject("Terrain", typeof(MeshRenderer), typeof(TerrainTier));
+		BoxCollider groundCollider = ground.AddComponent<BoxCollider>();
+		groundCollider.center = new Vector3(0f, -0.5f, 0f);
+		groundCollider.size = new Vector3(200f, 1f, 200f);
+
+		GameObject camera = new GameObject("MainCamera", typeof(Camera), typeof(CameraController));
+		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0f, 30f, -30f);
+		camera.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
+		new GameObject("AudioListener", typeof(AudioListener)).transform.parent = camera.transform;
+
+		new GameObject("DecalManager", typeof(TexturePageLoader), typeof(DecalManager));
+		new GameObject("BillboadManager", typeof(TexturePageLoader), typeof(BillboadManager));
+		new GameObject("WeatherVFX", typeof(WeatherVFX));
+		new GameObject("SkyLight", typeof(Light), typeof(SkyLight));
+		new GameObject("WaterPlane", typeof(MeshRenderer), typeof(WaterPlane));
+
+		GameObject boat = new GameObject("FishingBoat", typeof(FishingBoat));
+		boat.transform.position = new Vector3(0f, 0f, -40f);
+		BoatWaypoint shore = new GameObject("BoatWaypointShore", typeof(MeshRenderer), typeof(BoatWaypoint)).GetComponent<BoatWaypoint>();
+		BoatWaypoint sea = new GameObject("BoatWaypointSea", typeof(MeshRenderer), typeof(BoatWaypoint)).GetComponent<BoatWaypoint>();
+		shore.transform.position = boat.transform.position;
+		sea.transform.position = new Vector3(0f, 0f, -60f);
+		shore.m_IsShoreWP = true;
+		shore.m_ConnectingWaypoints = new BoatWaypoint[] { sea };
+		sea.m_ConnectingWaypoints = new BoatWaypoint[] { shore };
+		GameObject jetty = new GameObject("FishingJetty", typeof(FishingJetty));
+		jetty.transform.position = new Vector3(0f, 0f, -36f);
+		jetty.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 4f);
+
+		CreateRewardCrate(RewardCrate.CrateType.eRewardSmall, new Vector3(-4f, 0f, 4f));
+		CreateRewardCrate(RewardCrate.CrateType.eRewardLarge, new Vector3(4f, 0f, 4f));
+	}
+
+	private void CreateRewardCrate(RewardCrate.CrateType type, Vector3 position)
+	{
+		GameObject crate = new GameObject("RewardCrate" + type, typeof(MeshRenderer));
+		crate.transform.position = position;
+		crate.AddComponent<BoxCollider>();
+		crate.AddComponent<RewardCrate>().m_CrateType = type;
 	}
 
 	/// <summary>
@@ -102,6 +217,28 @@ public class Game : MonoBehaviour
 
 	private void Update()
 	{
+		if (m_Booted == false)
+		{
+			CloudDatabaseManager.Instance().Update();
+			if (CloudDatabaseManager.Instance().GetCurrentState() == CloudDatabaseManager.State.eIdle)
+			{
+				Boot();
+			}
+			return;
+		}
+
+		MenuRoot.Instance().Update();
+		QuestManager.Instance().Update();
+		Singleton<WeatherManager>.Instance().Update();
+		Singleton<StatsManager>.Instance().Update();
+		Singleton<DailyRewardsManager>.Instance().Update();
+		Singleton<GameAlertManager>.Instance().Update();
+		AudioManager.Instance().Update();
+		LODManager.Instance().Update();
+		CloudDatabaseManager.Instance().Update();
+		WebViewManager.Instance().Update();
+		DebugMenu.Instance().Update();
+
 		if (m_SceneController == null)
 		{
 			return;
@@ -119,6 +256,32 @@ public class Game : MonoBehaviour
 		if (m_SceneController != null)
 		{
 			m_SceneController.LateProcess();
+		}
+	}
+
+	private void OnGUI()
+	{
+		if (m_SceneController != null)
+		{
+			m_SceneController.DrawUnityOnGUI();
+		}
+		if (m_Booted)
+		{
+			WebViewManager.Instance().RenderOnGUI();
+			Singleton<StatsManager>.Instance().RenderOnGUI();
+			DebugMenu.Instance().RenderOnGUI();
+		}
+	}
+
+	/// <summary>
+	/// On the way out the buildings queue their local notifications and the world is saved.
+	/// </summary>
+	private void OnApplicationQuit()
+	{
+		if (GameWorld.GetInstance() != null && GameWorld.GetInstance().IsFullyLoaded())
+		{
+			EventManager.Instance().TriggerEvent("queLN", null);
+			GameWorld.GetInstance().ForceSaveNow();
 		}
 	}
 

@@ -2,7 +2,7 @@
 // game's start (Game), steps frames at 30 a second and applies the input read from standard input
 // (or the file named as the first argument), one command a line, between frames:
 //   frames N | tap X Y | drag X1 Y1 X2 Y2 N | hold X Y N | key NAME | text STRING | quit
-// Screen pixels, (0,0) bottom left. At the end of the input it stops.
+// Screen pixels, (0,0) bottom left. At the end of the input, or on quit, the application quits.
 using System;
 using System.IO;
 using UnityEngine;
@@ -10,12 +10,21 @@ using UnityEngine;
 public static class Program
 {
 	const float c_FrameTime = 1f / 30f;
+	static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
+	static long s_Frames = 0;
 
+	// Frames keep to real time, as on a device, so downloads and other outside work get the time
+	// they would have.
 	static void Step(int frames = 1)
 	{
 		for (int i = 0; i < frames; i++)
 		{
 			Frame.Step(c_FrameTime);
+			int ahead = (int)(++s_Frames * c_FrameTime * 1000 - s_Clock.ElapsedMilliseconds);
+			if (ahead > 0)
+			{
+				System.Threading.Thread.Sleep(ahead);
+			}
 		}
 	}
 
@@ -75,12 +84,14 @@ public static class Program
 					Step();
 					break;
 				case "quit":
+					Application.Quit();
 					return 0;
 				default:
 					Console.Error.WriteLine("Host: unknown command: " + line);
 					break;
 			}
 		}
+		Application.Quit();
 		return 0;
 	}
 }

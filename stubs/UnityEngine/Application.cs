@@ -48,7 +48,7 @@ namespace UnityEngine
         public static readonly List<string> openedURLs = new List<string>();
         public static void OpenURL(string url) { openedURLs.Add(url); Debug.Log("Application.OpenURL: " + url); }
         public static bool isQuitting { get; private set; }
-        public static void Quit() { isQuitting = true; Debug.Log("Application.Quit"); }
+        public static void Quit() { isQuitting = true; Debug.Log("Application.Quit"); Frame.Broadcast("OnApplicationQuit"); }
     }
 
     public static class PlayerPrefs

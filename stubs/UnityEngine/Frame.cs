@@ -45,6 +45,15 @@ namespace UnityEngine
             TouchScreenKeyboard.ResetHost();
         }
 
+        // Sends a message such as OnApplicationQuit to every behaviour of the live, active objects.
+        internal static void Broadcast(string method)
+        {
+            foreach (var go in s_Objects.ToArray())
+                if (!go.m_Destroyed && go.activeInHierarchy)
+                    foreach (var c in go.m_Components.ToArray())
+                        if (c is MonoBehaviour) Call(c, Magic.Find(c.GetType(), method));
+        }
+
         internal static void Register(Component c) { if (Magic.Of(c.GetType()).PerFrame) s_Live.Add(c); }
         internal static void Forget(Component c) { }   // removed lazily by Compact (c.m_Destroyed is set)
 

@@ -76,7 +76,10 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(go)) list.Add(go);
                 else foreach (var c in go.m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) list.Add(c);
             }
-            return list.ToArray();
+            // As in Unity, the array is of the type asked for, so it can be cast to that type's array.
+            var result = (Object[])Array.CreateInstance(type, list.Count);
+            list.CopyTo(result);
+            return result;
         }
         public static T[] FindObjectsOfType<T>() where T : Object { var a = FindObjectsOfType(typeof(T)); var r = new T[a.Length]; for (int i = 0; i < a.Length; i++) r[i] = (T)a[i]; return r; }
         public static Object FindObjectOfType(Type type) { var a = FindObjectsOfType(type); return a.Length > 0 ? a[0] : null; }

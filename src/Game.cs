@@ -21,6 +21,12 @@ public class Game : MonoBehaviour
 
 	private static SceneInfo[] s_Scenes = null;
 
+	/// <summary>
+	/// The databases are the process's own: a database drops its raw rows once parsed, so it loads
+	/// once, however often a Game starts.
+	/// </summary>
+	private static bool s_DatabasesLoaded = false;
+
 	private bool m_Booted = false;
 	private GameObject m_AppRoot = null;
 	private SceneID m_CurrentScene = SceneID.eNone;
@@ -79,7 +85,11 @@ public class Game : MonoBehaviour
 		m_Booted = true;
 		Singleton<Analytics>.Instance().InitDeltaDNA();
 		ABTestingManager.Instance().FetchABTest();
-		LoadDatabases();
+		if (s_DatabasesLoaded == false)
+		{
+			LoadDatabases();
+			s_DatabasesLoaded = true;
+		}
 		LODManager.Instance().Init();
 
 		WebViewManager.C4_LOGIN_URL = SettingsDatabase.Instance().GetStringSetting("C4LoginURL");
@@ -133,10 +143,12 @@ public class Game : MonoBehaviour
 		new GameObject(SUB_SCENE_ROOT_NAME, typeof(SubSceneRoot));
 		new GameObject("GameWorld", typeof(GameWorld));
 
+		// An island a metre above the sea, which lies at 0: the fishing spot and the boat's route
+		// are off its southern shore.
 		GameObject ground = new GameObject("Terrain", typeof(MeshRenderer), typeof(TerrainTier));
 		BoxCollider groundCollider = ground.AddComponent<BoxCollider>();
-		groundCollider.center = new Vector3(0f, -0.5f, 0f);
-		groundCollider.size = new Vector3(200f, 1f, 200f);
+		groundCollider.center = new Vector3(0f, 0.5f, -3f);
+		groundCollider.size = new Vector3(80f, 1f, 66f);
 
 		GameObject camera = new GameObject("MainCamera", typeof(Camera), typeof(CameraController));
 		camera.tag = "MainCamera";

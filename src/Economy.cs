@@ -55,9 +55,8 @@ public class Economy : Jet.Singleton<Economy>
 	private Dictionary<string, int> m_ExtraIAPPercentFree = new Dictionary<string, int>();
 
 	/// <summary>
-	/// Product ids of store purchases that IAPManager has confirmed, awarded by
-	/// ProcessUnclaimedPurchases once the world is running. Not saved: the store reports a purchase
-	/// until it is handled.
+	/// Product ids of store purchases that the store has confirmed, awarded by
+	/// ProcessUnclaimedPurchases once the world is running. The store stand-in confirms none.
 	/// </summary>
 	private List<string> m_UnclaimedPurchases = new List<string>();
 
@@ -698,14 +697,6 @@ public class Economy : Jet.Singleton<Economy>
 		}
 
 		GameWorld.GetInstance().RequestAutoSave();
-	}
-
-	/// <summary>
-	/// For IAPManager: a store purchase has gone through and is to be awarded.
-	/// </summary>
-	public void AddUnclaimedPurchase(string productID)
-	{
-		m_UnclaimedPurchases.Add(productID);
 	}
 
 	/// <summary>

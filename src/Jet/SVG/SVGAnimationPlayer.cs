@@ -40,10 +40,14 @@ namespace Jet.SVG
 		// ---------------------------------------------------------------------------------------
 		// resource and binding
 
+		/// <summary>
+		/// The resource's first sequence becomes the current one, unplayed, until another is played.
+		/// </summary>
 		public void SetAnimationResource(SVGAnimationResource resource)
 		{
 			m_AnimationResource = resource;
 			m_Bindings.Clear();
+			m_Sequence = (resource != null && resource.GetNumSequences() > 0) ? resource.GetSequence(0) : null;
 		}
 
 		public SVGAnimationResource GetAnimationResource()

@@ -133,14 +133,17 @@ public class MenuRoot
 
 		List<MenuLayer> layers = GetLayersToRun();
 
-		for (int i = 0; i < layers.Count; i++)
+		// Removed popups only play out: they take no part in the menu logic (a popup's Process
+		// acts on MenuEvent, which by then belongs to the layers still up).
+		List<MenuLayer> processed = layers.FindAll(layer => !m_ExitingPopups.Contains(layer));
+		for (int i = 0; i < processed.Count; i++)
 		{
-			MenuLayer layer = layers[i];
+			MenuLayer layer = processed[i];
 			Call(() => layer.Process());
 		}
-		for (int i = 0; i < layers.Count; i++)
+		for (int i = 0; i < processed.Count; i++)
 		{
-			MenuLayer layer = layers[i];
+			MenuLayer layer = processed[i];
 			Call(() => layer.LateProcess());
 		}
 

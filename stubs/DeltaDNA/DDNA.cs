@@ -39,11 +39,8 @@ namespace DeltaDNA
 
 	public class AndroidNotifications
 	{
-		public bool Registered;
-
 		public void RegisterForPushNotifications()
 		{
-			Registered = true;
 		}
 	}
 
@@ -52,7 +49,6 @@ namespace DeltaDNA
 		public static readonly DDNA Instance = new DDNA();
 
 		public string ClientVersion;
-		public string EnvironmentKey;
 		public AndroidNotifications AndroidNotifications = new AndroidNotifications();
 
 		private static string PathOf(string file)
@@ -62,7 +58,6 @@ namespace DeltaDNA
 
 		public void StartSDK(string environmentKey, string collectUrl, string engageUrl)
 		{
-			EnvironmentKey = environmentKey;
 		}
 
 		public void RecordEvent(GameEvent gameEvent)

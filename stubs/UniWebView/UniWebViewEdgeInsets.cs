@@ -1,16 +1,8 @@
-// Stand-in for the UniWebView plugin's edge insets: the margins of the web view from the screen edges, in points.
+// Stand-in for the UniWebView plugin's edge insets: the margins of the web view from the screen edges, in points
+// (nothing is shown, so they are not kept).
 public class UniWebViewEdgeInsets
 {
-	public int top;
-	public int left;
-	public int bottom;
-	public int right;
-
 	public UniWebViewEdgeInsets(int aTop, int aLeft, int aBottom, int aRight)
 	{
-		top = aTop;
-		left = aLeft;
-		bottom = aBottom;
-		right = aRight;
 	}
 }

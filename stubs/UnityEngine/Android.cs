@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaRunnable).
-// There is no Android here: every call, Call, CallStatic, Get and GetStatic, gives the default value.
+// There is no Android here: every call, Call, CallStatic and GetStatic, gives the default value.
 using System;
 
 namespace UnityEngine
@@ -13,12 +13,8 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) { }
         public ReturnType Call<ReturnType>(string methodName, params object[] args) => default;
-        public void CallStatic(string methodName, params object[] args) { }
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => default;
-        public FieldType Get<FieldType>(string fieldName) => default;
-        public void Set<FieldType>(string fieldName, FieldType val) { }
         public FieldType GetStatic<FieldType>(string fieldName) => default;
-        public void SetStatic<FieldType>(string fieldName, FieldType val) { }
         public void Dispose() { }
         public override string ToString() => m_ClassName;
     }

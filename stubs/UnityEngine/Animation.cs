@@ -12,12 +12,9 @@ namespace UnityEngine
     // An animation clip asset. A placeholder clip (no clip data here) lasts one second.
     public class AnimationClip : Object
     {
-        public AnimationClip() { name = ""; }
         internal AnimationClip(string name, float length) { this.name = name; this.length = length; }
         public float length { get; set; } = 1f;
-        public float frameRate { get; set; } = 30f;
         public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; } = true;
     }
 
     public class AnimationState
@@ -28,11 +25,9 @@ namespace UnityEngine
         public bool enabled { get; set; }
         public float speed { get; set; } = 1f;
         public float time { get; set; }
-        public float weight { get; set; } = 1f;
         public int layer { get; set; }
         public WrapMode wrapMode { get; set; }
         public float length => clip != null ? clip.length : 0f;
-        public float normalizedTime { get => length > 0 ? time / length : 0f; set => time = value * length; }
     }
 
     public class Animation : Behaviour, IEnumerable
@@ -45,15 +40,8 @@ namespace UnityEngine
         public AnimationClip clip { get => m_Clip; set => m_Clip = value; }
         public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; } = WrapMode.Default;
-        public bool animatePhysics { get; set; }
 
-        // Clips set on a prefab (as `clips`, named by the clip) plus the default clip.
-        public AnimationClip[] clips
-        {
-            get => m_Clips.ToArray();
-            set { m_Clips.Clear(); m_ClipNames.Clear(); m_States = null; foreach (var c in value ?? new AnimationClip[0]) if (c != null) { m_Clips.Add(c); m_ClipNames.Add(c.name); } }
-        }
-
+        // The clips added by AddClip (under their names) plus the default clip.
         List<AnimationState> States
         {
             get
@@ -69,7 +57,6 @@ namespace UnityEngine
         AnimationState Find(string name) { foreach (var s in m_States) if (s.name == name) return s; return null; }
 
         public AnimationState this[string name] { get { var _ = States; return Find(name); } }
-        public int GetClipCount() => States.Count;
         public IEnumerator GetEnumerator() => States.ToArray().GetEnumerator();
         public AnimationClip GetClip(string name) => this[name]?.clip;
 
@@ -91,11 +78,9 @@ namespace UnityEngine
 
         // ---- playing ----
         public bool isPlaying { get { foreach (var s in States) if (s.enabled) return true; return false; } }
-        public bool IsPlaying(string name) { var s = this[name]; return s != null && s.enabled; }
 
         public bool Play() => Play(PlayMode.StopSameLayer);
         public bool Play(PlayMode mode) => m_Clip != null && Play(m_Clip.name, mode);
-        public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
         public bool Play(string animation, PlayMode mode)
         {
             var state = this[animation];
@@ -106,14 +91,6 @@ namespace UnityEngine
             state.enabled = true;
             return true;
         }
-        public void CrossFade(string animation) => CrossFade(animation, 0.3f, PlayMode.StopSameLayer);
-        public void CrossFade(string animation, float fadeLength) => CrossFade(animation, fadeLength, PlayMode.StopSameLayer);
-        public void CrossFade(string animation, float fadeLength, PlayMode mode) => Play(animation, mode);
-        public void Stop() { foreach (var s in States) { s.enabled = false; s.time = 0f; } }
-        public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
-        public void Rewind() { foreach (var s in States) s.time = 0f; }
-        public void Rewind(string name) { var s = this[name]; if (s != null) s.time = 0f; }
-        public void Sample() { }
 
         void OnEnable() { if (playAutomatically && m_Clip != null && !isPlaying) Play(); }
 

@@ -1,15 +1,12 @@
 // Stand-in for the Unity engine's Camera: real perspective and orthographic projection from its transform,
 // field of view, clip planes and pixel size (the target texture's, else the screen's). Nothing is drawn.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
-        float m_FieldOfView = 60f, m_Near = 0.3f, m_Far = 1000f, m_OrthographicSize = 5f, m_Depth;
+        float m_FieldOfView = 60f, m_Near = 0.3f, m_Far = 1000f, m_OrthographicSize = 5f;
         bool m_Orthographic;
         Rect m_Rect = new Rect(0, 0, 1, 1);
         RenderTexture m_TargetTexture;
@@ -21,16 +18,9 @@ namespace UnityEngine
         public float farClipPlane { get => m_Far; set => m_Far = value; }
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
-        public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
-        public bool useOcclusionCulling { get; set; } = true;
-        public bool hdr { get; set; }
         public RenderTexture targetTexture { get => m_TargetTexture; set => m_TargetTexture = value; }
 
         // ---- viewport ----
-        public Rect rect { get => m_Rect; set => m_Rect = value; }
         float TargetWidth => m_TargetTexture != null ? m_TargetTexture.width : Screen.width;
         float TargetHeight => m_TargetTexture != null ? m_TargetTexture.height : Screen.height;
         public Rect pixelRect
@@ -44,8 +34,7 @@ namespace UnityEngine
 
         // ---- matrices (OpenGL conventions, as Unity's: camera space looks down -z) ----
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
-        // Once set, the projection stays as given (field of view and clip planes no longer change it) until ResetProjectionMatrix.
+        // Once set, the projection stays as given (field of view and clip planes no longer change it).
         public Matrix4x4 projectionMatrix
         {
             get
@@ -56,7 +45,6 @@ namespace UnityEngine
             }
             set { m_Projection = value; m_CustomProjection = true; }
         }
-        public void ResetProjectionMatrix() { m_CustomProjection = false; }
         Matrix4x4 ViewProjection => projectionMatrix * worldToCameraMatrix;
 
         // ---- conversions ----
@@ -78,11 +66,6 @@ namespace UnityEngine
         {
             var pr = pixelRect;
             return new Vector3(pr.width == 0 ? 0 : (position.x - pr.x) / pr.width, pr.height == 0 ? 0 : (position.y - pr.y) / pr.height, position.z);
-        }
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            var pr = pixelRect;
-            return new Vector3(pr.x + position.x * pr.width, pr.y + position.y * pr.height, position.z);
         }
 
         // The points on the near and far clip planes under a viewport point.
@@ -113,7 +96,6 @@ namespace UnityEngine
 
         // ---- rendering (nothing is drawn) ----
         public void Render() { }
-        public void ResetAspect() { }
 
         // ---- the cameras of the scene ----
         public static Camera current => null;   // the camera being drawn: none, outside a draw
@@ -130,7 +112,6 @@ namespace UnityEngine
                 return list.ToArray();
             }
         }
-        public static int allCamerasCount => allCameras.Length;
         // The first enabled camera tagged "MainCamera", else the first enabled camera.
         public static Camera main
         {

@@ -12,18 +12,15 @@ namespace UnityEngine
         internal static readonly List<Component> s_Live = new List<Component>();         // scene components with Start/Update/LateUpdate/OnGUI
         internal static readonly List<(Object obj, float due)> s_PendingDestroy = new List<(Object, float)>();
         internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-        internal static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
-        internal sealed class InvokeEntry { public MonoBehaviour owner; public MethodInfo method; public float due, rate; public bool cancelled; }
 
         /// <summary>Steps one frame: advances Time, applies the input set for this frame, runs Start for new components,
-        /// Update, invokes and coroutines, LateUpdate, OnGUI, then the deferred Destroys.</summary>
+        /// Update, coroutines, LateUpdate, OnGUI, then the deferred Destroys.</summary>
         public static void Step(float dt = 1f / 30f)
         {
             Time.Advance(dt);
             Input.BeginFrame();
             RunStarts();
             Run(m => m.Update, true);
-            RunInvokes();
             RunCoroutines();
             Run(m => m.LateUpdate, false);
             Run(m => m.OnGUI, false);
@@ -37,7 +34,7 @@ namespace UnityEngine
             foreach (var go in s_Objects.ToArray())
                 if (!go.m_Destroyed && go.transform.m_Parent == null) Object.DestroyNow(go);
             foreach (var go in s_Objects.ToArray()) if (!go.m_Destroyed) Object.DestroyNow(go);
-            s_Objects.Clear(); s_Live.Clear(); s_PendingDestroy.Clear(); s_Coroutines.Clear(); s_Invokes.Clear();
+            s_Objects.Clear(); s_Live.Clear(); s_PendingDestroy.Clear(); s_Coroutines.Clear();
             Time.ResetTime();
             Input.ResetInput();
             Random.InitState(Random.DefaultSeed);
@@ -72,10 +69,10 @@ namespace UnityEngine
         }
 
         // Calls a magic method; an exception is logged (as Unity does) and the frame goes on.
-        internal static object Call(object target, MethodInfo mi, object[] args = null)
+        internal static object Call(object target, MethodInfo mi)
         {
             if (mi == null) return null;
-            try { return mi.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null); }
+            try { return mi.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null); }
             catch (Exception e) { Debug.LogException(e, target as Object); return null; }
         }
 
@@ -106,18 +103,6 @@ namespace UnityEngine
                 var mi = pick(Magic.Of(c.GetType()));
                 if (mi != null) Call(c, mi);
             }
-        }
-
-        static void RunInvokes()
-        {
-            foreach (var e in s_Invokes.ToArray())
-            {
-                if (e.cancelled || e.owner.m_Destroyed) { e.cancelled = true; continue; }
-                if (Time.time < e.due) continue;
-                if (e.rate > 0) { e.due += e.rate; if (e.due <= Time.time) e.due = Time.time + e.rate; } else e.cancelled = true;
-                Call(e.owner, e.method);
-            }
-            s_Invokes.RemoveAll(e => e.cancelled);
         }
 
         static void RunCoroutines()
@@ -153,22 +138,15 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; private set; } = 1f / 30f;
-        public static float unscaledDeltaTime { get; private set; } = 1f / 30f;
-        public static float smoothDeltaTime => deltaTime;
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static float timeSinceLevelLoad { get; private set; }
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        public static int captureFramerate { get; set; }
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
             unscaledTime += dt;
@@ -178,7 +156,7 @@ namespace UnityEngine
         }
         internal static void ResetTime()
         {
-            deltaTime = unscaledDeltaTime = 1f / 30f;
+            deltaTime = 1f / 30f;
             time = unscaledTime = realtimeSinceStartup = timeSinceLevelLoad = 0;
             frameCount = 0; timeScale = 1f;
         }

@@ -32,10 +32,6 @@ namespace UnityEngine
 		{
 		}
 
-		public static void Label(Rect position, string text, GUIStyle style)
-		{
-		}
-
 		public static void DrawTexture(Rect position, Texture image)
 		{
 		}

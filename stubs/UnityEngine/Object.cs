@@ -14,8 +14,6 @@ namespace UnityEngine
         string m_Name = "";
 
         public virtual string name { get => m_Name; set => m_Name = value; }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => m_InstanceID;
         public override string ToString() => IsNull(this) ? "null" : name + " (" + GetType().FullName + ")";
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => m_InstanceID;
@@ -33,9 +31,6 @@ namespace UnityEngine
             Frame.s_PendingDestroy.Add((obj, Time.time + Math.Max(0f, t)));
         }
         public static void DestroyImmediate(Object obj) => DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyNow(obj);
-        public static void DestroyObject(Object obj) => Destroy(obj);
-        public static void DontDestroyOnLoad(Object target) { }
 
         internal static void DestroyNow(Object obj)
         {
@@ -82,20 +77,12 @@ namespace UnityEngine
             return result;
         }
         public static T[] FindObjectsOfType<T>() where T : Object { var a = FindObjectsOfType(typeof(T)); var r = new T[a.Length]; for (int i = 0; i < a.Length; i++) r[i] = (T)a[i]; return r; }
-        public static Object FindObjectOfType(Type type) { var a = FindObjectsOfType(type); return a.Length > 0 ? a[0] : null; }
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 
         // ---- instantiation ----
         public static Object Instantiate(Object original) => Clone(original, null, false, false, default, default);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, false, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, true, true, position, rotation);
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, false, default, default);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clone(original, parent, instantiateInWorldSpace, false, default, default);
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
 
         // Copy of a non-GameObject asset (Material, ScriptableObject...). Subclasses with mutable containers override.
         internal virtual Object CloneAsset() { var o = (Object)MemberwiseClone(); o.m_Destroyed = false; return o; }
@@ -208,8 +195,6 @@ namespace UnityEngine
         static bool IsSerializableClass(Type t) => t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t) && !t.IsAbstract;
     }
 
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     // Magic methods found by name at any access level (walking the base types), cached per type, as Unity does.
     internal sealed class Magic
     {
@@ -230,11 +215,11 @@ namespace UnityEngine
                 return s_Cache[t] = m;
             }
         }
-        internal static MethodInfo Find(Type t, string name, Type[] args = null)
+        internal static MethodInfo Find(Type t, string name)
         {
             for (var k = t; k != null && k != typeof(Component) && k != typeof(Behaviour) && k != typeof(MonoBehaviour) && k != typeof(ScriptableObject) && k != typeof(Object); k = k.BaseType)
             {
-                var mi = k.GetMethod(name, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args ?? Type.EmptyTypes, null);
+                var mi = k.GetMethod(name, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
                 if (mi != null) return mi;
             }
             return null;

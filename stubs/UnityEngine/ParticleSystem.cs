@@ -10,16 +10,10 @@ namespace UnityEngine
         public bool loop { get; set; } = true;
         public bool playOnAwake { get; set; } = true;
         public float startLifetime { get; set; } = 5f;
-        public float startSpeed { get; set; } = 5f;
-        public float startSize { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
         public float playbackSpeed { get; set; } = 1f;
-        public int maxParticles { get; set; } = 1000;
-        public float emissionRate { get; set; } = 10f;
-        public bool enableEmission { get => m_EmissionEnabled; set => m_EmissionEnabled = value; }
         bool m_EmissionEnabled = true;
 
-        [NonSerialized] bool m_Playing, m_Paused, m_Emitted;
+        [NonSerialized] bool m_Playing, m_Emitted;
         [NonSerialized] float m_Time, m_StoppedAt;
 
         public struct EmissionModule
@@ -30,26 +24,14 @@ namespace UnityEngine
         }
         public EmissionModule emission => new EmissionModule(this);
 
-        public float time { get => m_Time; set => m_Time = value; }
-        public bool isPlaying => m_Playing && !m_Paused;
-        public bool isPaused => m_Paused;
-        public bool isStopped => !m_Playing && !IsAlive(false);
-        public bool isEmitting => isPlaying && m_EmissionEnabled;
-        public int particleCount => 0;
+        public bool isPlaying => m_Playing;
 
         // ---- control (withChildren also acts on the systems below this one) ----
         public void Play() => Play(true);
-        public void Play(bool withChildren) => Each(withChildren, p => { if (!p.m_Playing) p.m_Time = 0f; p.m_Playing = true; p.m_Paused = false; p.m_Emitted = true; });
+        public void Play(bool withChildren) => Each(withChildren, p => { if (!p.m_Playing) p.m_Time = 0f; p.m_Playing = true; p.m_Emitted = true; });
         public void Stop() => Stop(true);
-        public void Stop(bool withChildren) => Each(withChildren, p => { if (p.m_Playing) p.m_StoppedAt = Time.time; p.m_Playing = false; p.m_Paused = false; });
-        public void Pause() => Pause(true);
-        public void Pause(bool withChildren) => Each(withChildren, p => p.m_Paused = true);
-        public void Clear() => Clear(true);
-        public void Clear(bool withChildren) => Each(withChildren, p => p.m_Emitted = p.m_Playing);
-        public void Emit(int count) { m_Emitted = true; if (!m_Playing) m_StoppedAt = Time.time; }
-        public void Simulate(float t) { }
+        public void Stop(bool withChildren) => Each(withChildren, p => { if (p.m_Playing) p.m_StoppedAt = Time.time; p.m_Playing = false; });
 
-        public bool IsAlive() => IsAlive(true);
         public bool IsAlive(bool withChildren)
         {
             if (m_Playing || (m_Emitted && Time.time < m_StoppedAt + startLifetime)) return true;

@@ -7,8 +7,6 @@ namespace UnityEngine.Purchasing
 		public string localizedPriceString = string.Empty;
 		public string localizedTitle = string.Empty;
 		public string localizedDescription = string.Empty;
-		public string isoCurrencyCode = string.Empty;
-		public decimal localizedPrice;
 	}
 
 	public class Product

@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine's Random (xorshift128 generator; deterministic start seed so runs repeat).
-using System;
-
 namespace UnityEngine
 {
     public static class Random
@@ -13,7 +11,6 @@ namespace UnityEngine
         {
             s_X = (uint)seed; s_Y = s_X * 1812433253u + 1; s_Z = s_Y * 1812433253u + 1; s_W = s_Z * 1812433253u + 1;
         }
-        [Obsolete("Use InitState")] public static int seed { get => (int)s_X; set => InitState(value); }
 
         static uint Next() { uint t = s_X ^ (s_X << 11); s_X = s_Y; s_Y = s_Z; s_Z = s_W; return s_W = s_W ^ (s_W >> 19) ^ t ^ (t >> 8); }
         // 0..1 inclusive, as in Unity.
@@ -22,8 +19,5 @@ namespace UnityEngine
         // max exclusive, as in Unity (min when max <= min).
         public static int Range(int min, int max) => max <= min ? min : min + (int)(Next() % (uint)((long)max - min));
         public static Vector3 insideUnitSphere { get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f); return v; } }
-        public static Vector2 insideUnitCircle { get { Vector2 v; do v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f); return v; } }
-        public static Vector3 onUnitSphere { get { Vector3 v; do v = insideUnitSphere; while (v.sqrMagnitude < 1e-6f); return v.normalized; } }
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's rendering components and calls: Renderer (MeshRenderer, SkinnedMeshRenderer),
-// MeshFilter, Light, RenderTexture and Graphics. They keep their state; nothing is drawn.
+// Stand-in for the Unity engine's rendering components and calls: Renderer (MeshRenderer), MeshFilter, Light,
+// RenderTexture and Graphics. They keep their state; nothing is drawn.
 using System;
 
 namespace UnityEngine
@@ -10,12 +10,7 @@ namespace UnityEngine
         [NonSerialized] bool m_Instanced;   // `material(s)` made this renderer's own copies (a copy of the object makes its own again)
 
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
-        public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
 
-        public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_Instanced = false; } }
         public Material sharedMaterial
         {
             get => m_Materials.Length > 0 ? m_Materials[0] : null;
@@ -40,27 +35,9 @@ namespace UnityEngine
                 if (m_Materials[i] != null) m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
             m_Instanced = true;
         }
-
-        protected virtual Mesh BoundsMesh { get { var mf = GetComponent<MeshFilter>(); return mf != null ? mf.sharedMesh : null; } }
-        public Bounds bounds
-        {
-            get
-            {
-                var mesh = BoundsMesh;
-                return mesh == null ? new Bounds(transform.position, Vector3.zero) : Physics.WorldBounds(transform.localToWorldMatrix, mesh.bounds);
-            }
-        }
     }
 
     public class MeshRenderer : Renderer { }
-
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        protected override Mesh BoundsMesh => sharedMesh;
-    }
 
     public class MeshFilter : Component
     {
@@ -83,52 +60,24 @@ namespace UnityEngine
         }
     }
 
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
-
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public float intensity { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
-        public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
-        public int cullingMask { get; set; } = -1;
     }
 
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9 }
 
     public class RenderTexture : Texture
     {
-        bool m_Created;
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-        {
-            m_Width = width; m_Height = height; this.depth = depth; this.format = format;
-        }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { m_Width = width; m_Height = height; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
         public static RenderTexture active { get; set; }
-        public bool Create() { m_Created = true; return true; }
-        public void Release() { m_Created = false; }
-        public bool IsCreated() => m_Created;
-        public void DiscardContents() { }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-        public static void ReleaseTemporary(RenderTexture temp) { temp?.Release(); }
     }
 
     public static class Graphics
     {
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
-        public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, Material mat) { }
-        public static void Blit(Texture source, Material mat, int pass) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
     }
 }

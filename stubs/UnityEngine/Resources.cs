@@ -10,13 +10,7 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone => true;
-        public float progress => 1f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     public static class Resources
     {
@@ -49,22 +43,6 @@ namespace UnityEngine
                 if (obj != null) s_Cache[key] = obj;
                 return obj;
             }
-        }
-
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path, Type type)
-        {
-            path = (path ?? "").Replace('\\', '/').Trim('/');
-            string dir = FindDir(path);
-            if (dir == null) return new Object[0];
-            var list = new List<Object>();
-            foreach (var f in Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal))
-            {
-                var o = Load((path.Length > 0 ? path + "/" : "") + Path.GetFileNameWithoutExtension(f), type);
-                if (o != null && !list.Contains(o)) list.Add(o);
-            }
-            return list.ToArray();
         }
 
         public static void UnloadAsset(Object assetToUnload)

@@ -11,8 +11,6 @@ namespace UnityEngine
         static ISocialPlatform s_Active;
         public static ISocialPlatform Active { get => s_Active ??= new SocialPlatforms.Local(); set => s_Active = value; }
         public static ILocalUser localUser => Active.localUser;
-        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => Active.ReportProgress(achievementID, progress, callback);
-        public static void LoadAchievements(Action<IAchievement[]> callback) => Active.LoadAchievements(callback);
     }
 }
 
@@ -21,16 +19,12 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser
     {
         void Authenticate(Action<bool> callback);
-        bool authenticated { get; }
-        string userName { get; }
-        string id { get; }
     }
 
     public interface IAchievement
     {
         string id { get; set; }
         double percentCompleted { get; set; }
-        bool completed { get; }
         DateTime lastReportedDate { get; }
     }
 
@@ -47,9 +41,6 @@ namespace UnityEngine.SocialPlatforms
         sealed class NoUser : ILocalUser
         {
             public void Authenticate(Action<bool> callback) { callback?.Invoke(false); }
-            public bool authenticated => false;
-            public string userName => "";
-            public string id => "0";
         }
         readonly ILocalUser m_User = new NoUser();
         public ILocalUser localUser => m_User;
@@ -62,7 +53,6 @@ namespace UnityEngine.SocialPlatforms.GameCenter
 {
     public class GameCenterPlatform : Local
     {
-        public static bool bannerShown { get; private set; }
-        public static void ShowDefaultAchievementCompletionBanner(bool value) { bannerShown = value; }
+        public static void ShowDefaultAchievementCompletionBanner(bool value) { }
     }
 }

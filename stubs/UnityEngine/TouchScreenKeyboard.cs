@@ -11,30 +11,17 @@ namespace UnityEngine
         bool m_Active;
         int m_CloseAfterFrame = -1;          // set when the host finished it: still active during that frame
 
-        TouchScreenKeyboard(string text, TouchScreenKeyboardType type, bool secure)
-        {
-            this.text = text ?? "";
-            this.type = type;
-            this.secure = secure;
-            m_Active = true;
-        }
+        TouchScreenKeyboard(string text) { this.text = text ?? ""; m_Active = true; }
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "")
         {
             if (s_Open != null) s_Open.m_Active = false;
-            s_Open = new TouchScreenKeyboard(text, keyboardType, secure);
+            s_Open = new TouchScreenKeyboard(text);
             return s_Open;
         }
 
-        public static bool isSupported => true;
-        public static bool hideInput { get; set; }
-        public static bool visible => s_Open != null && s_Open.active;
-
         public string text { get; set; }
-        public TouchScreenKeyboardType type { get; }
-        public bool secure { get; }
         public bool done { get; private set; }
-        public bool wasCanceled { get; private set; }
         public bool active
         {
             get => m_Active && (m_CloseAfterFrame < 0 || Time.frameCount <= m_CloseAfterFrame);

@@ -14,13 +14,10 @@ namespace UnityEngine
         volatile bool m_Done;
         byte[] m_Bytes = new byte[0];
         string m_Error;
-        readonly Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             var req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
             if (postData != null) req.Content = new ByteArrayContent(postData);
             if (headers != null)
@@ -34,12 +31,6 @@ namespace UnityEngine
                     using (var resp = await client.SendAsync(req))
                     {
                         m_Bytes = await resp.Content.ReadAsByteArrayAsync();
-                        lock (m_ResponseHeaders)
-                        {
-                            m_ResponseHeaders["STATUS"] = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
-                            foreach (var h in resp.Headers) m_ResponseHeaders[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                            foreach (var h in resp.Content.Headers) m_ResponseHeaders[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                        }
                         if (!resp.IsSuccessStatusCode) m_Error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
                     }
                 }
@@ -63,14 +54,9 @@ namespace UnityEngine
         }
         static string Env(string name) { var v = Environment.GetEnvironmentVariable(name) ?? Environment.GetEnvironmentVariable(name.ToUpperInvariant()); return string.IsNullOrEmpty(v) ? null : v; }
 
-        public string url { get; }
         public bool isDone => m_Done;
-        public float progress => m_Done ? 1f : 0f;
-        public float uploadProgress => m_Done ? 1f : 0f;
         public override bool keepWaiting => !m_Done;
         public string error => m_Done ? m_Error : null;
-        public byte[] bytes => m_Done ? m_Bytes : new byte[0];
-        public int bytesDownloaded => bytes.Length;
         public string text
         {
             get
@@ -81,12 +67,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(b, skip, b.Length - skip);
             }
         }
-        public Dictionary<string, string> responseHeaders { get { lock (m_ResponseHeaders) return new Dictionary<string, string>(m_ResponseHeaders); } }
-        public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
-        public AudioClip audioClip => new AudioClip("www", 1f);
         public void Dispose() { }
-
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
     }
 }

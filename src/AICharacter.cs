@@ -10,23 +10,6 @@ using Newtonsoft.Json.Linq;
 public class AICharacter : MonoBehaviour
 {
 	/// <summary>
-	/// Bones of the props the animations carry (bucket, crate, rod, tools...). They are scaled to zero
-	/// unless the playing animation's remap asks to show its props.
-	/// </summary>
-	private static string[] s_PropBoneNames =
-	{
-		"BucketBone02",
-		"BucketBone",
-		"CrateBone",
-		"FishingrodBone",
-		"HammerBone",
-		"LogBone",
-		"OarBone",
-		"ScytheBone",
-		"SpadeBone"
-	};
-
-	/// <summary>
 	/// While set, every villager that is not aboard the boat or inside a building celebrates.
 	/// </summary>
 	private static bool s_GlobalCelebration = false;
@@ -422,6 +405,10 @@ public class AICharacter : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The props the animations carry (bucket, crate, rod, tools...) are scaled to zero unless the
+	/// playing animation's remap asks to show them.
+	/// </summary>
 	private void SetPropsVisible(bool visible)
 	{
 		if (m_Asset == null)
@@ -429,9 +416,9 @@ public class AICharacter : MonoBehaviour
 			return;
 		}
 
-		for (int i = 0; i < s_PropBoneNames.Length; i++)
+		for (int i = 0; i < CharacterRenderTool.s_PropBoneNames.Length; i++)
 		{
-			Transform t = m_Asset.transform.FindRecursive(s_PropBoneNames[i]);
+			Transform t = m_Asset.transform.FindRecursive(CharacterRenderTool.s_PropBoneNames[i]);
 			if (t != null)
 			{
 				t.localScale = visible ? Vector3.one : Vector3.zero;

@@ -9,7 +9,7 @@ using System.IO;
 /// </summary>
 public class CharacterRenderTool : MonoBehaviour 
 {
-    private static string[] s_PropBoneNames =
+    internal static string[] s_PropBoneNames =
         {
             "BucketBone02",
             "BucketBone",

@@ -63,19 +63,9 @@ namespace Jet.Menus
 			m_MenuManager = menus;
 		}
 
-		public Menus GetMenuManager()
-		{
-			return m_MenuManager;
-		}
-
 		public void SetPageActive(bool active)
 		{
 			m_PageActive = active;
-		}
-
-		public bool IsPageActive()
-		{
-			return m_PageActive;
 		}
 
 		public void SetFocus(bool focus)

@@ -97,7 +97,6 @@ namespace Jet.SVG
 		private Vector4 m_Clip = NO_CLIP;
 
 		private List<Mesh> m_Meshes = new List<Mesh>();
-		private int m_SpritesDrawn;
 
 		private List<Vector3> m_Vertices = new List<Vector3>();
 		private List<Vector2> m_UVs = new List<Vector2>();
@@ -122,16 +121,6 @@ namespace Jet.SVG
 		public void ApplyClip(Vector4 clip)
 		{
 			m_Clip = clip;
-		}
-
-		/// <summary>
-		/// Sprites handed to the engine by the flushes since the last call, after clipping.
-		/// </summary>
-		public int GetSpritesDrawn()
-		{
-			int drawn = m_SpritesDrawn;
-			m_SpritesDrawn = 0;
-			return drawn;
 		}
 
 		public void FlushQueuedSprites()
@@ -176,7 +165,6 @@ namespace Jet.SVG
 				m_Triangles.Add(first + 2);
 				m_Triangles.Add(first + 1);
 				m_Triangles.Add(first + 3);
-				m_SpritesDrawn++;
 			}
 
 			if (m_Vertices.Count > 0)

@@ -15,6 +15,9 @@ namespace GameTests
 
 		static GameRunner()
 		{
+			// The cloud database's host is pointed at a closed port on this machine, so its download
+			// fails at once, as it does with no network.
+			Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:9");
 			Application.logMessageReceived += (message, stack, type) =>
 			{
 				if (type == LogType.Exception)

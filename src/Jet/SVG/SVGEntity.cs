@@ -593,6 +593,25 @@ namespace Jet.SVG
 	}
 
 	/// <summary>
+	/// The corners of the quad (x0,y0)-(x1,y1), row by row, taken into the world as SVGImage's
+	/// quads are: through the world matrix, plus its translation row.
+	/// </summary>
+	protected static void SetWorldQuad( Vector3[] coords, Matrix4x4 world, float x0, float y0, float x1, float y1 )
+	{
+		Vector4 row3 = world.GetRow(3);
+		coords[0].Set(x0, y0, 0);
+		coords[1].Set(x1, y0, 0);
+		coords[2].Set(x0, y1, 0);
+		coords[3].Set(x1, y1, 0);
+		for (int c = 0; c < 4; c++)
+		{
+			coords[c] = world.MultiplyPoint3x4(coords[c]);
+			coords[c].x += row3.x;
+			coords[c].y += row3.y;
+		}
+	}
+
+	/// <summary>
 	/// The same scale on x and y; z stays 1.
 	/// </summary>
 	public void SetScale( float scale )

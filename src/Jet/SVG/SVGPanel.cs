@@ -148,7 +148,6 @@ namespace Jet.SVG
 			float cropX = m_X[0] + m_Size.x * m_HorizontalFillCrop;
 
 			Matrix4x4 world = GetWorldMatrix();
-			Vector4 row3 = world.GetRow(3);
 			Material material = m_TextureMapping.m_TexturePageRef.m_Material;
 			SDSSpriteRenderer renderer = MenuRoot.Instance().GetSpriteRenderer();
 
@@ -175,16 +174,7 @@ namespace Jet.SVG
 						continue;
 					}
 
-					m_TmpCoords[0].Set(x0, y0, 0);
-					m_TmpCoords[1].Set(x1, y0, 0);
-					m_TmpCoords[2].Set(x0, y1, 0);
-					m_TmpCoords[3].Set(x1, y1, 0);
-					for (int c = 0; c < 4; c++)
-					{
-						m_TmpCoords[c] = world.MultiplyPoint3x4(m_TmpCoords[c]);
-						m_TmpCoords[c].x += row3.x;
-						m_TmpCoords[c].y += row3.y;
-					}
+					SetWorldQuad(m_TmpCoords, world, x0, y0, x1, y1);
 					m_TmpUV[0].Set(u0, m_V[row]);
 					m_TmpUV[1].Set(u1, m_V[row + 1]);
 

@@ -517,19 +517,13 @@ namespace Jet.SVG
 		{
 			Update();
 
-			Matrix4x4 world = GetWorldMatrix();
-			Vector4 row3 = world.GetRow(3);
-			m_TmpCoords[0].Set(m_TextMin.x, m_TextMin.y, 0);
-			m_TmpCoords[1].Set(m_TextMax.x, m_TextMin.y, 0);
-			m_TmpCoords[2].Set(m_TextMin.x, m_TextMax.y, 0);
-			m_TmpCoords[3].Set(m_TextMax.x, m_TextMax.y, 0);
+			SetWorldQuad(m_TmpCoords, GetWorldMatrix(), m_TextMin.x, m_TextMin.y, m_TextMax.x, m_TextMax.y);
 			for (int i = 0; i < 4; i++)
 			{
-				Vector3 p = world.MultiplyPoint3x4(m_TmpCoords[i]);
-				tl.x = Mathf.Min(tl.x, p.x + row3.x);
-				tl.y = Mathf.Min(tl.y, p.y + row3.y);
-				br.x = Mathf.Max(br.x, p.x + row3.x);
-				br.y = Mathf.Max(br.y, p.y + row3.y);
+				tl.x = Mathf.Min(tl.x, m_TmpCoords[i].x);
+				tl.y = Mathf.Min(tl.y, m_TmpCoords[i].y);
+				br.x = Mathf.Max(br.x, m_TmpCoords[i].x);
+				br.y = Mathf.Max(br.y, m_TmpCoords[i].y);
 			}
 
 			for (SVGEntity child = FirstChild(); child != null; child = child.NextSibling())
@@ -562,7 +556,6 @@ namespace Jet.SVG
 			}
 
 			Matrix4x4 world = GetWorldMatrix();
-			Vector4 row3 = world.GetRow(3);
 			SDSSpriteRenderer renderer = MenuRoot.Instance().GetSpriteRenderer();
 
 			int spriteIndex = 0;
@@ -597,16 +590,7 @@ namespace Jet.SVG
 					float y0 = glyph.m_Y + entry.GetOffsetY() * scale + offset.y;
 					float x1 = x0 + entry.GetWidth() * scale;
 					float y1 = y0 + entry.GetHeight() * scale;
-					m_TmpCoords[0].Set(x0, y0, 0);
-					m_TmpCoords[1].Set(x1, y0, 0);
-					m_TmpCoords[2].Set(x0, y1, 0);
-					m_TmpCoords[3].Set(x1, y1, 0);
-					for (int c = 0; c < 4; c++)
-					{
-						m_TmpCoords[c] = world.MultiplyPoint3x4(m_TmpCoords[c]);
-						m_TmpCoords[c].x += row3.x;
-						m_TmpCoords[c].y += row3.y;
-					}
+					SetWorldQuad(m_TmpCoords, world, x0, y0, x1, y1);
 
 					// Sheet v runs down from the top; texture v runs up.
 					m_TmpUV[0].Set(entry.GetU(), 1.0f - entry.GetV());

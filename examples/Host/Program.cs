@@ -12,6 +12,9 @@ public static class Program
 	const float c_FrameTime = 1f / 30f;
 	static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
 	static long s_Frames = 0;
+	// The finger: the game reads touches, as on a device. Each frame gets its touch from this state.
+	static bool s_FingerDown = false, s_FingerWasDown = false;
+	static Vector2 s_FingerPos, s_FingerLastPos;
 
 	// Frames keep to real time, as on a device, so downloads and other outside work get the time
 	// they would have.
@@ -19,6 +22,13 @@ public static class Program
 	{
 		for (int i = 0; i < frames; i++)
 		{
+			if (s_FingerDown || s_FingerWasDown)
+			{
+				TouchPhase phase = !s_FingerWasDown ? TouchPhase.Began : !s_FingerDown ? TouchPhase.Ended : !s_FingerPos.Equals(s_FingerLastPos) ? TouchPhase.Moved : TouchPhase.Stationary;
+				Input.SetTouches(new Touch(0, s_FingerPos, phase, s_FingerPos - s_FingerLastPos));
+				s_FingerWasDown = s_FingerDown;
+				s_FingerLastPos = s_FingerPos;
+			}
 			Frame.Step(c_FrameTime);
 			int ahead = (int)(++s_Frames * c_FrameTime * 1000 - s_Clock.ElapsedMilliseconds);
 			if (ahead > 0)
@@ -30,7 +40,8 @@ public static class Program
 
 	static void Press(float x, float y, bool down)
 	{
-		Input.SetMouse(new Vector3(x, y, 0f), down);
+		s_FingerDown = down;
+		s_FingerPos = new Vector2(x, y);
 	}
 
 	public static int Main(string[] args)

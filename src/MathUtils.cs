@@ -74,11 +74,13 @@ public static class MathUtils
 	}
 
 	/// <summary>
-	/// Angle of the direction in radians, from the +x axis toward +y, in 0 to 2 pi.
+	/// Bearing of the direction in radians, from the +y axis toward +x, in 0 to 2 pi. In the menus'
+	/// space (y down) a drag to the right is 90 degrees and one to the left 270, so the vertical
+	/// lists take a sideways drag as picking an item up.
 	/// </summary>
 	public static float GetBearing(Vector2 dir)
 	{
-		float angle = Mathf.Atan2(dir.y, dir.x);
+		float angle = Mathf.Atan2(dir.x, dir.y);
 		if (angle < 0.0f)
 		{
 			angle += Mathf.PI * 2.0f;

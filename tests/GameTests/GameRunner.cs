@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Jet.Menus;
+using Jet.SVG;
 using UnityEngine;
 
 namespace GameTests
@@ -85,14 +87,71 @@ namespace GameTests
 		}
 
 		/// <summary>
-		/// A tap at a point in screen pixels, (0,0) bottom left: pressed for a frame, released the next.
+		/// Starts a new camp with the tutorial skipped (the debug menu's item), so the HUD and the
+		/// world take taps.
+		/// </summary>
+		public static void StartPastTutorial()
+		{
+			NewDataFolder();
+			Start();
+			QuestManager.Instance().SkipTutorial();
+			Step(30);
+		}
+
+		/// <summary>
+		/// A tap at a point in screen pixels, (0,0) bottom left: a touch that begins in one frame and
+		/// ends in the next, as on a device.
 		/// </summary>
 		public static void Tap(float x, float y)
 		{
-			Input.SetMouse(new Vector3(x, y, 0f), true);
+			Drag(new Vector2(x, y), new Vector2(x, y), 0);
+		}
+
+		/// <summary>
+		/// A finger put down at one point, moved to the other over the given frames, then lifted.
+		/// </summary>
+		public static void Drag(Vector2 from, Vector2 to, int frames)
+		{
+			Touch(from, TouchPhase.Began);
+			for (int i = 1; i <= frames; i++)
+			{
+				Touch(Vector2.Lerp(from, to, i / (float)frames), TouchPhase.Moved);
+			}
+			Touch(to, TouchPhase.Ended);
+		}
+
+		static void Touch(Vector2 position, TouchPhase phase)
+		{
+			Input.SetTouches(new Touch(0, position, phase));
 			Frame.Step(1f / 30f);
-			Input.SetMouse(new Vector3(x, y, 0f), false);
-			Frame.Step(1f / 30f);
+		}
+
+		/// <summary>
+		/// Where a point of the world shows on the screen, in pixels.
+		/// </summary>
+		public static Vector2 ScreenOf(Vector3 world)
+		{
+			return Camera.main.WorldToScreenPoint(world);
+		}
+
+		/// <summary>
+		/// The centre of a view's element on the screen, in pixels.
+		/// </summary>
+		public static Vector2 ScreenOf(MenuLayer layer, SVGEntity entity)
+		{
+			entity.GetBounds(out Vector2 tl, out Vector2 br);
+			Vector3 screen = layer.SVGSpaceToScreenSpace((tl + br) * 0.5f);
+			return new Vector2(screen.x * Screen.width, screen.y * Screen.height);
+		}
+
+		/// <summary>
+		/// Taps the centre of the named element of a layer's view.
+		/// </summary>
+		public static void TapOn(string layerName, string entityName)
+		{
+			MenuLayer layer = MenuRoot.Instance().GetMenuLayer(layerName);
+			Vector2 point = ScreenOf(layer, layer.GetSVGResource().Find(entityName));
+			Tap(point.x, point.y);
 		}
 
 		static void Assert(bool condition, string message)

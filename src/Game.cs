@@ -239,7 +239,6 @@ public class Game : MonoBehaviour
 			return;
 		}
 
-		MenuRoot.Instance().Update();
 		QuestManager.Instance().Update();
 		Singleton<WeatherManager>.Instance().Update();
 		Singleton<StatsManager>.Instance().Update();
@@ -250,6 +249,10 @@ public class Game : MonoBehaviour
 		CloudDatabaseManager.Instance().Update();
 		WebViewManager.Instance().Update();
 		DebugMenu.Instance().Update();
+		// The menus run after the game's managers, which so see the menus' state of the frame
+		// before: a tutorial step that waits for a building dragged out of the build menu sees it
+		// picked up, then, once the building has started, placed.
+		MenuRoot.Instance().Update();
 
 		if (m_SceneController == null)
 		{

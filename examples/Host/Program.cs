@@ -1,7 +1,8 @@
 // The host: does Unity's part and no more. It sets the screen, creates the object that holds the
 // game's start (Game), steps frames at 30 a second and applies the input read from standard input
 // (or the file named as the first argument), one command a line, between frames:
-//   frames N | tap X Y | drag X1 Y1 X2 Y2 N | hold X Y N | key NAME | text STRING | quit
+//   frames N | tap X Y | drag X1 Y1 X2 Y2 N | hold X Y N | twist X Y DEGREES N | key NAME | text STRING | quit
+// (twist: two fingers 100 pixels either side of X Y turn by DEGREES over N frames, as a rotate gesture)
 // Screen pixels, (0,0) bottom left. At the end of the input, or on quit, the application quits.
 using System;
 using System.IO;
@@ -85,6 +86,17 @@ public static class Program
 					}
 					Press(n[3], n[4], false);
 					Step();
+					break;
+				case "twist":
+					int turns = Math.Max(1, (int)n[4]);
+					for (int i = 0; i <= turns + 1; i++)
+					{
+						float angle = n[3] * Mathf.Deg2Rad * Math.Min(i, turns) / turns;
+						Vector2 arm = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * 100f;
+						TouchPhase phase = i == 0 ? TouchPhase.Began : i > turns ? TouchPhase.Ended : TouchPhase.Moved;
+						Input.SetTouches(new Touch(0, new Vector2(n[1], n[2]) + arm, phase), new Touch(1, new Vector2(n[1], n[2]) - arm, phase));
+						Step();
+					}
 					break;
 				case "key":
 					Input.PressKey(words[1]);

@@ -148,6 +148,15 @@ namespace UnityEngine
                 if (!v && s_Button[i]) s_ButtonUp[i] = true;
                 s_Button[i] = v; s_NextButton[i] = null;
             }
+            // As on a device, the first touch also drives the left mouse button and the mouse position.
+            if (simulateMouseWithTouches && s_Touches.Length > 0)
+            {
+                bool held = s_Touches[0].phase != TouchPhase.Ended && s_Touches[0].phase != TouchPhase.Canceled;
+                s_ButtonDown[0] |= held && !s_Button[0];
+                s_ButtonUp[0] |= !held && s_Button[0];
+                s_Button[0] = held;
+                s_MousePos = s_Touches[0].position;
+            }
             foreach (var kv in s_NextAxes) s_Axes[kv.Key] = kv.Value;
             s_NextAxes.Clear();
         }

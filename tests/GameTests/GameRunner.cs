@@ -42,6 +42,12 @@ namespace GameTests
 		/// </summary>
 		public static void Start()
 		{
+			// The world a test leaves is unloaded as the game unloads one, so the process-wide
+			// managers (the tech tree's counts among them) start the next world clean.
+			if (GameWorld.GetInstance() != null && GameWorld.GetInstance().IsFullyLoaded())
+			{
+				GameWorld.GetInstance().UnloadWorld();
+			}
 			Frame.Reset();
 			Errors.Clear();
 			new GameObject("Game").AddComponent<Game>();

@@ -22,7 +22,9 @@ public class FishingBoat : MonoBehaviour
 		eReturningToShore,
 		eOnWayToSpot,
 		eAtFishingSpot,
-		AT_SPOT = eAtFishingSpot
+		// Moored at its spot on the shore, the one state in which it takes a new crew out: a
+		// fishing spot offers its harvest only then.
+		AT_SPOT = eOnShore
 	}
 
 	private BoatState m_State;

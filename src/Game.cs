@@ -167,7 +167,9 @@ public class Game : MonoBehaviour
 		BoatWaypoint shore = new GameObject("BoatWaypointShore", typeof(MeshRenderer), typeof(BoatWaypoint)).GetComponent<BoatWaypoint>();
 		BoatWaypoint sea = new GameObject("BoatWaypointSea", typeof(MeshRenderer), typeof(BoatWaypoint)).GetComponent<BoatWaypoint>();
 		shore.transform.position = boat.transform.position;
-		sea.transform.position = new Vector3(0f, 0f, -60f);
+		// Out at sea on the way to the fishing spot, nearer to it than to the shore, so the boat
+		// heads from there straight for the spot.
+		sea.transform.position = new Vector3(20f, 0f, -44f);
 		shore.m_IsShoreWP = true;
 		shore.m_ConnectingWaypoints = new BoatWaypoint[] { sea };
 		sea.m_ConnectingWaypoints = new BoatWaypoint[] { shore };

@@ -13,7 +13,7 @@ namespace GameTests
 	/// </summary>
 	public class BuildingJobsTests
 	{
-		static Building Find(string id)
+		internal static Building Find(string id)
 		{
 			return GameWorld.GetInstance().GetAllBuildings().FirstOrDefault(b => b.GetDatabaseID() == id);
 		}
@@ -21,7 +21,7 @@ namespace GameTests
 		/// <summary>
 		/// Taps a building once the camera has come to rest.
 		/// </summary>
-		static void TapBuilding(Building building)
+		internal static void TapBuilding(Building building)
 		{
 			Vector3 camera = Vector3.zero;
 			GameRunner.StepUntil(() => camera == (camera = Camera.main.transform.position), 120);
@@ -33,7 +33,7 @@ namespace GameTests
 		/// <summary>
 		/// Taps the selected building's context button of that id.
 		/// </summary>
-		static void TapContext(Building building, string id)
+		internal static void TapContext(Building building, string id)
 		{
 			int index = building.GetContextButtons().FindIndex(button => button.m_ID == id);
 			Assert.True(index >= 0, id + " is not offered");
@@ -44,7 +44,7 @@ namespace GameTests
 			GameRunner.Step(10);
 		}
 
-		static MenuOptionBuildMenuItem OpenBuildMenuAt(string id)
+		internal static MenuOptionBuildMenuItem OpenBuildMenuAt(string id)
 		{
 			GameRunner.TapOn("MenuLayerHUDBuildMenu", "OpenCloseButton");
 			GameRunner.Step(40);
@@ -60,7 +60,7 @@ namespace GameTests
 		/// <summary>
 		/// Drags a build menu item out onto the ground at a point of the world.
 		/// </summary>
-		static Building Place(string id, Vector3 world)
+		internal static Building Place(string id, Vector3 world)
 		{
 			MenuOptionBuildMenuItem item = OpenBuildMenuAt(id);
 			GameRunner.Drag(GameRunner.ScreenOf(MenuRoot.Instance().GetMenuLayer("MenuLayerHUDBuildMenu"), item.m_Image), GameRunner.ScreenOf(world), 20);
@@ -68,7 +68,7 @@ namespace GameTests
 			return Find(id);
 		}
 
-		static JObject SavedBuilding(string id)
+		internal static JObject SavedBuilding(string id)
 		{
 			GameWorld.GetInstance().ForceSaveNow();
 			MD5TextFile file = new MD5TextFile();
@@ -339,11 +339,12 @@ namespace GameTests
 			Assert.False(tree.IsBuildingAvailbleForPurchase(EconomyDatabase.Instance().GetEntry("Store", 1), ref reason));
 			Assert.Equal(TechTree.PreReqFailure.Reason.eHardCapped, reason);
 			reason = TechTree.PreReqFailure.Reason.eNone;
-			Assert.False(tree.IsBuildingAvailbleForPurchase(EconomyDatabase.Instance().GetEntry("Workshop", 1), ref reason));
-			Assert.Equal(TechTree.PreReqFailure.Reason.eBuildingMissing, reason);
-			reason = TechTree.PreReqFailure.Reason.eNone;
-			Assert.False(tree.IsBuildingAvailbleForPurchase(EconomyDatabase.Instance().GetEntry("FlowerPot", 1), ref reason));
-			Assert.Equal(TechTree.PreReqFailure.Reason.eNotEnoughXp, reason);
+			TechTree.PreReqFailure failure = new TechTree.PreReqFailure();
+			Assert.False(tree.HasBuildingMetPrerequisites(EconomyDatabase.Instance().GetEntry("Workshop", 1), ref failure));
+			Assert.Equal(TechTree.PreReqFailure.Reason.eBuildingMissing, failure.GetReason());
+			failure = new TechTree.PreReqFailure();
+			Assert.False(tree.HasBuildingMetPrerequisites(EconomyDatabase.Instance().GetEntry("FlowerPot", 1), ref failure));
+			Assert.Equal(TechTree.PreReqFailure.Reason.eNotEnoughXp, failure.GetReason());
 			reason = TechTree.PreReqFailure.Reason.eNone;
 			Assert.True(tree.IsBuildingAvailbleForPurchase(EconomyDatabase.Instance().GetEntry("CampFire", 1), ref reason));
 		}

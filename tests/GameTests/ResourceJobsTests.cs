@@ -258,6 +258,22 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void SpotsSearchedBelowTheMinimumAreRespawned()
+		{
+			GameRunner.StartPastTutorial();
+			GameWorld world = GameWorld.GetInstance();
+			while (ScavengableBuilding.ScavengableCount >= 5)
+			{
+				world.RemoveBuilding(world.GetAllBuildings().First(b => b is ScavengableBuilding));
+				GameRunner.Step(1);
+			}
+			// One spot comes back once the respawn time has passed (900 seconds of game time).
+			GameRunner.Step(20 * 30);
+			Assert.Equal(4, ScavengableBuilding.ScavengableCount);
+			Assert.True(GameRunner.StepUntil(() => ScavengableBuilding.ScavengableCount == 5, 30000));
+		}
+
+		[Fact]
 		public void ScavengeRewardsFollowTheirWeightsWithinTheirLevels()
 		{
 			GameRunner.EnsureStarted();

@@ -240,7 +240,7 @@ namespace GameTests
 		}
 
 		[Fact]
-		public void HarvestsYieldMoreAndFasterWithMorePeopleAndNeedTheirToolAndLevel()
+		public void HarvestsYieldMoreAndFasterWithMorePeopleAndNeedTheirTool()
 		{
 			GameRunner.EnsureStarted();
 			HarvestAction water = HarvestDatabase.Instance().GetAction("FetchWater");
@@ -249,10 +249,13 @@ namespace GameTests
 			Assert.Equal(25f, water.GetAmountOnComplete(9));
 			Assert.True(water.GetSecondsToComplete(5) < water.GetSecondsToComplete(1));
 
-			// The forest offers chopping only with an axe at XP level 1; gathering sticks always.
-			HarvestAction chop = HarvestDatabase.Instance().GetAction("ChopWood");
-			Assert.Equal("Axe", chop.GetToolId(WeatherManager.Season.eSpring));
-			Assert.Equal(1, chop.UnlocksAtXpLevel);
+			// The forest offers its best wood action for the tools held: sticks by hand, chopping
+			// once there is an axe.
+			GameRunner.StartPastTutorial();
+			Building forest = Find("Forest");
+			Assert.Equal(new[] { "GatherSticks" }, forest.GetContextButtons().Select(b => b.m_ID));
+			Economy.Instance().ModifyResourceAmount("Axe", 1);
+			Assert.Equal(new[] { "ChopWood" }, forest.GetContextButtons().Select(b => b.m_ID));
 			// Fields grow no crops in winter.
 			Assert.False(HarvestDatabase.Instance().GetAction("PlantCrops").IsAvailableInSeason(WeatherManager.Season.eWinter));
 		}

@@ -77,9 +77,12 @@ namespace GameTests
 			return (JObject)buildings.First(b => (string)SaveGameFormat.GetProperty(b, "DatabaseID") == id);
 		}
 
-		static void StartUpgradingTheStore()
+		/// <summary>
+		/// The build menu item's upgrade button, then the upgrade page's button.
+		/// </summary>
+		internal static void StartUpgrading(string id)
 		{
-			MenuOptionBuildMenuItem item = OpenBuildMenuAt("Store");
+			MenuOptionBuildMenuItem item = OpenBuildMenuAt(id);
 			Vector2 button = GameRunner.ScreenOf(MenuRoot.Instance().GetMenuLayer("MenuLayerHUDBuildMenu"), item.m_UpgradeButton);
 			GameRunner.Tap(button.x, button.y);
 			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Upgrade" && !MenuRoot.Instance().IsChangingMenu(), 120));
@@ -174,7 +177,7 @@ namespace GameTests
 		{
 			GameRunner.StartPastTutorial();
 			int coins = Economy.Instance().Coins;
-			StartUpgradingTheStore();
+			StartUpgrading("Store");
 			Building store = Find("Store");
 			Assert.Equal(Building.BuildState.eBuildState_Upgrading, store.GetBuildState());
 			Assert.Equal(coins - 250, Economy.Instance().Coins);
@@ -289,7 +292,7 @@ namespace GameTests
 		public void J38_TheTaskMenuListsTheRunningTasksAndSpeedsOneUp()
 		{
 			GameRunner.StartPastTutorial();
-			StartUpgradingTheStore();
+			StartUpgrading("Store");
 			GameRunner.TapOn("MenuLayerHUD", "TaskMenuButton");
 			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Tasks" && !MenuRoot.Instance().IsChangingMenu(), 120));
 			MenuLayerTaskMenu.TaskData task = Assert.Single(MenuLayerTaskMenu.GetTaskData());

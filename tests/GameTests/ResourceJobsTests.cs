@@ -112,12 +112,7 @@ namespace GameTests
 			MenuLayerMessage.ClearAllMessages();
 
 			BoatHouse boatHouse = (BoatHouse)Find("BoatHouse");
-			MenuOptionBuildMenuItem item = OpenBuildMenuAt("BoatHouse");
-			Vector2 button = GameRunner.ScreenOf(MenuRoot.Instance().GetMenuLayer("MenuLayerHUDBuildMenu"), item.m_UpgradeButton);
-			GameRunner.Tap(button.x, button.y);
-			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Upgrade" && !MenuRoot.Instance().IsChangingMenu(), 120));
-			GameRunner.Step(20);
-			GameRunner.TapOn("MenuLayerHUDUpgrade", "Upgrade_Null");
+			StartUpgrading("BoatHouse");
 			Assert.True(GameRunner.StepUntil(() => boatHouse.GetBuildState() == Building.BuildState.eBuildState_UpgradeCompleteWaitingForHarvest, 15000));
 			TapIndicator(i => i.m_Building == boatHouse);
 			Assert.Equal(2, boatHouse.GetLevel());

@@ -1,0 +1,68 @@
+using System.Linq;
+using Jet.Menus;
+using UnityEngine;
+using Xunit;
+using static GameTests.BuildingJobsTests;
+
+namespace GameTests
+{
+	/// <summary>
+	/// J17 and J19: the quest board and the level-up with its story, driven by taps on a new camp.
+	/// </summary>
+	public class CampJobsTests
+	{
+		[Fact]
+		public void J17_AGatherQuestClaimedOnTheBoardHandsTheItemsOverAndPaysItsRewards()
+		{
+			GameRunner.StartPastTutorial();
+			Economy economy = Economy.Instance();
+			Building fire = Place("CampFire", new Vector3(3f, 1f, -3f));
+			Assert.True(GameRunner.StepUntil(() => fire.GetBuildState() == Building.BuildState.eBuildState_BuildCompleteWaitingForHarvest, 900));
+			TapBuilding(fire);
+			MenuRoot.Instance().StartMenu("HUD");
+			GameRunner.Step(60);
+
+			// The first quest asks for five water.
+			economy.ModifyResourceAmount("Water", 5);
+			int coins = economy.Coins;
+			int xp = economy.Xp;
+			TapBuilding(fire);
+			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Quests" && !MenuRoot.Instance().IsChangingMenu(), 120));
+			GameRunner.Step(60);
+			MenuLayer board = MenuRoot.Instance().GetMenuLayer("MenuLayerHUDQuestBoard");
+			MenuOption card = board.m_MenuOptions.First(o => o.GetName() == "Quest0");
+			card.GetBounds(out Vector2 tl, out Vector2 br);
+			Vector3 point = board.SVGSpaceToScreenSpace(new Vector2(tl.x + 20f, (tl.y + br.y) * 0.5f));
+			GameRunner.Tap(point.x * Screen.width, point.y * Screen.height);
+			GameRunner.Step(30);
+
+			Assert.True(QuestManager.Instance().IsQuestComplete("CampFire001"));
+			Assert.Equal(0, economy.GetResourceAmount("Water"));
+			Assert.Equal(coins + 20, economy.Coins);
+			Assert.True(GameRunner.StepUntil(() => economy.Xp == xp + 20, 300));
+			Assert.Contains(QuestManager.Instance().GetActiveQuests(), q => q.Data.m_Id == "CampFire002");
+			Assert.Empty(GameRunner.Errors);
+		}
+
+		[Fact]
+		public void J19_XpPastTheThresholdOpensTheLevelUpAndClosingItTellsTheLevelsStory()
+		{
+			GameRunner.StartPastTutorial();
+			Economy economy = Economy.Instance();
+			int coins = economy.Coins;
+			int premium = economy.Premium;
+			economy.AwardXP(100);
+			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "LevelUp" && !MenuRoot.Instance().IsChangingMenu(), 300));
+			// The XP table's level 2 rewards.
+			Assert.Equal(coins + 100, economy.Coins);
+			Assert.Equal(premium + 2, economy.Premium);
+
+			GameRunner.Step(20);
+			GameRunner.TapOn("MenuLayerHUDLevelUp", "CloseButton");
+			MenuLayer messages = MenuRoot.Instance().GetMenuLayer("MenuLayerMessage");
+			Assert.True(GameRunner.StepUntil(() => messages.GetSVGResource().Find("Narrator_NULL").IsVisible(), 300));
+			Assert.Equal(MenuLayerMessage.GetPhrase("Story2_1"), messages.GetSVGResource().FindText("Narrator_Text").GetText());
+			Assert.Empty(GameRunner.Errors);
+		}
+	}
+}

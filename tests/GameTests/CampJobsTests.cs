@@ -7,7 +7,8 @@ using static GameTests.BuildingJobsTests;
 namespace GameTests
 {
 	/// <summary>
-	/// J17 and J19: the quest board and the level-up with its story, driven by taps on a new camp.
+	/// J17, J19 and J27: the quest board, the level-up with its story and the achievements, driven
+	/// by taps on a new camp.
 	/// </summary>
 	public class CampJobsTests
 	{
@@ -62,6 +63,29 @@ namespace GameTests
 			MenuLayer messages = MenuRoot.Instance().GetMenuLayer("MenuLayerMessage");
 			Assert.True(GameRunner.StepUntil(() => messages.GetSVGResource().Find("Narrator_NULL").IsVisible(), 300));
 			Assert.Equal(MenuLayerMessage.GetPhrase("Story2_1"), messages.GetSVGResource().FindText("Narrator_Text").GetText());
+			Assert.Empty(GameRunner.Errors);
+		}
+
+		[Fact]
+		public void J27_AStatAtItsStarTargetLetsTheStarBeClaimedForItsPremium()
+		{
+			GameRunner.StartPastTutorial();
+			int premium = Economy.Instance().Premium;
+			// The first achievement's first star: five quests completed.
+			Jet.Singleton<StatsManager>.Instance().AddToStat("QuestComplete", 5f);
+			GameRunner.Step(30);
+			GameRunner.TapOn("MenuLayerHUD", "Notifications_Button");
+			GameRunner.Step(30);
+			GameRunner.TapOn("MenuLayerHUD", "Achievements_Button");
+			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Achievements" && !MenuRoot.Instance().IsChangingMenu(), 120));
+			GameRunner.Step(20);
+			GameRunner.TapOn("MenuLayerHUDAchievements", "Achievement0");
+			GameRunner.Step(10);
+			Assert.Equal(premium + 5, Economy.Instance().Premium);
+			// A star is claimed once.
+			GameRunner.TapOn("MenuLayerHUDAchievements", "Achievement0");
+			GameRunner.Step(10);
+			Assert.Equal(premium + 5, Economy.Instance().Premium);
 			Assert.Empty(GameRunner.Errors);
 		}
 	}

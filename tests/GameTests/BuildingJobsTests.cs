@@ -85,7 +85,7 @@ namespace GameTests
 			MenuOptionBuildMenuItem item = OpenBuildMenuAt(id);
 			Vector2 button = GameRunner.ScreenOf(MenuRoot.Instance().GetMenuLayer("MenuLayerHUDBuildMenu"), item.m_UpgradeButton);
 			GameRunner.Tap(button.x, button.y);
-			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Upgrade" && !MenuRoot.Instance().IsChangingMenu(), 120));
+			Assert.True(GameRunner.StepUntilPage("Upgrade", 120));
 			GameRunner.Step(20);
 			GameRunner.TapOn("MenuLayerHUDUpgrade", "Upgrade_Null");
 			GameRunner.Step(10);
@@ -123,7 +123,7 @@ namespace GameTests
 			GameRunner.Start();
 			MenuRoot root = MenuRoot.Instance();
 			QuestManager quests = QuestManager.Instance();
-			Assert.True(GameRunner.StepUntil(() => root.GetCurrentMenuName() == "LanguageSelect" && !root.IsChangingMenu(), 300));
+			Assert.True(GameRunner.StepUntilPage("LanguageSelect", 300));
 			GameRunner.Step(10);
 			try
 			{
@@ -294,7 +294,7 @@ namespace GameTests
 			GameRunner.StartPastTutorial();
 			StartUpgrading("Store");
 			GameRunner.TapOn("MenuLayerHUD", "TaskMenuButton");
-			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Tasks" && !MenuRoot.Instance().IsChangingMenu(), 120));
+			Assert.True(GameRunner.StepUntilPage("Tasks", 120));
 			MenuLayerTaskMenu.TaskData task = Assert.Single(MenuLayerTaskMenu.GetTaskData());
 			Assert.Equal(Find("Store"), task.m_BuildingHandle);
 			int premium = Economy.Instance().Premium;

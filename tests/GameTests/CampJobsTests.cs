@@ -28,7 +28,7 @@ namespace GameTests
 			int coins = economy.Coins;
 			int xp = economy.Xp;
 			TapBuilding(fire);
-			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Quests" && !MenuRoot.Instance().IsChangingMenu(), 120));
+			Assert.True(GameRunner.StepUntilPage("Quests", 120));
 			GameRunner.Step(60);
 			MenuLayer board = MenuRoot.Instance().GetMenuLayer("MenuLayerHUDQuestBoard");
 			MenuOption card = board.m_MenuOptions.First(o => o.GetName() == "Quest0");
@@ -53,7 +53,7 @@ namespace GameTests
 			int coins = economy.Coins;
 			int premium = economy.Premium;
 			economy.AwardXP(100);
-			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "LevelUp" && !MenuRoot.Instance().IsChangingMenu(), 300));
+			Assert.True(GameRunner.StepUntilPage("LevelUp", 300));
 			// The XP table's level 2 rewards.
 			Assert.Equal(coins + 100, economy.Coins);
 			Assert.Equal(premium + 2, economy.Premium);
@@ -77,7 +77,7 @@ namespace GameTests
 			GameRunner.TapOn("MenuLayerHUD", "Notifications_Button");
 			GameRunner.Step(30);
 			GameRunner.TapOn("MenuLayerHUD", "Achievements_Button");
-			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Achievements" && !MenuRoot.Instance().IsChangingMenu(), 120));
+			Assert.True(GameRunner.StepUntilPage("Achievements", 120));
 			GameRunner.Step(20);
 			GameRunner.TapOn("MenuLayerHUDAchievements", "Achievement0");
 			GameRunner.Step(10);

@@ -87,6 +87,14 @@ namespace GameTests
 			return condition();
 		}
 
+		/// <summary>
+		/// Steps until the named page is the current one and no page change is under way.
+		/// </summary>
+		public static bool StepUntilPage(string name, int maxFrames)
+		{
+			return StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == name && !MenuRoot.Instance().IsChangingMenu(), maxFrames);
+		}
+
 		public static void Step(int frames)
 		{
 			StepUntil(() => false, frames);

@@ -41,7 +41,7 @@ namespace GameTests
 		/// </summary>
 		static void SendPeople(int people)
 		{
-			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Harvest" && !MenuRoot.Instance().IsChangingMenu(), 120));
+			Assert.True(GameRunner.StepUntilPage("Harvest", 120));
 			GameRunner.Step(20);
 			GameRunner.TapOn("MenuLayerHUDHarvest", "People" + people);
 			GameRunner.Step(5);
@@ -108,7 +108,7 @@ namespace GameTests
 			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "LevelUp", 300));
 			GameRunner.Step(20);
 			GameRunner.TapOn("MenuLayerHUDLevelUp", "CloseButton");
-			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "HUD" && !MenuRoot.Instance().IsChangingMenu(), 300));
+			Assert.True(GameRunner.StepUntilPage("HUD", 300));
 			MenuLayerMessage.ClearAllMessages();
 
 			BoatHouse boatHouse = (BoatHouse)Find("BoatHouse");
@@ -147,7 +147,7 @@ namespace GameTests
 			Build("Workshop", new Vector3(14f, 1f, -4f), 1500);
 			CraftingBuilding workshop = (CraftingBuilding)Find("Workshop");
 			TapBuilding(workshop);
-			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "Crafting" && !MenuRoot.Instance().IsChangingMenu(), 120));
+			Assert.True(GameRunner.StepUntilPage("Crafting", 120));
 			GameRunner.Step(20);
 			int wood = economy.GetResourceAmount("Wood");
 			int stone = economy.GetResourceAmount("Stone");
@@ -219,7 +219,7 @@ namespace GameTests
 			GameRunner.StartPastTutorial();
 			Economy economy = Economy.Instance();
 			TapBuilding(Find("Store"));
-			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetCurrentMenuName() == "StoreHouse" && !MenuRoot.Instance().IsChangingMenu(), 120));
+			Assert.True(GameRunner.StepUntilPage("StoreHouse", 120));
 			GameRunner.Step(20);
 			MenuLayer storeHouse = MenuRoot.Instance().GetMenuLayer("MenuLayerHUDStoreHouse");
 			MenuOptionStoreRow row = storeHouse.FindScrollPanel("Items").GetMenuOptions<MenuOptionStoreRow>()[0];

@@ -120,7 +120,7 @@ namespace GameTests
 			GameRunner.NewDataFolder();
 			GameRunner.Start();
 			MenuRoot root = MenuRoot.Instance();
-			Assert.True(GameRunner.StepUntil(() => root.GetCurrentMenuName() == "LanguageSelect" && !root.IsChangingMenu(), 300));
+			Assert.True(GameRunner.StepUntilPage("LanguageSelect", 300));
 			root.StartMenu("HUD");
 			MenuLayer hud = root.GetMenuLayer("MenuLayerHUD");
 			SVGEntity button = hud.GetSVGResource().Find("CoinStoreButton");
@@ -142,7 +142,7 @@ namespace GameTests
 			finally
 			{
 				root.StartMenu("HUD");
-				GameRunner.StepUntil(() => root.GetCurrentMenuName() == "HUD" && !root.IsChangingMenu(), 300);
+				GameRunner.StepUntilPage("HUD", 300);
 			}
 		}
 

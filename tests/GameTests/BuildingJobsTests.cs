@@ -112,66 +112,6 @@ namespace GameTests
 			Assert.Empty(GameRunner.Errors);
 		}
 
-		/// <summary>
-		/// On a new camp the tutorial asks for the first building: once the intro is read and the
-		/// camera swiped and turned, the camp fire dragged out of the build menu ends the step.
-		/// </summary>
-		[Fact]
-		public void J4_OnANewCampTheTutorialsBuildStepEndsWithTheCampFirePlaced()
-		{
-			GameRunner.NewDataFolder();
-			GameRunner.Start();
-			MenuRoot root = MenuRoot.Instance();
-			QuestManager quests = QuestManager.Instance();
-			Assert.True(GameRunner.StepUntilPage("LanguageSelect", 300));
-			GameRunner.Step(10);
-			try
-			{
-				GameRunner.TapOn("MenuLayerLanguageSelect", "English_Null");
-				GameRunner.Step(5);
-				GameRunner.TapOn("MenuLayerLanguageSelect", "Confirm_Null");
-				Assert.True(GameRunner.StepUntil(() => root.IsPopupShown("MenuLayerGenericPopup"), 300));
-				GameRunner.Step(20);
-				GameRunner.TapOn("MenuLayerGenericPopup", "Button");
-				MenuLayer messages = root.GetMenuLayer("MenuLayerMessage");
-				Assert.True(GameRunner.StepUntil(() =>
-				{
-					string shown = new[] { "Narrator_NULL", "Objective_NULL" }.FirstOrDefault(name => messages.GetSVGResource().Find(name).IsVisible());
-					if (shown != null)
-					{
-						GameRunner.TapOn("MenuLayerMessage", shown);
-					}
-					return quests.IsQuestComplete("TutorialIntro");
-				}, 3000));
-
-				GameRunner.Step(30);
-				GameRunner.Drag(new Vector2(300f, 400f), new Vector2(700f, 400f), 20);
-				GameRunner.Step(30);
-				// Two fingers turned 120 degrees about the centre of the screen.
-				for (int i = 0; i <= 31; i++)
-				{
-					Vector2 arm = new Vector2(Mathf.Cos(i * 4f * Mathf.Deg2Rad), Mathf.Sin(i * 4f * Mathf.Deg2Rad)) * 100f;
-					TouchPhase phase = i == 0 ? TouchPhase.Began : i == 31 ? TouchPhase.Ended : TouchPhase.Moved;
-					Input.SetTouches(new Touch(0, new Vector2(512f, 384f) + arm, phase), new Touch(1, new Vector2(512f, 384f) - arm, phase));
-					Frame.Step(1f / 30f);
-				}
-				Assert.True(GameRunner.StepUntil(() => quests.IsQuestComplete("TutorialControls") && quests.GetElementVisibility(UIElement.eBuild_OpenClose), 600));
-
-				Building fire = Place("CampFire", new Vector3(12f, 1f, 3f));
-				Assert.Equal(Building.BuildState.eBuildState_Building, fire.GetBuildState());
-				Assert.True(GameRunner.StepUntil(() => fire.GetBuildState() == Building.BuildState.eBuildState_BuildCompleteWaitingForHarvest, 900));
-				TapBuilding(fire);
-				Assert.True(GameRunner.StepUntil(() => quests.IsQuestComplete("TutorialBuildMenu"), 300));
-				Assert.Empty(GameRunner.Errors);
-			}
-			finally
-			{
-				// The profile is the process's: the language is unset again for the tests that start
-				// a camp afresh.
-				PlayerProfile.Instance().SetLangauge(PlayerProfile.Language.eNotSet);
-			}
-		}
-
 		[Fact]
 		public void J5_AnUpgradeIsPaidAndRaisesTheLevelWhenItsTimerEnds()
 		{

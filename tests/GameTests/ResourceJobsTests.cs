@@ -19,7 +19,7 @@ namespace GameTests
 		/// Taps the first progress indicator that matches once it shows: a finished building's, or
 		/// the goods waiting at the store.
 		/// </summary>
-		static void TapIndicator(Func<MenuLayerHUDProgressIndicators.HarvestItem, bool> match, int maxFrames = 900)
+		internal static void TapIndicator(Func<MenuLayerHUDProgressIndicators.HarvestItem, bool> match, int maxFrames = 900)
 		{
 			MenuLayer layer = MenuRoot.Instance().GetMenuLayer("MenuLayerHUDProgressIndicators");
 			var items = (List<MenuLayerHUDProgressIndicators.HarvestItem>)typeof(MenuLayerHUDProgressIndicators)
@@ -31,7 +31,7 @@ namespace GameTests
 			GameRunner.Step(10);
 		}
 
-		static void ClaimAtStore(string resource, int maxFrames)
+		internal static void ClaimAtStore(string resource, int maxFrames)
 		{
 			TapIndicator(i => i.m_StorePendingResources != null && i.m_StorePendingResources.m_Resource == resource, maxFrames);
 		}
@@ -39,7 +39,7 @@ namespace GameTests
 		/// <summary>
 		/// On the harvest page: the people slot (1 to 5), then the send button.
 		/// </summary>
-		static void SendPeople(int people)
+		internal static void SendPeople(int people)
 		{
 			Assert.True(GameRunner.StepUntilPage("Harvest", 120));
 			GameRunner.Step(20);
@@ -49,12 +49,27 @@ namespace GameTests
 			GameRunner.Step(10);
 		}
 
-		static void Build(string id, Vector3 world, int maxFrames)
+		internal static void Build(string id, Vector3 world, int maxFrames)
 		{
 			Building building = Place(id, world);
 			Assert.True(GameRunner.StepUntil(() => building.GetBuildState() == Building.BuildState.eBuildState_BuildCompleteWaitingForHarvest, maxFrames));
 			TapIndicator(i => i.m_Building == building);
 			Assert.Equal(Building.BuildState.eBuildState_Idle, building.GetBuildState());
+		}
+
+		/// <summary>
+		/// On the crafting page: the first recipe tapped, then dragged down and across to the queue.
+		/// </summary>
+		internal static void QueueFirstRecipe()
+		{
+			Assert.True(GameRunner.StepUntilPage("Crafting", 120));
+			GameRunner.Step(20);
+			MenuLayer crafting = MenuRoot.Instance().GetMenuLayer("MenuLayerHUDCrafting");
+			Vector2 recipe = GameRunner.ScreenOf(crafting, crafting.FindScrollPanel("Recipes").GetMenuOptions<MenuOptionRecipeCard>()[0].m_RecipeCard.m_Image);
+			GameRunner.Tap(recipe.x, recipe.y);
+			GameRunner.Step(40);
+			GameRunner.Drag(recipe, recipe + new Vector2(-80f, -500f), 20);
+			GameRunner.Step(5);
 		}
 
 		[Fact]
@@ -146,19 +161,11 @@ namespace GameTests
 			Build("CampFire", new Vector3(3f, 1f, -3f), 900);
 			Build("Workshop", new Vector3(14f, 1f, -4f), 1500);
 			CraftingBuilding workshop = (CraftingBuilding)Find("Workshop");
-			TapBuilding(workshop);
-			Assert.True(GameRunner.StepUntilPage("Crafting", 120));
-			GameRunner.Step(20);
 			int wood = economy.GetResourceAmount("Wood");
 			int stone = economy.GetResourceAmount("Stone");
-
-			// The first recipe (the axe) is picked up and dragged down and across to the queue.
-			MenuLayer crafting = MenuRoot.Instance().GetMenuLayer("MenuLayerHUDCrafting");
-			Vector2 recipe = GameRunner.ScreenOf(crafting, crafting.FindScrollPanel("Recipes").GetMenuOptions<MenuOptionRecipeCard>()[0].m_RecipeCard.m_Image);
-			GameRunner.Tap(recipe.x, recipe.y);
-			GameRunner.Step(40);
-			GameRunner.Drag(recipe, recipe + new Vector2(-80f, -500f), 20);
-			GameRunner.Step(5);
+			TapBuilding(workshop);
+			// The first recipe is the axe.
+			QueueFirstRecipe();
 			Assert.Equal(wood - 5, economy.GetResourceAmount("Wood"));
 			Assert.Equal(stone - 3, economy.GetResourceAmount("Stone"));
 

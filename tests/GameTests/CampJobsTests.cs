@@ -125,20 +125,18 @@ namespace GameTests
 				ReadMessagesUntil(() => quests.IsQuestComplete("TutorialHarvestForest"), 3000);
 				ClaimAtStore("Wood", 3000);
 
-				ReadMessagesUntil(() => Find("Workshop") != null, 1200, () => Place("Workshop", PanTo(new Vector3(14f, 1f, -4f))));
-				Assert.True(GameRunner.StepUntil(() => Find("Workshop").GetBuildState() == Building.BuildState.eBuildState_BuildCompleteWaitingForHarvest, 1500));
-				TapIndicator(i => i.m_Building == Find("Workshop"));
-				ReadMessagesUntil(() => quests.IsQuestComplete("TutorialBuildWorkshop"), 600);
-				ReadMessagesUntil(() => root.GetCurrentMenuName() == "Crafting", 1200, () => TapBuilding(Find("Workshop")));
-				QueueFirstRecipe();
-				ReadMessagesUntil(() => quests.IsQuestComplete("TutorialWorkshopCrafting"), 3000);
-
-				ReadMessagesUntil(() => Find("Kitchen") != null, 1200, () => Place("Kitchen", PanTo(new Vector3(20f, 1f, -4f))));
-				Assert.True(GameRunner.StepUntil(() => Find("Kitchen").GetBuildState() == Building.BuildState.eBuildState_BuildCompleteWaitingForHarvest, 1500));
-				TapIndicator(i => i.m_Building == Find("Kitchen"));
-				ReadMessagesUntil(() => quests.IsQuestComplete("TutorialBuildKitchen"), 600);
-				ReadMessagesUntil(() => root.GetCurrentMenuName() == "Crafting", 1200, () => TapBuilding(Find("Kitchen")));
-				QueueFirstRecipe();
+				// The workshop and its axe, then the kitchen and its fish: each built where the camera is
+				// swiped to, collected, and its first recipe queued.
+				foreach ((string id, float x, string craftStep) in new[] { ("Workshop", 14f, "TutorialWorkshopCrafting"), ("Kitchen", 20f, "TutorialKitchenCraftin") })
+				{
+					ReadMessagesUntil(() => Find(id) != null, 1200, () => Place(id, PanTo(new Vector3(x, 1f, -4f))));
+					Assert.True(GameRunner.StepUntil(() => Find(id).GetBuildState() == Building.BuildState.eBuildState_BuildCompleteWaitingForHarvest, 1500));
+					TapIndicator(i => i.m_Building == Find(id));
+					ReadMessagesUntil(() => quests.IsQuestComplete("TutorialBuild" + id), 600);
+					ReadMessagesUntil(() => root.GetCurrentMenuName() == "Crafting", 1200, () => TapBuilding(Find(id)));
+					QueueFirstRecipe();
+					ReadMessagesUntil(() => quests.IsQuestComplete(craftStep), 3000);
+				}
 				ReadMessagesUntil(() => quests.IsTutorialComplete(), 6000);
 				Assert.Empty(GameRunner.Errors);
 

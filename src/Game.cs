@@ -177,8 +177,8 @@ public class Game : MonoBehaviour
 		jetty.transform.position = new Vector3(0f, 0f, -36f);
 		jetty.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 4f);
 
-		CreateRewardCrate(RewardCrate.CrateType.eRewardSmall, new Vector3(-4f, 0f, 4f));
-		CreateRewardCrate(RewardCrate.CrateType.eRewardLarge, new Vector3(4f, 0f, 4f));
+		CreateRewardCrate(RewardCrate.CrateType.eRewardSmall, new Vector3(-4f, 1f, 4f));
+		CreateRewardCrate(RewardCrate.CrateType.eRewardLarge, new Vector3(4f, 1f, 4f));
 	}
 
 	private void CreateRewardCrate(RewardCrate.CrateType type, Vector3 position)

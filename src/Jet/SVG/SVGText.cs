@@ -424,9 +424,9 @@ namespace Jet.SVG
 			if (m_AutoFontSize && m_AutoFontBox.x > 0.0f && m_AutoFontBox.y > 0.0f)
 			{
 				// The measure is linear in the font size for unwrapped text; wrapped text may need a
-				// few smaller steps.
+				// few smaller steps. It wraps as the text box does below, within the fitting box.
 				fontSize = m_AutoFontMax;
-				float autoWrap = wrapWidth > 0.0f ? m_AutoFontBox.x : 0.0f;
+				float autoWrap = wrapWidth > 0.0f ? Mathf.Min(m_AutoFontBox.x, wrapWidth) : 0.0f;
 				lines = BreakLines(layer, text, fontSize, autoWrap);
 				block = MeasureBlock(layer, lines, fontSize);
 				if (block.x > m_AutoFontBox.x || block.y > m_AutoFontBox.y)

@@ -56,7 +56,7 @@ public class Economy : Jet.Singleton<Economy>
 
 	/// <summary>
 	/// Product ids of store purchases that the store has confirmed, awarded by
-	/// ProcessUnclaimedPurchases once the world is running. The store stand-in confirms none.
+	/// ProcessUnclaimedPurchases once the world is running.
 	/// </summary>
 	private List<string> m_UnclaimedPurchases = new List<string>();
 
@@ -697,6 +697,14 @@ public class Economy : Jet.Singleton<Economy>
 		}
 
 		GameWorld.GetInstance().RequestAutoSave();
+	}
+
+	/// <summary>
+	/// A purchase the store has confirmed, awarded on the world's next update.
+	/// </summary>
+	public void AddUnclaimedPurchase(string productID)
+	{
+		m_UnclaimedPurchases.Add(productID);
 	}
 
 	/// <summary>

@@ -3,18 +3,32 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 
 /// <summary>
-/// The game's side of the app store. Products carry the metadata of the IAP database (sheet price,
-/// dictionary title and description). The store here is a stand-in that answers every purchase
-/// unpaid, so no purchase succeeds and "iapy" is never sent.
+/// The game's side of the app store. The store is handed the IAP database's products with their
+/// metadata (sheet price, dictionary title and description) and buys through them; a purchase it
+/// completes is queued for the economy, which awards it and sends "iapy". The store here is a
+/// stand-in that answers unpaid unless a test says otherwise.
 /// </summary>
 public class IAPManager
 {
 	private static IAPManager s_Instance = null;
 
-	private Dictionary<string, Product> m_Products = new Dictionary<string, Product>();
+	private bool m_Initialized = false;
 
 	private IAPManager()
 	{
+		List<Product> products = new List<Product>();
+		foreach (string productId in IAPDatabase.Instance().GetProductIds())
+		{
+			IAPProductData data = IAPDatabase.Instance().GetProductData(productId);
+			Product product = new Product();
+			product.id = productId;
+			product.metadata.localizedPriceString = data.GetPrice();
+			product.metadata.localizedTitle = data.GetTitle();
+			product.metadata.localizedDescription = data.GetDescription();
+			products.Add(product);
+		}
+		AppStore.AddProducts(products);
+		m_Initialized = true;
 	}
 
 	public static IAPManager Instance()
@@ -28,40 +42,36 @@ public class IAPManager
 
 	public bool IsInitialized()
 	{
-		return true;
+		return m_Initialized;
 	}
 
 	/// <summary>
-	/// Null for an id the IAP database does not have.
+	/// Null for an id the store was not handed.
 	/// </summary>
 	public Product GetProductById(string productId)
 	{
-		if (m_Products.ContainsKey(productId))
-		{
-			return m_Products[productId];
-		}
+		return AppStore.GetProduct(productId);
+	}
 
-		IAPProductData data = IAPDatabase.Instance().GetProductData(productId);
-		if (data == null)
-		{
-			return null;
-		}
-
-		Product product = new Product();
-		product.id = productId;
-		product.metadata.localizedPriceString = data.GetPrice();
-		product.metadata.localizedTitle = data.GetTitle();
-		product.metadata.localizedDescription = data.GetDescription();
-		m_Products[productId] = product;
-		return product;
+	public void PurchaseById(string productId)
+	{
+		AppStore.Purchase(productId, OnPurchaseAnswered);
 	}
 
 	/// <summary>
-	/// The store declines; the player is told and the store menu stays open.
+	/// A paid purchase is awarded by the economy on the world's next update; a failed one is told to
+	/// the player and the store menu stays open.
 	/// </summary>
-	public void PurchaseById(string productId)
+	private void OnPurchaseAnswered(Product product, bool paid, string failureReason)
 	{
-		Debug.Log("IAPManager: purchase of " + productId + " failed: the store did not take payment");
+		if (paid)
+		{
+			Debug.Log("IAPManager: purchase of " + product.id + " completed");
+			Economy.Instance().AddUnclaimedPurchase(product.id);
+			return;
+		}
+
+		Debug.Log("IAPManager: purchase of " + (product != null ? product.id : "an unknown product") + " failed: " + failureReason);
 
 		MenuLayerGenericPopup.PopupData popup = new MenuLayerGenericPopup.PopupData();
 		popup.m_Title = "Purchase Failed";
@@ -71,8 +81,8 @@ public class IAPManager
 	}
 
 	/// <summary>
-	/// Shows the bonus crate of a purchase the store completed. The stand-in store completes none, so
-	/// there is never a crate to show.
+	/// Shows the bonus crate of a purchase the store completed. No product of the IAP database holds
+	/// a crate, so there is never one to show.
 	/// </summary>
 	public void GenerateIAPCrate(bool queuePopup)
 	{

@@ -12,6 +12,16 @@ public class Game : MonoBehaviour
 {
 	private const string SUB_SCENE_ROOT_NAME = "SubSceneRoot";
 
+	/// <summary>
+	/// The build's version, as the scene's BuildVersionMarker holds it: the cloud config's
+	/// appVersion is compared with it, and analytics reports it.
+	/// </summary>
+	private const string BUILD_VERSION = "1.4.0";
+
+	// The push notification service's ids, set in the scene's inspector.
+	private const string ONESIGNAL_APP_ID = "YOUR_ONESIGNAL_APP_ID";
+	private const string GCM_SENDER_ID = "YOUR_GCM_SENDER_ID";
+
 	private static Game s_Instance = null;
 
 	/// <summary>
@@ -73,6 +83,16 @@ public class Game : MonoBehaviour
 
 		new DictionaryManager().LoadDictionary("Localization.xml");
 		new FontManager();
+
+		// The scene's markers start before the boot: the build version and the push notifications.
+		BuildVersionMarker version = gameObject.AddComponent<BuildVersionMarker>();
+		version.m_BuildVersion = BUILD_VERSION;
+		version.m_BuildTime = System.IO.File.GetLastWriteTimeUtc(typeof(Game).Assembly.Location).ToString("yyyy-MM-dd HH:mm");
+		CrossPlatformPushNotificationController push = gameObject.AddComponent<CrossPlatformPushNotificationController>();
+		push._IOSOneSignalId = ONESIGNAL_APP_ID;
+		push._androidOneSignalId = ONESIGNAL_APP_ID;
+		push._gmsAppId = GCM_SENDER_ID;
+
 		CloudDatabaseManager.Instance().Init();
 	}
 
@@ -85,12 +105,16 @@ public class Game : MonoBehaviour
 		m_Booted = true;
 		Singleton<Analytics>.Instance().InitDeltaDNA();
 		ABTestingManager.Instance().FetchABTest();
+		// The settings take this start's cloud and A/B overrides; they are read afresh each start.
+		SettingsDatabase.Instance().LoadDatabase();
 		if (s_DatabasesLoaded == false)
 		{
 			LoadDatabases();
 			s_DatabasesLoaded = true;
 		}
 		LODManager.Instance().Init();
+		// The player is back: the notifications queued on leaving are cancelled.
+		PlayerProfile.Instance().GameNotifications.CancelAllLocalNotifications();
 
 		WebViewManager.C4_LOGIN_URL = SettingsDatabase.Instance().GetStringSetting("C4LoginURL");
 		WebViewManager.C4_REGISTER_URL = SettingsDatabase.Instance().GetStringSetting("C4RegisterURL");
@@ -108,7 +132,6 @@ public class Game : MonoBehaviour
 	/// </summary>
 	private void LoadDatabases()
 	{
-		SettingsDatabase.Instance().LoadDatabase();
 		ObjectDatabase.Instance().LoadDatabase();
 		CharacterDatabase.Instance().LoadDatabase();
 		HarvestDatabase.Instance().LoadDatabase();

@@ -39,7 +39,7 @@ namespace GameTests
 		/// <summary>
 		/// On the harvest page: the people slot (1 to 5), then the send button.
 		/// </summary>
-		static void SendPeople(int people)
+		internal static void SendPeople(int people)
 		{
 			Assert.True(GameRunner.StepUntilPage("Harvest", 120));
 			GameRunner.Step(20);

@@ -59,6 +59,7 @@ public class PlayerProfile
 	// least the last time saved.
 	private long m_GameTimeAnchor;
 	private float m_RealtimeAnchor;
+	private float m_LastRealtime;
 	private int m_LastGameTime;
 
 	private PlayerProfile()
@@ -84,11 +85,12 @@ public class PlayerProfile
 	{
 		float realtime = Time.realtimeSinceStartup;
 		// A restarted real-time clock re-anchors at the last value, so game time carries on.
-		if (realtime < m_RealtimeAnchor)
+		if (realtime < m_LastRealtime)
 		{
 			m_GameTimeAnchor = m_LastGameTime;
 			m_RealtimeAnchor = realtime;
 		}
+		m_LastRealtime = realtime;
 		// The small margin keeps a second of summed frame times from reading as 0.99999.
 		m_LastGameTime = (int)(m_GameTimeAnchor + (long)(realtime - m_RealtimeAnchor + 0.001f));
 		return m_LastGameTime;
@@ -367,6 +369,8 @@ public class PlayerProfile
 		data["RateAppDone"] = m_RateAppDone;
 		data["RateAppNextTime"] = m_RateAppNextTime;
 		data["C4LoggedIn"] = m_LoggedIntoC4Mail;
+		data["MuteMusic"] = AudioManager.Instance().IsMusicMuted();
+		data["MuteSFX"] = AudioManager.Instance().IsSFXMuted();
 		data["GameTime"] = GetGameTime();
 		m_GameNotifications.Serialize(ref data);
 
@@ -407,6 +411,8 @@ public class PlayerProfile
 				if (data["RateAppNextTime"] != null)	m_RateAppNextTime = (int)data["RateAppNextTime"];
 				if (data["C4LoggedIn"] != null)			m_LoggedIntoC4Mail = (bool)data["C4LoggedIn"];
 				if (data["GameTime"] != null)			savedGameTime = (long)data["GameTime"];
+				if (data["MuteMusic"] != null)			AudioManager.Instance().MuteMusic((bool)data["MuteMusic"]);
+				if (data["MuteSFX"] != null)			AudioManager.Instance().MuteSFX((bool)data["MuteSFX"]);
 
 				JArray seasonal = data["SeasonalSeen"] as JArray;
 				if (seasonal != null)
@@ -426,7 +432,7 @@ public class PlayerProfile
 		}
 
 		m_GameTimeAnchor = Math.Max(DateTimeOffset.UtcNow.ToUnixTimeSeconds(), savedGameTime);
-		m_RealtimeAnchor = Time.realtimeSinceStartup;
+		m_RealtimeAnchor = m_LastRealtime = Time.realtimeSinceStartup;
 		m_LastGameTime = (int)m_GameTimeAnchor;
 	}
 }

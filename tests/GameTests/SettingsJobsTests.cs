@@ -171,17 +171,13 @@ namespace GameTests
 				Assert.True(GameRunner.StepUntilPage("Settings", 120));
 				GameRunner.Step(10);
 
-				foreach (string button in new[] { "AnalyticsButton", "SFXButton", "MusicButton", "BuildButton" })
+				foreach (string button in new[] { "SFXButton", "MusicButton", "BuildButton", "AnalyticsButton" })
 				{
 					GameRunner.TapOn("MenuLayerHUDSettings", button);
 					GameRunner.Step(5);
 				}
-				// Leaving the page asks for the autosave, which saves the profile too.
-				GameRunner.TapOn("MenuLayerHUDSettings", "Exit_Null");
-				Assert.True(GameRunner.StepUntilPage("HUD", 120));
-				Assert.True(GameRunner.StepUntil(() => !(bool)Profile()["MuteSFX"], 600));
 				saved = Profile();
-				Assert.False((bool)saved["MuteMusic"]);
+				Assert.False((bool)saved["MuteSFX"] || (bool)saved["MuteMusic"]);
 				Assert.True((bool)saved["Analytics"]);
 				Assert.All(saved["LNCat"], category => Assert.True((bool)category));
 				Assert.Empty(GameRunner.Errors);
@@ -189,10 +185,13 @@ namespace GameTests
 			finally
 			{
 				// The profile and the audio are the process's: the next tests start as this one did.
+				// The page is not left for the HUD with a language chosen, where the purchase notice
+				// of a new player would wait for the next camp.
 				AudioManager.Instance().MuteSFX(false);
 				AudioManager.Instance().MuteMusic(false);
 				profile.SetAnalyticsEnabled(true);
 				profile.SetLangauge(language);
+				MenuLayerLanguageSelect.SetPreviousMenu("HUD");
 			}
 		}
 
@@ -245,6 +244,8 @@ namespace GameTests
 		public void J39_TheDebugMenuOpensFromTheSettingsAndItsWeatherAndSeasonItemsAct()
 		{
 			GameRunner.StartPastTutorial();
+			// The HUD takes alerts from ten seconds after the camp has loaded.
+			GameRunner.Step(300);
 			OpenFromHUD("Settings_Button", "Settings");
 			for (int i = 0; i < 3; i++)
 			{
@@ -259,6 +260,10 @@ namespace GameTests
 			Assert.False(Jet.DebugMenu.Instance().IsOpen());
 			Assert.Equal("Storm2", WeatherManager.Instance().GetCurrentWeather().m_ID);
 			Assert.Equal(WeatherManager.Season.eWinter, WeatherManager.Instance().GetCurrentSeason());
+
+			// Back on the HUD the storm's alert shows.
+			GameRunner.TapOn("MenuLayerHUDSettings", "Exit_Null");
+			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetMenuLayer("MenuLayerHUD").GetSVGResource().FindText("Alert_Message").GetText() == "Alert_Storm", 300));
 			Assert.Empty(GameRunner.Errors);
 		}
 
@@ -302,6 +307,9 @@ namespace GameTests
 			finally
 			{
 				economy.Xp = xp;
+				// The events' alerts, raised with no frame to show them, would wait for the next
+				// camp's HUD.
+				GameAlertManager.Instance().GetHUDAlertQueue().Clear();
 				new Action[] { weather.SetSeasonSpring, weather.SetSeasonSummer, weather.SetSeasonAutumn, weather.SetSeasonWinter }[(int)season]();
 				weather.SelectRandomIdleWeather();
 			}

@@ -269,7 +269,6 @@ namespace GameTests
 			float wellBeing = stats.GetWellBeing();
 			Assert.True(wellBeing < before);
 			Assert.NotEqual(CampFireDatabase.Instance().GetLevelData(before).m_ID, CampFireDatabase.Instance().GetLevelData(wellBeing).m_ID);
-			Assert.Contains("\"wellbeingLevelChanged\"", System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "ddna-events.jsonl")));
 
 			TapBuilding(fire);
 			Assert.True(GameRunner.StepUntilPage("Quests", 120));

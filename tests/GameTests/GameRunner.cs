@@ -43,11 +43,14 @@ namespace GameTests
 		public static void Start()
 		{
 			// The world a test leaves is unloaded as the game unloads one, so the process-wide
-			// managers (the tech tree's counts among them) start the next world clean.
+			// managers start the next world clean.
 			if (GameWorld.GetInstance() != null && GameWorld.GetInstance().IsFullyLoaded())
 			{
 				GameWorld.GetInstance().UnloadWorld();
 			}
+			// Unloading leaves each building id at a count of 0, which still meets a camp fire cap of
+			// 0; the tech tree starts empty, as in a new process.
+			typeof(TechTree).GetField("s_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			Frame.Reset();
 			Errors.Clear();
 			new GameObject("Game").AddComponent<Game>();

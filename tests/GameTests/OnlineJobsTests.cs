@@ -34,10 +34,14 @@ namespace GameTests
 			public readonly Dictionary<string, string> Files = new Dictionary<string, string>();
 			public readonly List<string> Requested = new List<string>();
 			readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
-			readonly string m_Proxy = Environment.GetEnvironmentVariable("http_proxy");
+			readonly string m_Proxy;
 
 			public CloudServer()
 			{
+				// GameRunner's first use points http_proxy at a closed port: that comes first, so the
+				// server's own setting is not overwritten and the closed port is handed back.
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GameRunner).TypeHandle);
+				m_Proxy = Environment.GetEnvironmentVariable("http_proxy");
 				m_Listener.Start();
 				Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)m_Listener.LocalEndpoint).Port);
 				Task.Run(Serve);

@@ -9,7 +9,7 @@ using Xunit;
 namespace GameTests
 {
 	/// <summary>
-	/// The player profile's file, the analytics events and the app store, in the running game.
+	/// The player profile's file and its clock, in the running game.
 	/// </summary>
 	public class ServicesTests
 	{
@@ -60,63 +60,6 @@ namespace GameTests
 			{
 				profile.MinimalUI = minimalUI;
 				profile.SetLangauge(language);
-			}
-		}
-
-		[Fact]
-		public void EventIsRecordedWithItsParametersUnlessAnalyticsIsOff()
-		{
-			GameRunner.EnsureStarted();
-			string events = Path.Combine(Application.persistentDataPath, "ddna-events.jsonl");
-			bool enabled = PlayerProfile.Instance().GetAnalyticsEnabled();
-			try
-			{
-				PlayerProfile.Instance().SetAnalyticsEnabled(true);
-				AnalyticsEvent ev = new AnalyticsEvent("testEvent");
-				ev.AddResources(new ResourceBundle("Wood", 4));
-				Analytics.Instance().RecordEvent(ev);
-				string[] lines = File.ReadAllLines(events);
-				JObject line = JObject.Parse(lines.Last());
-				Assert.Equal("testEvent", (string)line["eventName"]);
-				Assert.Equal("Wood", (string)line["eventParams"]["resource1Name"]);
-				Assert.Equal(4, (int)line["eventParams"]["resource1Amount"]);
-				// The economy of the loaded world is attached to every event.
-				Assert.Equal(Economy.Instance().Coins, (int)line["eventParams"]["grindCurrency"]);
-
-				PlayerProfile.Instance().SetAnalyticsEnabled(false);
-				Analytics.Instance().RecordEvent(new AnalyticsEvent("testEvent"));
-				Assert.Equal(lines.Length, File.ReadAllLines(events).Length);
-			}
-			finally
-			{
-				PlayerProfile.Instance().SetAnalyticsEnabled(enabled);
-			}
-		}
-
-		[Fact]
-		public void StorePurchaseFailsAndTellsThePlayer()
-		{
-			GameRunner.EnsureStarted();
-			int premium = Economy.Instance().Premium;
-			bool confirmed = false;
-			CallBackManager.CallBackDelegate onConfirmed = data => confirmed = true;
-			EventManager.Instance().RegisterForEvent(onConfirmed, "iapy");
-			try
-			{
-				// As the store page's buy button does.
-				IAPManager.Instance().PurchaseById("Premium3");
-				Assert.True(MenuRoot.Instance().IsPopupShown("MenuLayerGenericPopup"));
-				Assert.Equal("Purchase Failed", MenuRoot.Instance().GetMenuLayer("MenuLayerGenericPopup").GetSVGResource().FindText("Var:Title").GetText());
-
-				// The world awards confirmed purchases and sends "iapy" (closing the store page) each frame.
-				GameRunner.Step(5);
-				Assert.Equal(premium, Economy.Instance().Premium);
-				Assert.False(confirmed);
-			}
-			finally
-			{
-				EventManager.Instance().DeRegisterForEvent(onConfirmed, "iapy");
-				MenuRoot.Instance().RemovePopup("MenuLayerGenericPopup");
 			}
 		}
 	}

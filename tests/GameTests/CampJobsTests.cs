@@ -213,6 +213,7 @@ namespace GameTests
 			Assert.True(GameRunner.StepUntilPage("Quests", 120));
 			GameRunner.Step(60);
 			string dismissed = MenuLayerHUDQuestBoard.GetSortedQuests()[0].m_QuestData.Data.m_Id;
+			float canceled = Jet.Singleton<StatsManager>.Instance().GetStat("QuestCanceled");
 			MenuLayer board = MenuRoot.Instance().GetMenuLayer("MenuLayerHUDQuestBoard");
 			SVGEntity card = board.GetSVGResource().Find("Quest0");
 			Vector2 discard = GameRunner.ScreenOf(board, card.Find(card, "Discard_Null", typeof(SVGEntity)) as SVGEntity);
@@ -223,7 +224,7 @@ namespace GameTests
 			GameRunner.Step(10);
 			Assert.DoesNotContain(quests.GetActiveQuests(), q => q.Data.m_Id == dismissed);
 			Assert.Contains(quests.GetActiveQuests(), q => q.Data.m_Id == "QuestUnavailableBlurb");
-			Assert.Equal(1f, Jet.Singleton<StatsManager>.Instance().GetStat("QuestCanceled"));
+			Assert.Equal(canceled + 1f, Jet.Singleton<StatsManager>.Instance().GetStat("QuestCanceled"));
 		}
 
 		[Fact]

@@ -593,8 +593,8 @@ namespace Jet.SVG
 	}
 
 	/// <summary>
-	/// The corners of the quad (x0,y0)-(x1,y1), row by row, taken into the world as SVGImage's
-	/// quads are: through the world matrix, plus its translation row.
+	/// The corners of the quad (x0,y0)-(x1,y1), row by row, taken into the world as every quad of a
+	/// view is: through the world matrix, plus its translation row.
 	/// </summary>
 	protected static void SetWorldQuad( Vector3[] coords, Matrix4x4 world, float x0, float y0, float x1, float y1 )
 	{
@@ -735,22 +735,9 @@ namespace Jet.SVG
         float ex = sx + m_Size.x;
         float ey = sy + m_Size.y;
 
-        Matrix4x4 localToWorldMatrix = GetWorldMatrix();
-
         // Each transformed corner is also offset by the x,y of row 3, the same row
         // GetWorldPosition returns.
-        Vector3 cOffset = (Vector3)localToWorldMatrix.GetRow(3);
-        m_TmpCoords[0].Set(sx, sy, 0);
-        m_TmpCoords[1].Set(ex, sy, 0);
-        m_TmpCoords[2].Set(sx, ey, 0);
-        m_TmpCoords[3].Set(ex, ey, 0);
-
-        for (int i = 0; i < 4; i++)
-        {
-            m_TmpCoords[i] = localToWorldMatrix.MultiplyPoint3x4(m_TmpCoords[i]);
-            m_TmpCoords[i].x += cOffset.x;
-            m_TmpCoords[i].y += cOffset.y;
-        }
+        SetWorldQuad(m_TmpCoords, GetWorldMatrix(), sx, sy, ex, ey);
 
         for (int i = 0; i < 4; i++)
         {
@@ -798,20 +785,7 @@ namespace Jet.SVG
         float ey = sy + m_Size.y;
 		 
 
-        Matrix4x4 localToWorldMatrix = GetWorldMatrix();
-
-        Vector3 cOffset = (Vector3)localToWorldMatrix.GetRow(3);
-        m_TmpCoords[0].Set(sx, sy, 0);
-        m_TmpCoords[1].Set(ex, sy, 0);
-        m_TmpCoords[2].Set(sx, ey, 0);
-        m_TmpCoords[3].Set(ex, ey, 0);
-
-        for (int i = 0; i < 4; i++)
-        {
-            m_TmpCoords[i] = localToWorldMatrix.MultiplyPoint3x4(m_TmpCoords[i]);
-            m_TmpCoords[i].x += cOffset.x;
-            m_TmpCoords[i].y += cOffset.y;
-        }
+        SetWorldQuad(m_TmpCoords, GetWorldMatrix(), sx, sy, ex, ey);
 
         while (m_Outline.Count < 4)
         {

@@ -61,7 +61,6 @@ namespace Jet.SVG
 
             // Build the raw vertices
             Vector3[] verts = new Vector3[4];
-            Matrix4x4 matrix = GetWorldMatrix();
 
             float  left = qs.x; 
             float  top = qs.y;
@@ -69,21 +68,9 @@ namespace Jet.SVG
             float  bottom = top + m_Size.y;
 
 
-            verts[0].Set( left, top, 0 );
-            verts[1].Set( right, top, 0 );
-            verts[2].Set( left, bottom, 0 );
-            verts[3].Set( right, bottom, 0 );
-
-
-            // Transform the verts using the world matrix
-            for( int i=0; i<4; i++ )
-            {
-                verts[i] = matrix.MultiplyPoint3x4( verts[i] );
-                // Also adds the translation row on top of MultiplyPoint3x4, so the matrix is
-                // expected to keep its translation in row 3.
-                verts[i].x += matrix.GetRow(3).x;
-                verts[i].y += matrix.GetRow(3).y;
-            }
+            // Transform the verts using the world matrix. Also adds the translation row on top of
+            // MultiplyPoint3x4, so the matrix is expected to keep its translation in row 3.
+            SetWorldQuad(verts, GetWorldMatrix(), left, top, right, bottom);
 
 
             Color rgba = new Color( 1, 0, 0, 0.75f );

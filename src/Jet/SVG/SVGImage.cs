@@ -282,7 +282,6 @@ namespace Jet.SVG
 				return;
 			}
 			Matrix4x4 transform = GetWorldMatrix();
-			Vector4 wp = transform.GetRow(3);
 
 			m_ImageDirty = false;
 			m_Flags.m_MetricsDirty = 0;
@@ -296,16 +295,7 @@ namespace Jet.SVG
 			float y1 = y0 + m_Size.y;
 
 			// Corners go row by row: (x0,y0), (x1,y0), (x0,y1), (x1,y1).
-			m_TmpCoords[0].Set(x0, y0, 0);
-			m_TmpCoords[1].Set(x1, y0, 0);
-			m_TmpCoords[2].Set(x0, y1, 0);
-			m_TmpCoords[3].Set(x1, y1, 0);
-			for (int c = 0; c < 4; c++)
-			{
-				m_TmpCoords[c] = transform.MultiplyPoint3x4(m_TmpCoords[c]);
-				m_TmpCoords[c].x += wp.x;
-				m_TmpCoords[c].y += wp.y;
-			}
+			SetWorldQuad(m_TmpCoords, transform, x0, y0, x1, y1);
 			m_Sprite.SetVerts(m_TmpCoords);
 			m_Sprite.SetTextureUV(m_TexCoord);
 			m_Sprite.SetColor(col);

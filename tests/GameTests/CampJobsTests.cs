@@ -6,6 +6,7 @@ using UnityEngine;
 using Xunit;
 using static GameTests.BuildingJobsTests;
 using static GameTests.ResourceJobsTests;
+using static GameTests.SettingsJobsTests;
 
 namespace GameTests
 {
@@ -344,11 +345,7 @@ namespace GameTests
 			// The first achievement's first star: five quests completed.
 			Jet.Singleton<StatsManager>.Instance().AddToStat("QuestComplete", 5f);
 			GameRunner.Step(30);
-			GameRunner.TapOn("MenuLayerHUD", "Notifications_Button");
-			GameRunner.Step(30);
-			GameRunner.TapOn("MenuLayerHUD", "Achievements_Button");
-			Assert.True(GameRunner.StepUntilPage("Achievements", 120));
-			GameRunner.Step(20);
+			OpenFromHUD("Achievements_Button", "Achievements");
 			GameRunner.TapOn("MenuLayerHUDAchievements", "Achievement0");
 			GameRunner.Step(10);
 			Assert.Equal(premium + 5, Economy.Instance().Premium);

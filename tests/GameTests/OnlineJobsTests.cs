@@ -16,6 +16,7 @@ using UnityEngine;
 using Velnotia.Notifications;
 using Xunit;
 using static GameTests.BuildingJobsTests;
+using static GameTests.SettingsJobsTests;
 
 namespace GameTests
 {
@@ -170,11 +171,7 @@ namespace GameTests
 				Assert.Equal(5, (int)built["eventParams"]["resource1Amount"]);
 				Assert.Equal(Economy.Instance().Coins, (int)built["eventParams"]["grindCurrency"]);
 
-				GameRunner.TapOn("MenuLayerHUD", "Notifications_Button");
-				GameRunner.Step(30);
-				GameRunner.TapOn("MenuLayerHUD", "Settings_Button");
-				Assert.True(GameRunner.StepUntilPage("Settings", 120));
-				GameRunner.Step(20);
+				OpenFromHUD("Settings_Button", "Settings");
 				GameRunner.TapOn("MenuLayerHUDSettings", "AnalyticsButton");
 				GameRunner.Step(5);
 				Assert.False(PlayerProfile.Instance().GetAnalyticsEnabled());

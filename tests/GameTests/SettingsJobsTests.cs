@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 using static GameTests.BuildingJobsTests;
+using static GameTests.ShopJobsTests;
 
 namespace GameTests
 {
@@ -23,19 +24,6 @@ namespace GameTests
 			return JObject.Parse(File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerProfile.dat")));
 		}
 
-		/// <summary>
-		/// The camp's economy as loaded from a save of a camp at that XP, its level-ups seen.
-		/// </summary>
-		static void LoadXp(int xp, int level)
-		{
-			Economy economy = Economy.Instance();
-			JObject data = new JObject();
-			economy.Serialize(ref data);
-			data["XP"] = xp;
-			data["LevelUpShown"] = level;
-			economy.DeSerialize(data);
-		}
-
 		static bool Shown(string layer, string entity)
 		{
 			return MenuRoot.Instance().GetMenuLayer(layer).GetSVGResource().Find(entity).IsVisible();
@@ -44,7 +32,7 @@ namespace GameTests
 		/// <summary>
 		/// The HUD's notification widget, then one of its buttons.
 		/// </summary>
-		static void OpenFromHUD(string button, string page)
+		internal static void OpenFromHUD(string button, string page)
 		{
 			GameRunner.TapOn("MenuLayerHUD", "Notifications_Button");
 			GameRunner.Step(30);
@@ -87,7 +75,7 @@ namespace GameTests
 			Assert.True(GameRunner.StepUntil(() => !MenuRoot.Instance().IsPopupShown("MenuLayerSeasonChangedPopup"), 60));
 
 			// From the level the settings name, the next event is one of the season's and level's.
-			LoadXp(300, 3);
+			AtLevel(3);
 			Assert.True(GameRunner.StepUntil(() =>
 			{
 				Frame.Step(2f);
@@ -220,7 +208,7 @@ namespace GameTests
 		public void J34_TheRateAppPopupsStarsAndChoiceAreSavedAsTheProfilesRateAppState()
 		{
 			GameRunner.StartPastTutorial();
-			LoadXp(600, 4);
+			AtLevel(4);
 			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().IsPopupShown("MenuLayerRateAppPopup"), 300));
 			GameRunner.Step(20);
 			GameRunner.TapOn("MenuLayerRateAppPopup", "StarSlot2");

@@ -35,7 +35,7 @@ namespace GameTests
 		/// <summary>
 		/// A camp at the start of an XP level whose level-up has been shown.
 		/// </summary>
-		static void AtLevel(int level)
+		internal static void AtLevel(int level)
 		{
 			LoadEconomy(e => { e["XP"] = (int)Economy.Instance().GetXpForLevel(level); e["LevelUpShown"] = level; });
 		}

@@ -1905,8 +1905,8 @@ public class Building : MonoBehaviour
 			else
 			{
 				
-				// fire off analytics for failing to place a building
-				if (!m_PlacementConfirmed)
+				// fire off analytics for failing to place a building, once, on the release
+				if (!m_PlacementConfirmed && touchData[0].releaseThisFrame == true)
 				{
 					AnalyticsEvent analyticsEvent = new AnalyticsEvent("purchaseBuildingFailToPlace");
 					analyticsEvent.SetParameter("buildingName", GetDatabaseID());

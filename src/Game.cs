@@ -293,6 +293,10 @@ public class Game : MonoBehaviour
 
 	private void LateUpdate()
 	{
+		if (m_Booted)
+		{
+			MenuRoot.Instance().LateUpdate();
+		}
 		if (m_SceneController != null)
 		{
 			m_SceneController.LateProcess();

@@ -478,7 +478,7 @@ public class MenuLayerHUDUpgrade : MenuLayerSlideOutMenu
 		evt.SetParameter("xLocation", (int)m_Building.transform.position.x);
 		evt.SetParameter("yLocation", (int)m_Building.transform.position.y);
 		evt.SetParameter("grindCurrencyCost", bundle.m_Coins);
-		evt.SetParameter("timeToComplete", m_Building.GetBuildTimeLeft());
+		evt.SetParameter("timeToComplete", m_Building.GetUpgradeTimeLeft());
 		Analytics.Instance().RecordEvent(evt);
 	}
 

@@ -104,14 +104,14 @@ public class MenuLayerSpeedUpPopup : MenuLayerMessageBox
 
 	void TriggerConfirmation(bool advert)
 	{
-		// The confirm delegate is called without a null check; Process dismisses before any
-		// confirm path when it is null.
-		m_SpeedUpConfirmDelegate();
 		int timeToComplete = 0;
 		if (m_SpeedUpActionTimeLeftDelegate != null)
 		{
 			timeToComplete = m_SpeedUpActionTimeLeftDelegate();
 		}
+		// The confirm delegate is called without a null check; Process dismisses before any
+		// confirm path when it is null.
+		m_SpeedUpConfirmDelegate();
 
 		AnalyticsEvent actionSkipped = new AnalyticsEvent("actionSkipped");
 		actionSkipped.SetParameter("action", m_MessageLocTag);

@@ -10,7 +10,7 @@ using Jet.SVG;
 /// (every layer with its view, options and scroll panels, and the pages), then each frame (Update)
 /// polls the touches, changes page when asked, shows the popups and the two overlays (the load
 /// screen and the tutorial messages) and runs every shown layer: Process, LateProcess, Animate,
-/// Render.
+/// Render; after the frame's updates (LateUpdate) the removed popups play out.
 /// </summary>
 public class MenuRoot
 {
@@ -147,7 +147,22 @@ public class MenuRoot
 			Call(() => layer.LateProcess());
 		}
 
-		// Removed popups play out before they go.
+		for (int i = 0; i < layers.Count; i++)
+		{
+			MenuLayer layer = layers[i];
+			Call(() => layer.Animate());
+		}
+
+		Render(layers);
+	}
+
+	/// <summary>
+	/// Removed popups play out before they go; the game calls this after the frame's updates, so
+	/// the answer a popup gives as it goes (its ExitPage) reaches objects that have updated, and
+	/// one it removes is gone before it updates again.
+	/// </summary>
+	public void LateUpdate()
+	{
 		MenuLayer[] exiting = m_ExitingPopups.ToArray();
 		for (int i = 0; i < exiting.Length; i++)
 		{
@@ -159,14 +174,6 @@ public class MenuRoot
 				m_ExitingPopups.Remove(layer);
 			}
 		}
-
-		for (int i = 0; i < layers.Count; i++)
-		{
-			MenuLayer layer = layers[i];
-			Call(() => layer.Animate());
-		}
-
-		Render(layers);
 	}
 
 	/// <summary>
@@ -283,7 +290,8 @@ public class MenuRoot
 
 	/// <summary>
 	/// Input goes to the top popup if there is one, else to the layers of the current page once it
-	/// has settled; nothing takes input while the load screen is up.
+	/// has settled; nothing takes input while the load screen is up. The progress indicators lie
+	/// under the panel of every page but the HUD, so there a tap is the panel's.
 	/// </summary>
 	public bool LayerHasFocus(MenuLayer layer)
 	{
@@ -296,7 +304,7 @@ public class MenuRoot
 			return layer == m_Popups[m_Popups.Count - 1];
 		}
 		MenuPage page = m_Menus.GetCurrentMenu();
-		return page != null && page.HasFocus() && page.HasMenuLayer(layer);
+		return page != null && page.HasFocus() && page.HasMenuLayer(layer) && (!(layer is MenuLayerHUDProgressIndicators) || page.GetName() == "HUD");
 	}
 
 	/// <summary>

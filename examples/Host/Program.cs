@@ -1,6 +1,7 @@
-// The host: does Unity's part and no more. It sets the screen, creates the object that holds the
-// game's start (Game), steps frames at 30 a second and applies the input read from standard input
-// (or the file named as the first argument), one command a line, between frames:
+// The host: does Unity's part and no more. It runs the game as on an Android phone, sets the
+// screen, creates the object that holds the game's start (Game), steps frames at 30 a second and
+// applies the input read from standard input (or the file named as the first argument), one
+// command a line, between frames:
 //   frames N | tap X Y | drag X1 Y1 X2 Y2 N | hold X Y N | twist X Y DEGREES N | key NAME | text STRING | quit
 // (twist: two fingers 100 pixels either side of X Y turn by DEGREES over N frames, as a rotate gesture)
 // Screen pixels, (0,0) bottom left. At the end of the input, or on quit, the application quits.
@@ -48,6 +49,9 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+		// The device the game is made for: an Android phone, so the store, cross-promotion and
+		// achievement paths are those of Google Play.
+		Application.platform = RuntimePlatform.Android;
 		Screen.SetResolution(1024, 768, false);
 		new GameObject("Game").AddComponent<Game>();
 

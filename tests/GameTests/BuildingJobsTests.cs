@@ -267,10 +267,14 @@ namespace GameTests
 			Economy.Instance().ModifyResourceAmount("Wood", -Economy.Instance().GetResourceAmount("Wood"));
 			Building fire = Place("CampFire", new Vector3(3f, 1f, -3f));
 			Assert.True(MenuRoot.Instance().IsPopupShown("MenuLayerExchangePopup"));
-			MenuRoot.Instance().RemovePopup("MenuLayerExchangePopup");
-			GameRunner.Step(5);
-			Assert.True(fire == null || fire.GetBuildState() == Building.BuildState.eBuildState_NotPlaced);
+			GameRunner.Step(20);
+			// One close ends it: the refused building is not confirmed again as it goes.
+			GameRunner.TapOn("MenuLayerExchangePopup", "Exit_Null");
+			GameRunner.Step(60);
+			Assert.False(MenuRoot.Instance().IsPopupShown("MenuLayerExchangePopup"));
+			Assert.Null(Find("CampFire"));
 			Assert.Equal(0, Economy.Instance().GetResourceAmount("Wood"));
+			Assert.Single(File.ReadAllLines(Path.Combine(Application.persistentDataPath, "ddna-events.jsonl")), l => l.Contains("\"buildStarted\"") && l.Contains("\"CampFire\""));
 		}
 
 		[Fact]

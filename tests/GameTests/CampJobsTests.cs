@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Jet.Menus;
 using Jet.SVG;
@@ -19,6 +20,11 @@ namespace GameTests
 		static readonly string[] Bubbles = { "Narrator_NULL", "Objective_NULL", "TutorialBottom_NULL", "TutorialLeft_NULL", "TutorialRight_NULL" };
 
 		/// <summary>
+		/// The text of each message tapped.
+		/// </summary>
+		static readonly List<string> Read = new List<string>();
+
+		/// <summary>
 		/// Steps until the condition holds, tapping each tutorial or story message as it shows and
 		/// closing a level-up; with no message left, the action (what the step asks for) is done
 		/// every two seconds.
@@ -32,6 +38,7 @@ namespace GameTests
 				string shown = Bubbles.FirstOrDefault(name => messages.GetSVGResource().Find(name).IsVisible());
 				if (shown != null)
 				{
+					Read.Add(messages.GetSVGResource().FindText(shown.Replace("_NULL", "_Text")).GetText());
 					GameRunner.TapOn("MenuLayerMessage", shown);
 				}
 				else if (GameRunner.StepUntilPage("LevelUp", 0))
@@ -45,6 +52,18 @@ namespace GameTests
 				}
 				return condition();
 			}, maxFrames), "the step did not end");
+		}
+
+		/// <summary>
+		/// Taps the quest board's first card, on its left side: a complete quest is claimed.
+		/// </summary>
+		static void TapFirstCard()
+		{
+			MenuLayer board = MenuRoot.Instance().GetMenuLayer("MenuLayerHUDQuestBoard");
+			MenuOption card = board.m_MenuOptions.First(o => o.GetName() == "Quest0");
+			card.GetBounds(out Vector2 tl, out Vector2 br);
+			Vector3 point = board.SVGSpaceToScreenSpace(new Vector2(tl.x + 20f, (tl.y + br.y) * 0.5f));
+			GameRunner.Tap(point.x * Screen.width, point.y * Screen.height);
 		}
 
 		/// <summary>
@@ -65,7 +84,7 @@ namespace GameTests
 		/// <summary>
 		/// A new camp's tutorial, each step done as it asks: the intro, the camera, the camp fire, the
 		/// stream and its water, the first quest, the forest, the workshop and its axe, the kitchen
-		/// and its fish, the hand-over. Its end is saved: the camp loads again past it.
+		/// and its fish, the hand-over and its message. Its end is saved: the camp loads again past it.
 		/// </summary>
 		[Fact]
 		public void J18_ANewCampsTutorialRunsThroughItsStepsToItsEndAndIsSaved()
@@ -114,11 +133,7 @@ namespace GameTests
 				ReadMessagesUntil(() => root.GetCurrentMenuName() == "Quests", 1200, () => TapBuilding(fire));
 				int wait = 0;
 				ReadMessagesUntil(() => ++wait > 60, 120);
-				MenuLayer board = root.GetMenuLayer("MenuLayerHUDQuestBoard");
-				MenuOption card = board.m_MenuOptions.First(o => o.GetName() == "Quest0");
-				card.GetBounds(out Vector2 tl, out Vector2 br);
-				Vector3 point = board.SVGSpaceToScreenSpace(new Vector2(tl.x + 20f, (tl.y + br.y) * 0.5f));
-				GameRunner.Tap(point.x * Screen.width, point.y * Screen.height);
+				TapFirstCard();
 				ReadMessagesUntil(() => quests.IsQuestComplete("TutorialCompleteQuest"), 600);
 
 				ReadMessagesUntil(() => root.GetCurrentMenuName() == "Harvest", 1200, () => TapBuilding(Find("Forest")));
@@ -128,17 +143,30 @@ namespace GameTests
 
 				// The workshop and its axe, then the kitchen and its fish: each built where the camera is
 				// swiped to, collected, and its first recipe queued.
-				foreach ((string id, float x, string craftStep) in new[] { ("Workshop", 14f, "TutorialWorkshopCrafting"), ("Kitchen", 20f, "TutorialKitchenCraftin") })
+				void BuildAt(string id, Vector3 world)
 				{
-					ReadMessagesUntil(() => Find(id) != null, 1200, () => Place(id, PanTo(new Vector3(x, 1f, -4f))));
+					ReadMessagesUntil(() => Find(id) != null, 1200, () => Place(id, PanTo(world)));
 					Assert.True(GameRunner.StepUntil(() => Find(id).GetBuildState() == Building.BuildState.eBuildState_BuildCompleteWaitingForHarvest, 1500));
 					TapIndicator(i => i.m_Building == Find(id));
+				}
+				foreach ((string id, float x, string craftStep) in new[] { ("Workshop", 14f, "TutorialWorkshopCrafting"), ("Kitchen", 20f, "TutorialKitchenCraftin") })
+				{
+					BuildAt(id, new Vector3(x, 1f, -4f));
 					ReadMessagesUntil(() => quests.IsQuestComplete("TutorialBuild" + id), 600);
 					ReadMessagesUntil(() => root.GetCurrentMenuName() == "Crafting", 1200, () => TapBuilding(Find(id)));
 					QueueFirstRecipe();
 					ReadMessagesUntil(() => quests.IsQuestComplete(craftStep), 3000);
 				}
-				ReadMessagesUntil(() => quests.IsTutorialComplete(), 6000);
+				// The hand-over waits for the next quest done: the wood quest is claimed and the field
+				// that the next one asks for is built.
+				ReadMessagesUntil(() => root.GetCurrentMenuName() == "Quests", 1200, () => TapBuilding(fire));
+				GameRunner.Step(60);
+				TapFirstCard();
+				GameRunner.TapOn("MenuLayerHUDQuestBoard", "Exit_Null");
+				Assert.True(GameRunner.StepUntilPage("HUD", 120));
+				BuildAt("Field", new Vector3(20f, 1f, 4f));
+				ReadMessagesUntil(() => quests.IsTutorialComplete(), 600);
+				Assert.Contains(DictionaryManager.GetPhraseFromDefultDictionary("TutorialHandOver"), Read);
 				Assert.Empty(GameRunner.Errors);
 
 				GameWorld.GetInstance().ForceSaveNow();
@@ -171,11 +199,7 @@ namespace GameTests
 			TapBuilding(fire);
 			Assert.True(GameRunner.StepUntilPage("Quests", 120));
 			GameRunner.Step(60);
-			MenuLayer board = MenuRoot.Instance().GetMenuLayer("MenuLayerHUDQuestBoard");
-			MenuOption card = board.m_MenuOptions.First(o => o.GetName() == "Quest0");
-			card.GetBounds(out Vector2 tl, out Vector2 br);
-			Vector3 point = board.SVGSpaceToScreenSpace(new Vector2(tl.x + 20f, (tl.y + br.y) * 0.5f));
-			GameRunner.Tap(point.x * Screen.width, point.y * Screen.height);
+			TapFirstCard();
 			GameRunner.Step(30);
 
 			Assert.True(QuestManager.Instance().IsQuestComplete("CampFire001"));

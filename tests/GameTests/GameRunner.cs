@@ -20,6 +20,8 @@ namespace GameTests
 			// The cloud database's host is pointed at a closed port on this machine, so its download
 			// fails at once, as it does with no network.
 			Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:9");
+			// As the host does: the game runs as on an Android phone.
+			Application.platform = RuntimePlatform.Android;
 			Application.logMessageReceived += (message, stack, type) =>
 			{
 				if (type == LogType.Exception)

@@ -164,12 +164,32 @@ namespace GameTests
 			try
 			{
 				Assert.Contains(Events(), e => (string)e["eventName"] == "gameWorldLoaded");
-				Place("CampFire", new Vector3(3f, 1f, -3f));
+				Building fire = Place("CampFire", new Vector3(3f, 1f, -3f));
 				JObject built = Events().Last(e => (string)e["eventName"] == "buildStarted");
 				Assert.Equal("CampFire", (string)built["eventParams"]["buildingName"]);
 				Assert.Equal("Wood", (string)built["eventParams"]["resource1Name"]);
 				Assert.Equal(5, (int)built["eventParams"]["resource1Amount"]);
 				Assert.Equal(Economy.Instance().Coins, (int)built["eventParams"]["grindCurrency"]);
+
+				// A build sped up and an upgrade report the time that they had left.
+				TapBuilding(fire);
+				TapContext(fire, "SpeedUp");
+				GameRunner.Step(20);
+				int left = fire.GetBuildTimeLeft();
+				GameRunner.TapOn("MenuLayerSpeedUpPopup", "SpeedUpButton");
+				GameRunner.Step(20);
+				Assert.InRange((int)Events().Last(e => (string)e["eventName"] == "actionSkipped")["eventParams"]["timeToComplete"], 1, left);
+				StartUpgrading("Store");
+				JObject upgrade = Events().Last(e => (string)e["eventName"] == "buildStarted");
+				Assert.Equal(2, (int)upgrade["eventParams"]["buildingLevel"]);
+				Assert.InRange((int)upgrade["eventParams"]["timeToComplete"], 1, Find("Store").GetUpgradeTimeLeft() + 1);
+				// A drop where the building can't go is reported once.
+				Place("FenceWall", Find("Store").transform.position);
+				GameRunner.Step(30);
+				Assert.Single(Events(), e => (string)e["eventName"] == "purchaseBuildingFailToPlace");
+				GameRunner.Tap(100f, 300f);
+				GameRunner.Step(10);
+				Assert.Null(Find("FenceWall"));
 
 				OpenFromHUD("Settings_Button", "Settings");
 				GameRunner.TapOn("MenuLayerHUDSettings", "AnalyticsButton");
@@ -185,7 +205,7 @@ namespace GameTests
 				GameRunner.TapOn("MenuLayerHUDSettings", "Exit_Null");
 				Assert.True(GameRunner.StepUntilPage("HUD", 120));
 				int coins = Economy.Instance().Coins;
-				Place("FenceWall", new Vector3(-6f, 1f, -6f));
+				Place("FenceWall", fire.transform.position + new Vector3(-4f, 0f, -2f));
 				Assert.Equal(coins - 5, Economy.Instance().Coins);
 				Assert.Equal(count, Events().Length);
 				Assert.Empty(GameRunner.Errors);
@@ -253,8 +273,6 @@ namespace GameTests
 		[Fact]
 		public void J35_ANewerAppVersionOffersTheUpdateAndTheCrossPromotionOpensItsPageOnce()
 		{
-			RuntimePlatform platform = Application.platform;
-			Application.platform = RuntimePlatform.Android;
 			using (CloudServer server = new CloudServer())
 			using (LogRecorder log = new LogRecorder())
 			{
@@ -281,7 +299,6 @@ namespace GameTests
 				}
 				finally
 				{
-					Application.platform = platform;
 					PlayerProfile.Instance().CrossPromotionUsed = false;
 					// The config's version is the process's: the next starts fail to fetch one.
 					server.FetchConfig("{}");

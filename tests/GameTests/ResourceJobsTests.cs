@@ -90,6 +90,33 @@ namespace GameTests
 			Assert.Empty(GameRunner.Errors);
 		}
 
+		/// <summary>
+		/// The harvest page's slot of all the free people takes its tap with the camp fire's quest
+		/// counter behind it on the screen.
+		/// </summary>
+		[Fact]
+		public void APeopleSlotOverTheCampFiresQuestCounterTakesItsTap()
+		{
+			GameRunner.StartPastTutorial();
+			MenuLayer harvest = MenuRoot.Instance().GetMenuLayer("MenuLayerHUDHarvest");
+			TapBuilding(Find("Stream"));
+			Assert.True(GameRunner.StepUntilPage("Harvest", 120));
+			GameRunner.Step(30);
+			Vector2 slot = GameRunner.ScreenOf(harvest, harvest.GetSVGResource().Find("People5"));
+			// The fire goes where its counter, 4 above it, shows under the slot.
+			Ray ray = Camera.main.ScreenPointToRay(slot);
+			Vector3 counter = ray.GetPoint((5f - ray.origin.y) / ray.direction.y);
+			GameRunner.TapOn("MenuLayerHUDHarvest", "Exit_Null");
+			Assert.True(GameRunner.StepUntilPage("HUD", 120));
+			Build("CampFire", new Vector3(counter.x, 1f, counter.z), 900);
+			GameRunner.Step(120);
+
+			TapBuilding(Find("Stream"));
+			SendPeople(5);
+			Assert.True(((HarvestableBuilding)Find("Stream")).IsHarvesting());
+			Assert.Equal(0, GameWorld.GetInstance().GetPeopleManager().GetAvailablePeopleCount());
+		}
+
 		[Fact]
 		public void J9_TheBoatTakesTheCrewToTheFishingSpotAndTheFishReachTheStore()
 		{
@@ -169,10 +196,15 @@ namespace GameTests
 			Assert.Equal(wood - 5, economy.GetResourceAmount("Wood"));
 			Assert.Equal(stone - 3, economy.GetResourceAmount("Stone"));
 
+			// The axe is collected on the HUD, where the indicators take taps.
+			GameRunner.TapOn("MenuLayerHUDCrafting", "Exit_Null");
 			TapIndicator(i => i.m_Building == workshop, 2400);
 			Assert.True(GameRunner.StepUntil(() => economy.GetResourceAmount("Axe") == 1, 600));
 
 			// A second queue place is bought for premium.
+			TapBuilding(workshop);
+			Assert.True(GameRunner.StepUntilPage("Crafting", 120));
+			GameRunner.Step(20);
 			int premium = economy.Premium;
 			GameRunner.TapOn("MenuLayerHUDCrafting", "Queue1");
 			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().IsPopupShown("MenuLayerGenericPopup"), 60));

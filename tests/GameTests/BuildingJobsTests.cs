@@ -274,7 +274,7 @@ namespace GameTests
 			Assert.False(MenuRoot.Instance().IsPopupShown("MenuLayerExchangePopup"));
 			Assert.Null(Find("CampFire"));
 			Assert.Equal(0, Economy.Instance().GetResourceAmount("Wood"));
-			Assert.Single(File.ReadAllLines(Path.Combine(Application.persistentDataPath, "ddna-events.jsonl")), l => l.Contains("\"buildStarted\"") && l.Contains("\"CampFire\""));
+			Assert.Single(OnlineJobsTests.Events(), e => (string)e["eventName"] == "buildStarted" && (string)e["eventParams"]["buildingName"] == "CampFire");
 		}
 
 		[Fact]

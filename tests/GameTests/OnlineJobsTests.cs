@@ -123,7 +123,10 @@ namespace GameTests
 			}
 		}
 
-		static JObject[] Events()
+		/// <summary>
+		/// The events analytics has recorded in this data folder, oldest first.
+		/// </summary>
+		internal static JObject[] Events()
 		{
 			return File.ReadAllLines(Path.Combine(Application.persistentDataPath, "ddna-events.jsonl")).Select(JObject.Parse).ToArray();
 		}
@@ -187,6 +190,7 @@ namespace GameTests
 				Place("FenceWall", Find("Store").transform.position);
 				GameRunner.Step(30);
 				Assert.Single(Events(), e => (string)e["eventName"] == "purchaseBuildingFailToPlace");
+				// A touch elsewhere cancels it.
 				GameRunner.Tap(100f, 300f);
 				GameRunner.Step(10);
 				Assert.Null(Find("FenceWall"));

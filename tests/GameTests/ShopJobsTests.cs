@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Jet;
@@ -288,7 +287,7 @@ namespace GameTests
 			// An empty name is refused.
 			RenameFromSlot(5, "");
 			Assert.Equal("Ada", person.Name);
-			Assert.Single(File.ReadAllLines(Path.Combine(Application.persistentDataPath, "ddna-events.jsonl")), l => l.Contains("\"renamePerson\""));
+			Assert.Single(OnlineJobsTests.Events(), e => (string)e["eventName"] == "renamePerson");
 			Assert.Empty(GameRunner.Errors);
 		}
 

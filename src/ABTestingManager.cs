@@ -17,7 +17,7 @@ class ABTestingManager : Jet.Singleton<ABTestingManager>
 
     private int m_EngagementsPending = 0; 
     private FetchSate m_FetchState = FetchSate.eIdle;
-    private Dictionary<string, object> m_SettingOverrides = new Dictionary<string, object>();
+    private Dictionary<string, object> m_SettingOverrides = new Dictionary<string, object>(System.StringComparer.OrdinalIgnoreCase);
 
     ABTestingManager() { }
 
@@ -96,8 +96,8 @@ class ABTestingManager : Jet.Singleton<ABTestingManager>
 
     public string GetSettingOverride(string id)
     {
-        // The lookup lowercases the id but stored keys are not, so only lowercase server keys can
-        // match. A null id throws.
+        // The lookup lowercases the id and stored keys compare without regard to case, so server
+        // keys of any case match. A null id throws.
         id = id.ToLower();
         if (m_SettingOverrides.ContainsKey(id))
         {

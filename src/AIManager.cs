@@ -35,7 +35,7 @@ public class AIManager
             PeopleManager.Person p = people[i];
 
             // If SpawnCharacter returns null (no database entry, prefab or component), the
-            // position line below throws, and the same person is retried next frame.
+            // position is not set, and the same person is retried next frame.
             if (p.m_AICharacter == null)
             {
                 p.m_AICharacter = SpawnCharacter(p);
@@ -45,7 +45,10 @@ public class AIManager
                 // Only x and z are fixed; y is replaced by the terrain height so the character
                 // stands on the ground.
                 pos.y = GameWorld.GetInstance().GetTerrainHeight(pos.x, pos.z);
-                p.m_AICharacter.transform.position = pos;
+                if (p.m_AICharacter != null)
+                {
+                    p.m_AICharacter.transform.position = pos;
+                }
             }
         }
 

@@ -67,13 +67,13 @@ class AchievementManager
 			AchievementData achievement = achievements[i];
 			if (achievement.m_NeedsReporting == true)
 			{
+				// The flag is cleared only once the progress has been sent, so progress made while
+				// the user is not signed in is sent after the sign-in.
 				if (UserIsAuthenticated() == true)
 				{
 					ReportProgress(achievement.GetPlatformID(), achievement.GetAchievementCompitionPercentage());
+					achievement.m_NeedsReporting = false;
 				}
-				// The flag is cleared even when the user is not signed in, so this progress is
-				// only sent again once the achievement is flagged again.
-				achievement.m_NeedsReporting = false;
 				somethingWasReported = true;
 			}
 		}
@@ -82,8 +82,8 @@ class AchievementManager
 		
 		if (somethingWasReported == true)
 		{
-			// This fires whenever a flagged achievement was cleared, even if nothing was sent
-			// because the user was not signed in.
+			// This fires whenever a flagged achievement was found, even if nothing was sent because
+			// the user was not signed in, so the HUD counts the stars to claim again.
 			EventManager.Instance().TriggerEvent("achvrep",null);
 		}
 	}
@@ -138,6 +138,8 @@ class AchievementManager
 			// This is the only place the flag is set; a later failed sign-in leaves it true.
 			m_UserIsAuthenticated = true;
 			Jet.Debug.Log ("Authenticated, checking achievements");
+			// The next check sends the progress flagged before the sign-in.
+			m_IsWaitingToReportProgress = true;
 			
 			// Get local copy of achievement data
 			Social.Active.LoadAchievements (ProcessLoadedAchievements);

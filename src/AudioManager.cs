@@ -148,12 +148,9 @@ public class AudioManager {
 		{
 			float vol = m_FadingIn.volume;
 			float dt = Time.deltaTime / 1;	// Time to fade in seconds
-			// Frames longer than 0.05 s do not advance the fade, so a hitch cannot jump the
+			// Frames longer than 0.05 s advance the fade by 0.05 s only, so a hitch cannot jump the
 			// volume.
-			if(dt< 0.05f)
-			{
-				vol += dt;
-			}
+			vol += Mathf.Min(dt, 0.05f);
 			// Fade-in target is master times music volume; the fade takes about one second per
 			// unit of volume.
 			if(vol>=m_MasterVolume*m_MusicVolume)
@@ -395,12 +392,11 @@ public class AudioManager {
 		{
 			return;
 		}
-		if(data!=null)
+		if(data!=null && data.Count>0)
 		{
 			int num = data.Count;
-			// An empty list gives index zero and throws; Random.value can reach 1.0, giving an
-			// index equal to Count.
-			int rand = (int) (Random.value * num);
+			// Random.Range with int bounds excludes the maximum, so the index stays below Count.
+			int rand = Random.Range(0, num);
 			
 			PlaySFX(data[rand], position);
 		}

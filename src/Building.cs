@@ -673,7 +673,7 @@ public class Building : MonoBehaviour
 					m_AudioSourceGO = (GameObject)GameObject.Instantiate(audioGO);
 					m_AudioSourceGO.transform.parent = transform;
 					m_AudioSourceGO.transform.localPosition = Vector3.zero;
-					AudioSource source = audioGO.GetComponent<AudioSource>();
+					AudioSource source = m_AudioSourceGO.GetComponent<AudioSource>();
 					source.clip = clip;
 					
 					m_AudioSource = m_AudioSourceGO.GetComponent<AudioSource>();
@@ -2256,7 +2256,8 @@ public class Building : MonoBehaviour
 		{
 			// Buildings under construction use the target level's construction asset. If one is
 			// used, any asset still shrinking out is dropped at once.
-			assetName = GetDatabaseObjectProperty("UnderConstructionAsset", m_BuildTargetLevel).ToString();
+			JToken underConstructionAsset = GetDatabaseObjectProperty("UnderConstructionAsset", m_BuildTargetLevel);
+			assetName = underConstructionAsset != null ? underConstructionAsset.ToString() : string.Empty;
 			if (assetName != null && assetName.Length > 0)
 			{
 				m_UsingUnderConstructionAsset = true;

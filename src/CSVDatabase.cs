@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class CSVDatabase
@@ -212,7 +213,7 @@ public class CSVDatabase
 					cSVValue.m_StringValueValid = true;
 					// Every cell keeps its text; the number is valid only when float.TryParse
 					// succeeds, so GetNumber falls back to its default for text cells.
-					if (float.TryParse(text, out var result))
+					if (float.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result))
 					{
 						cSVValue.m_NumberValue = result;
 						cSVValue.m_NumberValueValid = true;

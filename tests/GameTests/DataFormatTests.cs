@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 namespace GameTests
@@ -21,6 +22,19 @@ namespace GameTests
 
 			csv.LoadFromData("ID,Qty\nwood,1\nwood,2\n");
 			Assert.Null(csv.GetRow("wood1"));
+
+			// A decimal cell reads the same on a device whose locale writes a decimal comma.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				csv.LoadFromData("ID,Rate\nwood,1.5\n");
+				Assert.Equal(1.5f, csv.GetRow("wood").GetNumber("Rate"));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

@@ -62,9 +62,9 @@ public class CallBackManager
 		// Remove any 'dead' callbacks while triggering the live ones.
 		foreach( CallBackDelegate deleg in list.ToArray() )
 		{
-			// A null Target also counts as dead, so static-method delegates are removed without
-			// being invoked.
-			if( deleg == null || deleg.Target == null || deleg.Method == null )
+			// A null Target counts as dead only for instance-method delegates; static-method
+			// delegates are invoked.
+			if( deleg == null || deleg.Method == null || ( deleg.Target == null && !deleg.Method.IsStatic ) )
 			{
 				list.Remove( deleg );
 			}

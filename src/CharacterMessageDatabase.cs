@@ -26,8 +26,8 @@ public class CharacterMessageDatabase : CSVDatabase
         public string m_WeatherID = string.Empty;
         public int m_XPLevelMin = 0;
         /// <summary>
-        /// This default only applies to rows built elsewhere. ParseRow reads XP_LEVEL_MAX with a
-        /// default of 0, so a blank cell limits a row to level 0 and below.
+        /// ParseRow reads XP_LEVEL_MAX with this value as its default, so a blank cell leaves a
+        /// row without an upper level limit.
         /// </summary>
         public int m_XPLevelMax = 99999;
         public bool m_IsStory = false;
@@ -72,7 +72,7 @@ public class CharacterMessageDatabase : CSVDatabase
         string harvestActionID = entry.GetString("HARVEST_ACTION_ID");
         string weatherID = entry.GetString("WEATHER_ID");
         int xplevelmin = entry.GetInteger("XP_LEVEL_MIN", 0);
-        int xplevelmax = entry.GetInteger("XP_LEVEL_MAX", 0);
+        int xplevelmax = entry.GetInteger("XP_LEVEL_MAX", newData.m_XPLevelMax);
         bool isStory = entry.GetBool("STORY_CHATTER");
         string excludeBuilding = entry.GetString("EXCLUDE_BUILDING");
         string prereqbuilding = entry.GetString("PRE_REQUISITE_BUILDING");

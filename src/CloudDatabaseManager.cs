@@ -670,7 +670,7 @@ public class CloudDatabaseManager : Singleton<CloudDatabaseManager>
 			}
 		}
 
-		return true;
+		return dbAppVersionSplit.Length > buildAppVersionSplit.Length;
 	}
 
 	public string GetSettingOverride(string id)

@@ -645,14 +645,14 @@ public class CraftingBuilding : Building
 		
 		if(m_CraftingTasks.Count > 0) {
 			CraftingTask currentTask = m_CraftingTasks[0];
-			// time passed since the last update, spread over the queued tasks
-			var timeUntilFullyStocked = (long)PlayerProfile.Instance().GetGameTime() - (long)currentTask.m_TimeLastUpdated;
 			
 			for(int i=0;i<m_CraftingTasks.Count;++i) {
 				currentTask = m_CraftingTasks[i];
+				// time passed since this task's last update; the tasks run side by side
+				var timeUntilFullyStocked = (long)PlayerProfile.Instance().GetGameTime() - (long)currentTask.m_TimeLastUpdated;
+				currentTask.m_TimeLastUpdated = (int)PlayerProfile.Instance().GetGameTime();
 				int amountRequired = (int)currentTask.m_TimeToComplete - (int)currentTask.m_TimeElapsed;
-				// Each task takes only what it still needs, and the rest moves on to the next
-				// task.
+				// Each task takes only what it still needs.
 				if (amountRequired <= timeUntilFullyStocked) {
 					timeUntilFullyStocked -= amountRequired;
 					currentTask.m_TimeElapsed += (int)amountRequired;

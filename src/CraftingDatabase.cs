@@ -70,11 +70,10 @@ public class CraftingDatabase : CSVDatabase
         m_RecipeByProduct[craftingData.m_ProductId] = craftingData;
         if (m_RecipeById.ContainsKey(craftingData.m_Id))
         {
-            // Only logs an error; the next line's Add then throws on the same key, which stops the
-            // rest of that row's indexing.
+            // Only logs an error; the next line then overwrites the earlier row, so the last row wins.
             UnityEngine.Debug.LogError("Recipe " + craftingData.m_Id + " is duplicated!");
         }
-        m_RecipeById.Add(craftingData.m_Id, craftingData);
+        m_RecipeById[craftingData.m_Id] = craftingData;
     }
 
     public ReadOnlyCollection<CraftingData> GetProductRecipes(string itemId)

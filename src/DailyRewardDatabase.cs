@@ -178,7 +178,7 @@ public class DailyRewardDatabase : CSVDatabase
     /// </summary>
     public DailyRewardData GetSmallCrate(int numSofar)
     {
-        while(numSofar > m_SmallCrates.Count)
+        while(m_SmallCrates.Count > 0 && numSofar > m_SmallCrates.Count)
         {
             numSofar -= m_SmallCrates.Count;
         }
@@ -204,7 +204,7 @@ public class DailyRewardDatabase : CSVDatabase
     /// </summary>
     public DailyRewardData GetLargeCrate(int numSofar)
     {
-        while(numSofar > m_LargeCrates.Count)
+        while(m_LargeCrates.Count > 0 && numSofar > m_LargeCrates.Count)
         {
             numSofar -= m_LargeCrates.Count;
         }

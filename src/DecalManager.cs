@@ -208,6 +208,7 @@ public class DecalManager : MonoBehaviour
 			case WeatherManager.Season.eUnknown:
 			default:
 				Debug.LogError("Cant generate decals for unknown season");
+				m_SeasonGenerationActive = false;
 				yield break; // exit coroutine, dont throw exception, we are ok to continue
 			}
 			
@@ -510,7 +511,7 @@ public class DecalManager : MonoBehaviour
 			}
 		}
 	
-		if(m_Dirty)
+		if(m_Dirty && CameraController.GetInstance() != null && CameraController.GetInstance().GetCamera() != null)
 		{
 			if(m_Mesh == null)
 			{

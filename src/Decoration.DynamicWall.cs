@@ -174,32 +174,32 @@ public class DynamicWall : Decoration
     }
 
     /// <summary>
-    /// Coordinates are truncated toward zero and joined without a separator, e.g. x=12, z=3 gives
-    /// "123".
+    /// Coordinates are floored and joined with a comma separator, e.g. x=12, z=3 gives
+    /// "12,3".
     /// </summary>
     public string GetLocationID()
     {
         int x;
         int z;
 
-        x = (int)transform.position.x;
-        z = (int)transform.position.z;
+        x = Mathf.FloorToInt(transform.position.x);
+        z = Mathf.FloorToInt(transform.position.z);
 
-        return x.ToString() + z.ToString();
+        return x.ToString() + "," + z.ToString();
     }
 
     /// <summary>
-    /// Same key as GetLocationID for the cell one unit along +X, e.g. x=12, z=3 gives "133".
+    /// Same key as GetLocationID for the cell one unit along +X, e.g. x=12, z=3 gives "13,3".
     /// </summary>
     public string GetLocationIDPlusXAxis()
     {
         int x;
         int z;
 
-        x = (int)transform.position.x + 1;
-        z = (int)transform.position.z;
+        x = Mathf.FloorToInt(transform.position.x) + 1;
+        z = Mathf.FloorToInt(transform.position.z);
 
-        return x.ToString() + z.ToString();
+        return x.ToString() + "," + z.ToString();
     }
 
     public string GetLocationIDPlusZAxis()
@@ -207,10 +207,10 @@ public class DynamicWall : Decoration
         int x;
         int z;
 
-        x = (int)transform.position.x;
-        z = (int)transform.position.z + 1;
+        x = Mathf.FloorToInt(transform.position.x);
+        z = Mathf.FloorToInt(transform.position.z) + 1;
 
-        return x.ToString() + z.ToString();
+        return x.ToString() + "," + z.ToString();
     }
 
     public string GetLocationIDMinusZAxis()
@@ -218,10 +218,10 @@ public class DynamicWall : Decoration
         int x;
         int z;
 
-        x = (int)transform.position.x;
-        z = (int)transform.position.z - 1;
+        x = Mathf.FloorToInt(transform.position.x);
+        z = Mathf.FloorToInt(transform.position.z) - 1;
 
-        return x.ToString() + z.ToString();
+        return x.ToString() + "," + z.ToString();
     }
 
     public string GetLocationIDMinusXAxis()
@@ -229,10 +229,10 @@ public class DynamicWall : Decoration
         int x;
         int z;
 
-        x = (int)transform.position.x - 1;
-        z = (int)transform.position.z;
+        x = Mathf.FloorToInt(transform.position.x) - 1;
+        z = Mathf.FloorToInt(transform.position.z);
 
-        return x.ToString() + z.ToString();
+        return x.ToString() + "," + z.ToString();
     }
 
     /// <summary>

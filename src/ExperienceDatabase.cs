@@ -149,9 +149,10 @@ public class ExperienceDatabase : CSVDatabase
 	public ResourceBundle GetReward(int level)
 	{
 		if (m_Rewards.Count <= 0) return new ResourceBundle();
-		// Unlike the other getters this index is not clamped, so level 0 or a level past the table
-		// goes out of range.
+		// Unlike the other getters this index is not clamped; level 0 or a level past the table
+		// gives an empty reward.
 		int accessIndex = level - 1;
+		if (accessIndex < 0 || accessIndex > m_Rewards.Count - 1) return new ResourceBundle();
 
 		return m_Rewards[accessIndex];
 	}

@@ -96,6 +96,7 @@ public class FishingBoat : MonoBehaviour
 		if (fs != null && m_ShouldTeleport) {
 			m_State = BoatState.eAtFishingSpot;
 			transform.position = fs.transform.position;
+			m_DriftTarget = fs.transform.position;
 		}
 		
 		switch (m_State) {

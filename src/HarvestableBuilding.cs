@@ -152,7 +152,7 @@ public class HarvestableBuilding : Building
         {
             ShowRepairMenu(true, string.Empty);
         }
-        else
+        else if(GetEconomyData() != null)
         {
             var list = GetEconomyData().m_HarvestActions;
 

@@ -91,7 +91,7 @@ public class InputUtils
 					tdata[ tdataIndex ].touchDown = true;
 					tdata[ tdataIndex ].touchThisFrame = true;
 				}
-				else if( t.phase == TouchPhase.Ended )
+				else if( t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled )
 				{
 					tdata[ tdataIndex ].touchDown = false;
 					tdata[ tdataIndex ].releaseThisFrame = true;

@@ -53,7 +53,7 @@ namespace Jet {
 	
 				httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
 				Stream answer = httpWebResponse.GetResponseStream();
-				using ( StreamReader httpWebStreamReader = new StreamReader(answer,Encoding.ASCII ) ) {
+				using ( StreamReader httpWebStreamReader = new StreamReader(answer,Encoding.UTF8 ) ) {
 					string content = httpWebStreamReader.ReadToEnd();
 					body += content;
 				}

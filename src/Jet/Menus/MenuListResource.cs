@@ -216,7 +216,7 @@ namespace Jet.Menus
                 {
                     string attrName = "file";
                     string fragmentFile = n.GetAttribute(attrName);
-                    if (fragmentFile != null)
+                    if (!string.IsNullOrEmpty(fragmentFile))
                     {
                         m_QueuedFragmentFiles.Add(fragmentFile);
                     }
@@ -267,7 +267,7 @@ namespace Jet.Menus
                 {
                     string attrName = "file";
                     string fragmentFile = n.GetAttribute(attrName);
-                    if (fragmentFile != null)
+                    if (!string.IsNullOrEmpty(fragmentFile))
                     {
                         int iLast = fragmentFile.LastIndexOf(".xml");
                         string file = fragmentFile.Substring(0, iLast);
@@ -325,9 +325,10 @@ namespace Jet.Menus
             }
             else
             {
-                // A full parse resets the main cursor, so this call never leaves a stale resume
-                // point behind for partial parsing.
-                m_NextChildToParse = null;
+                // A full parse of the main document resets the main cursor, so this call never leaves
+                // a stale resume point behind for partial parsing.
+                if (element == m_root)
+                    m_NextChildToParse = null;
                 n = XMLHelper.FirstChildElement(element);
             }
 

@@ -548,8 +548,10 @@ namespace Jet.Menus
 		        }
 		    }
 
-		    // Only this branch sets both focus targets. The same flag turns scale and tint on or
-		    // off together.
+		    // Both focus targets default to the option's entity. The same flag turns scale and
+		    // tint on or off together.
+		    m_FocusTintTarget = m_SVGEntity;
+		    m_FocusScaleTarget = m_SVGEntity;
 		    if (true == element.HasAttribute("FocusScaleTint"))
 		    {
 		        string strFocusScaleTint = element.GetAttribute("FocusScaleTint").ToLower();
@@ -589,6 +591,8 @@ namespace Jet.Menus
                         if (null == m_FocusTintTarget || null == m_FocusScaleTarget)
                         {
                             Debug.LogError("Could not find FocusScaleHintTarget " + strFocusScaleTintTarget);
+                            m_FocusTintTarget = m_SVGEntity;
+                            m_FocusScaleTarget = m_SVGEntity;
                         }
                     }
 		        }
@@ -1067,9 +1071,12 @@ namespace Jet.Menus
 
 	        if (m_HasFocus)
 	        {
-	            // The current scale is read again before shrinking, so the later restore goes back
-	            // to this value.
-	            m_DefaultScale = m_SVGEntity.GetScale();
+	            // The current scale is read again before shrinking, unless it is already the shrunk
+	            // value, so the later restore goes back to the unshrunk scale.
+	            if (m_SVGEntity.GetScale() != m_DefaultScale*m_FocusScale)
+	            {
+	                m_DefaultScale = m_SVGEntity.GetScale();
+	            }
 
 	            if (m_PerformFocusTint)
 	            {

@@ -111,6 +111,7 @@ namespace Jet.Menus
 					if(0 != value)
 					{
 						m_VelocityMask.Set(0.0f, 1.0f,0.0f,0.0f);
+						m_Vertical = true;
 					}
 				}
 			}
@@ -489,8 +490,15 @@ namespace Jet.Menus
 		{
 			m_AnimateToLockedPos = animateTransition;
 			m_ReleaseLockWhenAnimatedToLockPos = releaseLockWhenAnimated;
+			if(null != m_ClipBox && !m_FullScreen){
+				Vector2 clipTL, clipBR;
+				m_ClipBox.GetBounds(out clipTL, out clipBR);
+				m_ScrollAreaTL = clipTL;
+				m_ScrollAreaBR = clipBR;
+			}else{
 			m_ScrollAreaTL = GetLayer().ScreenSpaceToSVGSpace(new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder) );
 			m_ScrollAreaBR = GetLayer().ScreenSpaceToSVGSpace(Vector2.one - new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
+			}
 			
             GetStartPositionAndSpacing();
 
@@ -502,7 +510,7 @@ namespace Jet.Menus
 				if(m_Recycling){
 					// Recycled panels shorten the range by the virtual items that have no real
 					// entity, estimated from how many spacings fit in the scroll area plus two.
-					maxItemsVisible = m_VirtualSize - ( (int)((m_ScrollAreaBR.x - m_ScrollAreaTL.x) / m_Spacing.x) + 2 );
+					maxItemsVisible = m_VirtualSize - ( (int)((m_ScrollAreaBR.y - m_ScrollAreaTL.y) / m_Spacing.y) + 2 );
 				}
 				
 				float result = -(rt.y - lb.y) + (m_ScrollAreaBR.y - m_ScrollAreaTL.y) - m_Border - (maxItemsVisible*m_Spacing.y);

@@ -116,7 +116,7 @@ namespace Jet.SVG
 
                 loc = szFileName.LastIndexOf(".xml");
                 string rename = szFileName.Substring(0, loc);
-                string temp = "SVG/" + rename;
+                string temp = (szFileName[0] == '/') ? rename.Substring(1) : "SVG/" + rename;
 
 				TextAsset xmlFile = PlatformUtils.LoadResource( EngineConfig.ASSET_MANAGER_ROOT + temp, typeof(TextAsset) ) as TextAsset;
                 var currentDoc = new XmlDocument();
@@ -767,7 +767,7 @@ namespace Jet.SVG
 						Vector3 axis;
 						// ToAngleAxis gives the angle in degrees.
 						rot.ToAngleAxis(out angle, out axis);
-						node.SetRotation(angle);
+						node.SetRotation(angle * (float)Math.PI / 180.0f);
 
 						node.SetOpacity(sourceEntity.GetOpacity());
 					}
@@ -777,8 +777,10 @@ namespace Jet.SVG
                     for( ; pKeyElem != null; pKeyElem = XMLHelper.FindNextSiblingElement( pKeyElem, "k" ) )
 					{
                         if (pKeyElem.HasAttribute("t"))
+                        {
                             float.TryParse(pKeyElem.GetAttribute("t"), out frametime);
-                        frametime /= framerate;
+                            frametime /= framerate;
+                        }
                         
                         float sx = 0.0f, sy = 0.0f;
 

@@ -844,6 +844,8 @@ namespace Jet.SVG
 	public SVGEntity AddChild( SVGEntity addThis )
 	{
 		SVGEntity added = base.AddChild( addThis ) as SVGEntity;
+		addThis.TouchColour();
+		addThis.TouchVisible();
 		TouchBounds(null);
 		
 		return added;

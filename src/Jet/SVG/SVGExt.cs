@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Jet.SVG
@@ -148,11 +149,11 @@ namespace Jet.SVG
 		{
 			XmlElement prop = Jet.Menus.XMLHelper.FindChildElement ( RootElement, "Properties" );
 			if ( prop != null ) {
-				// float.Parse uses the current culture and throws on a missing attribute, so a
+				// float.Parse uses the invariant culture and throws on a missing attribute, so a
 				// Properties element needs all three values.
-				m_FontScaling = float.Parse ( prop.GetAttribute ( "fontScaling" ) );
-				m_FontSpacing = float.Parse ( prop.GetAttribute ( "fontSpacing" ) );
-				m_LineSpacing = float.Parse ( prop.GetAttribute ( "lineSpacing" ) );
+				m_FontScaling = float.Parse ( prop.GetAttribute ( "fontScaling" ), CultureInfo.InvariantCulture );
+				m_FontSpacing = float.Parse ( prop.GetAttribute ( "fontSpacing" ), CultureInfo.InvariantCulture );
+				m_LineSpacing = float.Parse ( prop.GetAttribute ( "lineSpacing" ), CultureInfo.InvariantCulture );
 			}
 			
 			XmlElement e = Jet.Menus.XMLHelper.FindChildElement ( RootElement, "FontLayer" );
@@ -171,10 +172,13 @@ namespace Jet.SVG
 
 					UnityEngine.TextAsset res = (UnityEngine.TextAsset)PlatformUtils.LoadResource ( EngineConfig.ASSET_MANAGER_ROOT + name, typeof(UnityEngine.TextAsset)  );
 
-                    XmlDocument xml = new XmlDocument();
-                    xml.XmlResolver = null;
-                    xml.Load(new StringReader(res.ToString()));
-                    XmlElement fontElement = xml.DocumentElement;
+                    XmlElement fontElement = null;
+                    if ( res != null ) {
+                        XmlDocument xml = new XmlDocument();
+                        xml.XmlResolver = null;
+                        xml.Load(new StringReader(res.ToString()));
+                        fontElement = xml.DocumentElement;
+                    }
 					
 					if ( fontElement != null ) {
 						FontLayer fontLayer = new FontLayer (  );

@@ -647,13 +647,14 @@ namespace Jet.SVG
 
             SVGEntity anchorsChild = m_Anchor.FirstChild();
             m_Anchor.RemoveChild(anchorsChild);
-            RemoveChild(m_Anchor);
+            SVGEntity anchorsParent = m_Pivot == null ? (SVGEntity)this : m_Pivot;
+            anchorsParent.RemoveChild(m_Anchor);
 
             m_Anchor.Destroy();
             m_Anchor = null;
 
 
-            AddChild(anchorsChild);
+            anchorsParent.AddChild(anchorsChild);
         }
 
 

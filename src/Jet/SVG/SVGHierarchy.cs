@@ -200,7 +200,7 @@ namespace Jet.SVG
         {
             // Stops when it reaches a group that has its own shadow, because that group draws its
             // shadow itself.
-            if (node.GetSVGEntityType() == SVGEntityType.SVGEntityType_Group)
+            if (node != null && node.GetSVGEntityType() == SVGEntityType.SVGEntityType_Group)
             {
                 SVGGroup group = (SVGGroup)node;
                 if (group.HasShadow() == 1)

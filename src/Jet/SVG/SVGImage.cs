@@ -67,7 +67,7 @@ namespace Jet.SVG
 		public void SetTexture(Texture texture, string shaderToUse = "Custom/SpriteShader", bool resize = false, Vector2 resizeScale = default(Vector2))
 		{
 			TexturePageLoader.TextureMapping mapping = new TexturePageLoader.TextureMapping();
-			mapping.m_ImageSourceSize = texture.texelSize;
+			mapping.m_ImageSourceSize = new Vector2(texture.width, texture.height);
 			mapping.m_Name = texture.name;
 			mapping.m_UVRange = new Vector4(0f, 0f, 1f, 1f); // full texture
 			mapping.m_TexturePageRef = new TexturePageLoader.TexturePage();
@@ -107,7 +107,7 @@ namespace Jet.SVG
 			Texture2D tex = PlatformUtils.LoadTexture(Jet.EngineConfig.ASSET_MANAGER_ROOT + path, true);
 			if(tex!=null)
 			{
-				SetTexture(tex);
+				SetTexture(tex, resize: resize, resizeScale: resizeScale);
 			}
 			else
 			{

@@ -241,7 +241,7 @@ using UnityEngine;
         else if (pChild.Name == "animations")
         { }
 
-        pChild = (XmlElement)pChild.NextSibling;
+        pChild = Jet.Menus.XMLHelper.NextSiblingElement(pChild);
       }
 
       return true;
@@ -410,10 +410,11 @@ using UnityEngine;
       if (value != string.Empty)
       {
         string select = string.Empty;
-        if (value.Contains("opacity"))
+        if (value.Contains("opacity:"))
         {
-          int colorIndex  = value.IndexOf("opacity");
-          select          = value.Substring(colorIndex);
+          int colorIndex  = value.IndexOf("opacity:") + 8;
+          int endIndex    = value.IndexOf(';', colorIndex);
+          select          = (endIndex == -1) ? value.Substring(colorIndex) : value.Substring(colorIndex, endIndex - colorIndex);
         }
         if (select != string.Empty)
         {
@@ -599,9 +600,9 @@ using UnityEngine;
           }
         }
 
-        string str = xValue.ToString();
+        string str = svgTransform.ToString();
         string[] splits = str.Split(' ');
-        int count = splits.Length - 1;
+        int count = splits.Length;
         for (int i = 0; i < count; i++)
         {
           int iComma = 0;
@@ -610,7 +611,7 @@ using UnityEngine;
           {
             var newString = new System.Text.StringBuilder(splits[i]);
             newString[iComma] = ' ';
-            splits[i] = newString.ToString();
+            splits[i] = newString.ToString().Replace(',', ' ');
           }
         }
 
@@ -623,8 +624,8 @@ using UnityEngine;
 
           if (trans.Contains("matrix"))
           {
-            float unrotatedX, unrotatedY;
-            unrotatedX = unrotatedY = 0.0f;
+            float unrotatedX, unrotatedY, matRot;
+            unrotatedX = unrotatedY = matRot = 0.0f;
             // The 7, 10, 7 and 6 below are the lengths of "matrix(", "translate(", "rotate(" and
             // "scale(". Each Substring takes the text between that prefix and ')'.
             int valChar = trans.IndexOf(')') - 7;
@@ -632,6 +633,7 @@ using UnityEngine;
             string[] Values = MatValues.Split(' ');
             try
             {
+              matRot = (float)System.Math.Atan2(Convert.ToDouble(Values[1]), Convert.ToDouble(Values[0]));
               unrotatedX = Convert.ToInt32(Values[4]);
               unrotatedY = Convert.ToInt32(Values[5]);
             }
@@ -641,7 +643,7 @@ using UnityEngine;
             finally
             {
               Vector4 tempPos2 = new Vector4(unrotatedX * SVG_ANIM_OPTIMIZED_SCALE, unrotatedY * SVG_ANIM_OPTIMIZED_SCALE, 0.0f, 0.0f);
-              node.SetRotation(unrotatedY);
+              node.SetRotation(matRot);
               node.SetPosition(tempPos2);
             }
 
@@ -681,6 +683,7 @@ using UnityEngine;
             if (Values.Length == 3)
             {
               centerRot = float.Parse(Values[0]);
+              node.SetRotation((float)(centerRot * System.Math.PI / 180));
             }
             else if (Values.Length == 1)
             {
@@ -1196,7 +1199,10 @@ using UnityEngine;
       }
       value                     = 0.0f;
       valueStr                  = image.GetAttribute("height");
-      value                     = float.Parse(valueStr);
+      if (valueStr != string.Empty)
+      {
+        value                   = float.Parse(valueStr);
+      }
       if (value != 0)
       {
         size.y            = value * SVG_ANIM_OPTIMIZED_SCALE;
@@ -1246,15 +1252,15 @@ using UnityEngine;
       // ClipBox adds a touch area that also clips. Other names only update the stored box.
       if (name != string.Empty)
       {
-        if (string.Compare(name.Substring(0, 7), "TextBox") == 0)
+        if (name.StartsWith("TextBox", StringComparison.Ordinal))
         {
           m_TextBoxType       = SVGTextBoxType.SVGTextBox_Wrap;
         }
-        else if (string.Compare(name.Substring(0, 7), "TextFit") == 0)
+        else if (name.StartsWith("TextFit", StringComparison.Ordinal))
         {
           m_TextBoxType       = SVGTextBoxType.SVGTextBox_Fit;
         }
-        else if (name.Substring(0, 6).CompareTo("HitBox") == 0)
+        else if (name.StartsWith("HitBox", StringComparison.Ordinal))
         {
           SVGHitBox node      = new SVGHitBox();
           parent.AddChild(node);
@@ -1262,7 +1268,7 @@ using UnityEngine;
           ParseCoordinates(text, node);
           node.SetSize(m_TextBoxSize);
         }
-        else if (name.Substring(0, 7).CompareTo("ClipBox") == 0)
+        else if (name.StartsWith("ClipBox", StringComparison.Ordinal))
         {
           SVGHitBox node = new SVGHitBox();
           parent.AddChild(node);
@@ -1593,7 +1599,7 @@ using UnityEngine;
           {
             font    = string.Copy(value);
           }
-          text2     = tSpan.Value;
+          text2     = Jet.Menus.XMLHelper.GetInnerText(tSpan);
           tSpan     = Jet.Menus.XMLHelper.FindNextSiblingElement(tSpan, "tspan");
         }
       }
@@ -1633,7 +1639,7 @@ using UnityEngine;
 
     private bool RecurseParse(XmlElement element, SVGEntity parent)
     {
-      for (XmlElement element2 = (XmlElement)element.FirstChild; null != element2; element2 = (XmlElement)element2.NextSibling)
+      for (XmlElement element2 = Jet.Menus.XMLHelper.FirstChildElement(element); null != element2; element2 = Jet.Menus.XMLHelper.NextSiblingElement(element2))
       {
         {
           if (element2.Name == "image")
@@ -2194,9 +2200,11 @@ using UnityEngine;
     // Records are stored depth first, each followed by its descendants. The child count says how
     // many following subtrees to unpack under this entity.
     int numChildren = entity.children;
+    SVGEntity childParent = newParent;
+    if (svgType == 1 && (entity.attributes & 0x10) == 0) childParent = ((SVGGroup)newParent).GetAnchor();
     for(int i=0; i<numChildren; ++i)
     {
-      UnpackNextAEBEntity(newParent, entities);
+      UnpackNextAEBEntity(childParent, entities);
     }
   }
 

@@ -131,6 +131,11 @@ namespace Jet.SVG
         {
             SetSVGEntityType(SVGEntityType.SVGEntityType_Shatter);
 
+            for (int i = 0; i < MAX_SPRITES; i++)
+            {
+                m_Sprite[i] = new SDSSpriteRenderer.Sprite();
+            }
+
             m_Size = pTemplate.m_Size;
             qs = pTemplate.qs;
 

@@ -147,13 +147,13 @@ namespace Jet.SVG
         }
 
         /// <summary>
-        /// Keeps the entry at index 0 and drops the rest, which includes the one playing now.
+        /// Keeps the current entry (Last()) and drops the queued ones after it.
         /// </summary>
         public void ClearSequenceQueue()
         { 
             while (m_AnimInfo.Count > 1)
             {
-                m_AnimInfo.RemoveAt(m_AnimInfo.Count - 1);
+                m_AnimInfo.RemoveAt(0);
             }
         }
 

@@ -61,6 +61,8 @@ public class MenuLayerGenericPopup : Jet.Menus.MenuLayerMessageBox{
 	}
 	//
 	private static MenuLayerGenericPopup.PopupData m_PopupData;
+	private static Queue<MenuLayerGenericPopup.PopupData> s_QueuedPopupData = new Queue<MenuLayerGenericPopup.PopupData>();
+	private static bool s_ForceShown = false;
 
 	private SVGEntity m_LayoutOneButtons;
 	private SVGEntity m_LayoutTwoButtons;
@@ -131,11 +133,22 @@ public class MenuLayerGenericPopup : Jet.Menus.MenuLayerMessageBox{
 	public override void EnterPage(){
 		base.EnterPage();
 		//
+		if( s_ForceShown ){
+			s_ForceShown = false;
+		}
+		else if( s_QueuedPopupData.Count > 0 ){
+			m_PopupData = s_QueuedPopupData.Dequeue();
+		}
+		//
 		UpdatePopup();
 	}
 	public override bool ExitPage(Jet.Menus.eMenuAction action = Jet.Menus.eMenuAction.eAction_Select) {
 		if(!base.ExitPage(action)){
 			return false;
+		}
+		// The menus hold a popup once by its name, so it is queued again for the data still waiting.
+		if( s_QueuedPopupData.Count > 0 ){
+			MenuRoot.Instance().QueuePopup( typeof( MenuLayerGenericPopup ).Name );
 		}
 		//
 		return true;
@@ -271,7 +284,7 @@ public class MenuLayerGenericPopup : Jet.Menus.MenuLayerMessageBox{
 	public static void QueuePopup( PopupData data ){
 		Jet.Debug.Assert ( data.m_OptionLabels.Count < 4, "Too many options added" );
 		//
-		m_PopupData = data;
+		s_QueuedPopupData.Enqueue( data );
 		//
 		MenuRoot.Instance().QueuePopup( typeof( MenuLayerGenericPopup ).Name );
 	}
@@ -279,6 +292,7 @@ public class MenuLayerGenericPopup : Jet.Menus.MenuLayerMessageBox{
 		Jet.Debug.Assert ( data.m_OptionLabels.Count < 4, "Too many options added" );
 		//
 		m_PopupData = data;
+		s_ForceShown = !MenuRoot.Instance().IsPopupShown( typeof( MenuLayerGenericPopup ).Name );
 		//
 		MenuRoot.Instance().ShowPopup( typeof( MenuLayerGenericPopup ).Name );
 	}

@@ -170,8 +170,25 @@ namespace GameTests
 			Assert.True(root.IsPopupShown("MenuLayerSeasonChangedPopup"));
 			Assert.False(root.IsPopupQueued());
 
+			// Two generic popups queued behind it show in turn, each with its own text and option.
+			string chosen = null;
+			foreach (string title in new[] { "First", "Second" })
+			{
+				MenuLayerGenericPopup.PopupData queued = new MenuLayerGenericPopup.PopupData();
+				queued.m_Title = title;
+				queued.AddOption("OK", popup => chosen = popup.m_Title);
+				MenuLayerGenericPopup.QueuePopup(queued);
+			}
 			root.GetMenuVars().MenuEvent = 10000;
 			GameRunner.Step(1);
+			foreach (string title in new[] { "First", "Second" })
+			{
+				Assert.True(root.IsPopupShown("MenuLayerGenericPopup"));
+				Assert.Equal(title, root.GetMenuLayer("MenuLayerGenericPopup").GetSVGResource().FindText("Var:Title").GetText());
+				root.GetMenuVars().MenuEvent = 10001;
+				GameRunner.Step(1);
+				Assert.Equal(title, chosen);
+			}
 			Assert.False(root.IsPopupShown());
 			Assert.True(GameRunner.StepUntil(() => !root.GetMenuLayer("MenuLayerGenericPopup").IsShown() && !root.GetMenuLayer("MenuLayerSeasonChangedPopup").IsShown(), 120));
 			Assert.Equal(0, root.GetMenuVars().MenuEvent);

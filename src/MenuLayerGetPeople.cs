@@ -147,7 +147,7 @@ public class MenuLayerGetPeople : MenuLayerYZMenu{
 			   ((int)eventAction <= (int)MenuAction.ePeople+m_CamperNulls.Count))
 			{
 				int index = (int)eventAction - (int)MenuAction.ePeople;
-				// Dims the tapped slot. Refresh does not reset this opacity.
+				// Dims the tapped slot. Refresh resets this opacity.
 				m_CamperNulls[index].SetOpacity(0.1f);
 				int maxPop = GameWorld.GetInstance().GetPeopleManager().GetPopCap();
 				int testPop = GameWorld.GetInstance().GetPeopleManager().GetPopulationCount();
@@ -401,6 +401,7 @@ public class MenuLayerGetPeople : MenuLayerYZMenu{
 			SVGImage camper = m_CamperBackgrounds[i];
 			camper.SetVisible(true);
 			m_CamperNulls[i].SetPosition(new Vector4(placementX,posY));
+			m_CamperNulls[i].SetOpacity(1.0f);
 			//
 			remainingEntriesInRow -= 1.0f;
 			// After the last row posY has still been advanced. With 35 slots, finalPosX = 6 *

@@ -448,7 +448,7 @@ public class MenuLayerHUD : MenuLayerHUDBase
 		bool preventInput = false;
 		
 		// While the widget is open the notification group fades out at 3 units per second, about a
-		// third of a second from full. It fades back in only while an alert is open.
+		// third of a second from full. It fades back in once the widget is closed.
 		if(m_NotificationWidgetOpen == true)
 		{
 			float apha = m_Notifications_Null.GetOpacity();
@@ -458,7 +458,7 @@ public class MenuLayerHUD : MenuLayerHUDBase
 				m_Notifications_Null.SetOpacity(apha);
 			}
 		}
-		else if(m_AlertsOpen == true)
+		else
 		{
 			float apha = m_Notifications_Null.GetOpacity();
 			if(apha < 1.0f)

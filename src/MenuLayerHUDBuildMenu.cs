@@ -202,17 +202,17 @@ public class MenuLayerHUDBuildMenu : MenuLayerHUDBase
 		{
 			List<string> data = new List<string>();
 			JArray jcatData = (m_JData[ m_CategoryIDs[i] ] as JArray);
-			// A category with no array in the data gets no entry in m_CategoryData, so lookups by
-			// its ID throw.
+			// A category with no array in the data gets an empty list, so lookups by its ID find
+			// no items.
 			if( jcatData != null )
 			{
 				for(int j = 0; j < jcatData.Count; ++j)
 				{
 					data.Add(jcatData[j].ToString());
 				}
-
-				m_CategoryData[m_CategoryIDs[i]] = data;
 			}
+
+			m_CategoryData[m_CategoryIDs[i]] = data;
 		}
 
 		SelectTab( m_SelectedTabIndex, true );

@@ -288,11 +288,12 @@ public class MenuLayerHUDHarvest : MenuLayerSlideOutMenu
 
 		m_Consumable.SetVisible(false);
 
-		// Without a world the HUD is started, but execution carries on, so the GameWorld calls
-		// below still run.
+		// Without a world the HUD is started and the page stops here, so the GameWorld calls
+		// below do not run.
 		if (GameWorld.GetInstance() == null)
 		{
 			MenuRoot.Instance().StartMenu("HUD");
+			return;
 		}
 
 		// Settings

@@ -288,7 +288,7 @@ public class MenuLayerHUDLevelUp : MenuLayerHUDBase
 		if (m_AdvertBoxUsed && GetSubAnimationPlayer(1).Finished() && m_AdvertBoxOpen)
 		{
 			m_AdvertBoxOpen = false;
-			GetSubAnimationPlayer(0).PlaySequence("AdvertOut");
+			GetSubAnimationPlayer(1).PlaySequence("AdvertOut");
 			if (m_AdvertAwardToApply)
 			{
 				m_ParticleSystem.LoadSystem("2DVFX/LevelUpExplosion");

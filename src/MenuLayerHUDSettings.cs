@@ -191,7 +191,7 @@ public class MenuLayerHUDSettings : MenuLayerYZMenu
 
 		m_Flag.SetTexture( PlayerProfile.Instance().GetLanguageFlag() );
 		
-        // ExitPage passes true as well, so leaving this page never turns secret taps back off.
+        // ExitPage passes false, so leaving this page turns secret taps back off.
         Jet.Singleton<Jet.DebugMenu>.Instance().AllowSecretTaps(true);
 	}
 
@@ -205,7 +205,7 @@ public class MenuLayerHUDSettings : MenuLayerYZMenu
         // Only saves once the base class has accepted the exit, so that toggles changed here get
         // stored.
         GameWorld.GetInstance().RequestAutoSave();
-        Jet.Singleton<Jet.DebugMenu>.Instance().AllowSecretTaps(true);
+        Jet.Singleton<Jet.DebugMenu>.Instance().AllowSecretTaps(false);
 
         return true;
     }

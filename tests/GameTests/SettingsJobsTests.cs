@@ -252,6 +252,12 @@ namespace GameTests
 			// Back on the HUD the storm's alert shows.
 			GameRunner.TapOn("MenuLayerHUDSettings", "Exit_Null");
 			Assert.True(GameRunner.StepUntil(() => MenuRoot.Instance().GetMenuLayer("MenuLayerHUD").GetSVGResource().FindText("Alert_Message").GetText() == "Alert_Storm", 300));
+			// Away from the settings the same taps open nothing.
+			for (int i = 0; i < 3; i++)
+			{
+				GameRunner.Tap(50f, Screen.height - 50f);
+			}
+			Assert.False(Jet.DebugMenu.Instance().IsOpen());
 			Assert.Empty(GameRunner.Errors);
 		}
 

@@ -350,7 +350,8 @@ public class MenuLayerHUDUpgrade : MenuLayerSlideOutMenu
 			//#########
 			// RENDERS
 			//#########
-			entry.LoadBuildingRender(m_FutureRender);
+			entry.LoadBuildingRender(m_CurrentRender);
+			nextEntry.LoadBuildingRender(m_FutureRender);
 			
 			//#########
 			// BENEFIT

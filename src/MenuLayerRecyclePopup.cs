@@ -110,7 +110,8 @@ public class MenuLayerRecyclePopup : MenuLayerMessageBox
             switch (action)
             {
                 case MenuAction.eExit:
-                    // Exit only clears the event here; nothing in this method closes the popup.
+                    // Exit closes the popup without recycling anything.
+                    MenuRoot.Instance().RemovePopup("MenuLayerRecyclePopup");
                     MenuRoot.Instance().GetMenuVars().MenuEvent = (int)MenuAction.eNone;
                     break;
                 case MenuAction.ePlus:

@@ -445,6 +445,7 @@ public class MenuOptionBuildMenuItem : Jet.Menus.MenuOption
 		// Then show the upgrade cost and time
         m_IsLocked = true;
         m_Coins.SetText(nextLevel.BuildCostCoins.ToString());
+		m_HUD_Icon_Currency.SetTexture("HUD_Icon_Currency.png");
 		m_Time.SetNumber(nextLevel.GetBuildTime(), SVGTextNumberFormat.SVGTextNumberFormat_dD_hH_mM_sS_Longest2);
 		SetDescription(nextLevel.GetLocalisedDescription());
 		m_UpgradeButton.SetVisible(true);

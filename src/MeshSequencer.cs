@@ -172,9 +172,9 @@ public class MeshSequencer : MonoBehaviour {
 				MeshSequenceLayer layer = m_CurrentAnimation.m_MeshSequenceLayers[m];
 				if(layer!=null)
 				{
-					// This multiplies frame count by FPS rather than dividing, so the result is
-					// not seconds; 48 frames at 24 fps gives 1152.
-					float timeOfLayer = layer.m_Frames.Length * m_CurrentAnimation.m_FPS;
+					// Frame count divided by FPS gives the layer's cycle time in seconds; 48
+					// frames at 24 fps gives 2.
+					float timeOfLayer = layer.m_Frames.Length / (float)m_CurrentAnimation.m_FPS;
 					if(timeOfLayer>acceleration)
 					{
 						acceleration = timeOfLayer;

@@ -191,5 +191,6 @@ public class ObstacleManager
     {
         m_ObstacleSpawnLocations.Clear();
         m_JSONObstacleSpawnLocations = null;
+        m_AttemptingToSpawn = false;
     }
 }

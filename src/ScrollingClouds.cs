@@ -95,8 +95,11 @@ public class ScrollingClouds : MonoBehaviour
         if (weather != null && weather.m_ID != m_WeatherID && m_secondaryFade <= 0f)
         {
             Texture shadowTexture = null;
-            m_SecondaryMaterial.mainTexture = m_Mat.mainTexture;
-            m_secondaryFade = 1f;
+            if (m_SecondaryMaterial != null)
+            {
+                m_SecondaryMaterial.mainTexture = m_Mat.mainTexture;
+                m_secondaryFade = 1f;
+            }
 
             if(weather.m_CloudShadow.Length > 0)
             {
@@ -114,7 +117,10 @@ public class ScrollingClouds : MonoBehaviour
             m_WeatherID = weather.m_ID;
         }
 
-        m_SecondaryMaterial.color = new Color(1f, 1f, 1f, m_secondaryFade);
+        if (m_SecondaryMaterial != null)
+        {
+            m_SecondaryMaterial.color = new Color(1f, 1f, 1f, m_secondaryFade);
+        }
         m_Mat.color = new Color(1f, 1f, 1f, 1f - m_secondaryFade);
 
         if (m_secondaryFade > 0f)

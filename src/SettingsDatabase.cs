@@ -239,7 +239,7 @@ public class SettingsDatabase
 					stringValue = result;
 					// If the override is not numeric, TryParse sets floatValue to 0 while the
 					// string value still takes the override.
-					float.TryParse(result, out floatValue);
+					float.TryParse(result, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out floatValue);
 				}
 			}
 			
@@ -251,7 +251,7 @@ public class SettingsDatabase
 				if(!string.IsNullOrEmpty(result))
 				{
 					stringValue = result;
-					float.TryParse(result, out floatValue);			
+					float.TryParse(result, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out floatValue);			
 				}
 			}
 			

@@ -19,7 +19,7 @@ public class SlaveCamera : MonoBehaviour
 
         // The target texture is copied every frame, so changes to the controller's render texture
         // are followed.
-        if ( m_UseControllersRT ) 
+        if ( m_UseControllersRT && CameraController.GetInstance() != null ) 
         {
             GetComponent< Camera >().targetTexture = CameraController.GetInstance().GetCamera().targetTexture;
         }

@@ -156,7 +156,7 @@ public class StatsManager : Singleton<StatsManager>
             }
 
             m_WellBeingUpdateTimer += Time.deltaTime;
-            if(m_WellBeingUpdateTimer <= 1.5f)
+            if(m_WellBeingUpdateTimer > 1.5f)
             {
                 float prevWellBeing = m_WellBeing;
                 CalculateWellBeing(m_WellBeingUpdateTimer);

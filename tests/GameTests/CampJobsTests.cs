@@ -322,19 +322,19 @@ namespace GameTests
 			float idle = stats.GetWellBeing();
 			TapBuilding(Find("Stream"));
 			SendPeople(3);
-			GameRunner.Step(5);
+			GameRunner.Step(50);
 			// Three of five at work: the 0.6 band's +5 instead of the 0 band's -10.
 			Assert.Equal(idle + 15f, stats.GetWellBeing());
 
 			CampFire.GetInstance().SetGatherAtFire(true);
-			GameRunner.Step(5);
+			GameRunner.Step(50);
 			// Gathered: nobody counts as at work, and the bonus is added.
 			Assert.Equal(idle + 10f, stats.GetWellBeing());
 			CampFire.GetInstance().SetGatherAtFire(false);
 
 			Building shelter = Find("Shelter1");
 			shelter.ApplyDamage(shelter.GetHP() * 0.5f);
-			GameRunner.Step(5);
+			GameRunner.Step(50);
 			// Short of whole but above three quarters: the repair band drops from +5 to 0.
 			Assert.Equal(idle + 10f, stats.GetWellBeing());
 		}

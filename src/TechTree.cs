@@ -387,7 +387,7 @@ public class TechTree
             return false;
         }
 
-        if(GameCheats.BUILD_MENU_IS_FREE == false) {
+        if(GameCheats.BUILD_MENU_IS_FREE == true) {
             return true;
         }
 

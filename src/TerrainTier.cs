@@ -54,12 +54,13 @@ public class TerrainTier : MonoBehaviour
             }
 
             // Copies the main material into every slot and assigns the array back, because
-            // Renderer.materials returns a copy.
-            for (int i = 0; i < m_Renderer.materials.Length; i++)
+            // Renderer.sharedMaterials returns a copy.
+            Material[] mats = m_Renderer.sharedMaterials;
+            for (int i = 0; i < mats.Length; i++)
             {
-                m_Renderer.materials[i] = m_Renderer.material;
-                m_Renderer.materials = m_Renderer.materials;
-            }            
+                mats[i] = m_Renderer.sharedMaterial;
+            }
+            m_Renderer.sharedMaterials = mats;
 
             m_Season = Singleton<WeatherManager>.Instance().GetCurrentSeason();
         }

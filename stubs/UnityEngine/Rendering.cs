@@ -16,6 +16,11 @@ namespace UnityEngine
             get => m_Materials.Length > 0 ? m_Materials[0] : null;
             set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; m_Instanced = false; }
         }
+        public Material[] sharedMaterials
+        {
+            get => (Material[])m_Materials.Clone();
+            set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_Instanced = false; }
+        }
         // Reading `material` or `materials` first gives the renderer its own copies of the shared materials, as Unity does.
         public Material[] materials
         {

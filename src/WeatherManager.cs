@@ -527,8 +527,8 @@ public class WeatherManager : Singleton<WeatherManager>
 		m_WindScale = Mathf.Lerp(m_WindScale, m_DesiredWindScale, lerpRate);
 		// Both wind values are lerped toward their desired values at the same per-frame rate as
 		// m_WindScale.
-		m_WindBias = Mathf.Lerp(m_WindScale, m_DesiredWindBias, lerpRate);
-		m_WindSpeed = Mathf.Lerp(m_WindScale, m_DesiredWindSpeed, lerpRate);
+		m_WindBias = Mathf.Lerp(m_WindBias, m_DesiredWindBias, lerpRate);
+		m_WindSpeed = Mathf.Lerp(m_WindSpeed, m_DesiredWindSpeed, lerpRate);
 
 		if (m_DesiredWindEnabled == false)
 		{

@@ -551,8 +551,17 @@ namespace Jet.Menus
 						m_AnimateToLockedPos = animateTransition;
 						m_ReleaseLockWhenAnimatedToLockPos = releaseLockWhenAnimated;
 
+						if (m_ClipBox != null && !m_FullScreen)
+						{
+								Vector2 clipTL,clipBR;
+								m_ClipBox.GetBounds(out clipTL,out clipBR);
+								m_ScrollAreaTL = clipTL;
+								m_ScrollAreaBR = clipBR;
+						} else
+						{
 						m_ScrollAreaTL = GetLayer().ScreenSpaceToSVGSpace(new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
 						m_ScrollAreaBR = GetLayer().ScreenSpaceToSVGSpace(Vector2.one-new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
+						}
 
 						GetStartPositionAndSpacing();
 

@@ -5,6 +5,7 @@ using UnityEngine;
 using Jet.SVG;
 using Jet.Menus;
 using Jet;
+using System.Globalization;
 
 // Menu for purchasing IAP bundles.
 public class MenuLayerIAP : MenuLayerYZMenu
@@ -158,7 +159,7 @@ public class MenuLayerIAP : MenuLayerYZMenu
             string onlyDigits = ToDigitsOnly(input);
 
             float output = 0.0f;
-            float.TryParse(onlyDigits, out output);
+            float.TryParse(onlyDigits, NumberStyles.Float, CultureInfo.InvariantCulture, out output);
 
             return output;
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using UnityEngine;
@@ -156,10 +157,10 @@ public class TexturePageLoader : MonoBehaviour
 		float height = texture.height;
 		foreach (XmlElement image in root.GetElementsByTagName("Image"))
 		{
-			float x = float.Parse(image.GetAttribute("x"));
-			float y = float.Parse(image.GetAttribute("y"));
-			float w = float.Parse(image.GetAttribute("w"));
-			float h = float.Parse(image.GetAttribute("h"));
+			float x = float.Parse(image.GetAttribute("x"), CultureInfo.InvariantCulture);
+			float y = float.Parse(image.GetAttribute("y"), CultureInfo.InvariantCulture);
+			float w = float.Parse(image.GetAttribute("w"), CultureInfo.InvariantCulture);
+			float h = float.Parse(image.GetAttribute("h"), CultureInfo.InvariantCulture);
 
 			TextureMapping mapping = new TextureMapping();
 			mapping.m_Name = image.GetAttribute("name");

@@ -2,6 +2,7 @@ using System.Xml;
 using Jet.SVG;
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Jet.Menus
 {
@@ -469,9 +470,9 @@ namespace Jet.Menus
 
 		    if (null != nodeWithAttrib)
 		    {
-		        // Convert.ToSingle uses the current culture and throws FormatException on text
+		        // Convert.ToSingle uses the invariant culture and throws FormatException on text
 		        // that is not a number.
-		        m_AutoRepeatFirst = System.Convert.ToSingle(element.GetAttribute(attribName).ToString());
+		        m_AutoRepeatFirst = System.Convert.ToSingle(element.GetAttribute(attribName).ToString(), CultureInfo.InvariantCulture);
 		    }
 
 		    attribName = "autorepeat";
@@ -480,7 +481,7 @@ namespace Jet.Menus
 
 		    if (null != nodeWithAttrib)
 		    {
-		        m_AutoRepeat = System.Convert.ToSingle(element.GetAttribute(attribName).ToString());
+		        m_AutoRepeat = System.Convert.ToSingle(element.GetAttribute(attribName).ToString(), CultureInfo.InvariantCulture);
 		    }
 
 			// Block Input When Selected

@@ -5,6 +5,7 @@ using System.Xml;
 using System.Text;
 using System.IO;
 using Jet.Menus;
+using System.Globalization;
 
 namespace Jet.SVG
 {
@@ -399,7 +400,7 @@ namespace Jet.SVG
 			// framerate
 			float framerate = 30.0f;
 			if( metaElem.HasAttribute("framerate") )
-				framerate = float.Parse(metaElem.GetAttribute("framerate") );
+				framerate = float.Parse(metaElem.GetAttribute("framerate"), CultureInfo.InvariantCulture );
 
 			// Markers
             XmlElement markersElem = XMLHelper.FindChildElement(metaElem, "markers");
@@ -411,7 +412,7 @@ namespace Jet.SVG
 					if (name.Length == 0)
 						name = mElem.GetAttribute("id");
 					marker.m_Name = name;
-					marker.m_Time = float.Parse(mElem.GetAttribute("time"));
+					marker.m_Time = float.Parse(mElem.GetAttribute("time"), CultureInfo.InvariantCulture);
 
 					string eventStr = mElem.GetAttribute("event");
 					if (eventStr.Length > 0)
@@ -458,7 +459,7 @@ namespace Jet.SVG
 
 				float duration = 0.0f;
 				if( pSequenceElem.HasAttribute( "duration" ) )
-					duration = float.Parse(pSequenceElem.GetAttribute( "duration" ) );
+					duration = float.Parse(pSequenceElem.GetAttribute( "duration" ), CultureInfo.InvariantCulture );
 
 
 				// name
@@ -518,7 +519,7 @@ namespace Jet.SVG
 					
 					for( ; frameElem != null; frameElem = XMLHelper.FindNextSiblingElement( frameElem, "frame" ) ) {
 						if( frameElem.HasAttribute( "time" ) )
-							frametime = float.Parse( frameElem.GetAttribute("time") );
+							frametime = float.Parse( frameElem.GetAttribute("time"), CultureInfo.InvariantCulture );
 						
 						// Values must split into exactly three parts or they are ignored. "1 2 3"
 						// works, but "1, 2, 3" splits into five parts, counting the empty ones,
@@ -537,7 +538,7 @@ namespace Jet.SVG
                                 string pAString = pElement.FirstChild.Value;
                                 strs = pAString.Split(chars);
                                 if (strs.Length == 3)
-                                    node.SetAnchor(float.Parse(strs[0]), float.Parse(strs[1]), float.Parse(strs[2]));
+                                    node.SetAnchor(float.Parse(strs[0], CultureInfo.InvariantCulture), float.Parse(strs[1], CultureInfo.InvariantCulture), float.Parse(strs[2], CultureInfo.InvariantCulture));
                             }
 						} catch(Exception e){	
 							Debug.Log("Parse failed" + e.Message);
@@ -551,7 +552,7 @@ namespace Jet.SVG
                                 string pPString = pElement.FirstChild.Value;
                                 strs = pPString.Split(chars);
 								if( strs.Length == 3 )
-	                                node.SetPosition(float.Parse(strs[0]), float.Parse(strs[1]), float.Parse(strs[2]));
+	                                node.SetPosition(float.Parse(strs[0], CultureInfo.InvariantCulture), float.Parse(strs[1], CultureInfo.InvariantCulture), float.Parse(strs[2], CultureInfo.InvariantCulture));
                             }
 						} catch(Exception e){	
 							Debug.Log("Parse failed" + e.Message);
@@ -564,7 +565,7 @@ namespace Jet.SVG
 								string pSString = pElement.FirstChild.Value;
                                 strs = pSString.Split(chars);
 								if( strs.Length == 3 )
-									node.SetScale( float.Parse( strs[0] ), float.Parse( strs[1] ), float.Parse( strs[2] ) );
+									node.SetScale( float.Parse( strs[0], CultureInfo.InvariantCulture ), float.Parse( strs[1], CultureInfo.InvariantCulture ), float.Parse( strs[2], CultureInfo.InvariantCulture ) );
 							}
 						} catch(Exception e){	
 							Debug.Log("Parse failed" + e.Message);
@@ -577,7 +578,7 @@ namespace Jet.SVG
 								string pRString = pElement.FirstChild.Value;
                                 strs = pRString.Split(chars);
 								if( strs.Length == 1 ) {
-									float rotation = float.Parse( strs[0] );
+									float rotation = float.Parse( strs[0], CultureInfo.InvariantCulture );
 									// XML rotation is in degrees and stored in radians, so 90
 									// becomes about 1.5708. AEB rotation is passed through
 									// unchanged.
@@ -594,7 +595,7 @@ namespace Jet.SVG
 							if( pElement != null && pElement.FirstChild != null) {
 								string pOString = pElement.FirstChild.Value;
                                 
-								float op = float.Parse( pOString );
+								float op = float.Parse( pOString, CultureInfo.InvariantCulture );
 								node.SetOpacity( op );
 							}
 						} catch(Exception e){	
@@ -655,7 +656,7 @@ namespace Jet.SVG
             // On a failed parse TryParse writes 0, so an unreadable fps replaces the 30 fps
             // default rather than keeping it.
             if (animationsElem.HasAttribute("fps"))
-                float.TryParse(animationsElem.GetAttribute("fps"), out framerate);
+                float.TryParse(animationsElem.GetAttribute("fps"), NumberStyles.Float, CultureInfo.InvariantCulture, out framerate);
 
 	    for( XmlElement pSequenceElem=XMLHelper.FindChildElement(animationsElem,"anim"); pSequenceElem !=null; pSequenceElem = XMLHelper.FindNextSiblingElement(pSequenceElem,"anim") ) 
 	    {
@@ -666,7 +667,7 @@ namespace Jet.SVG
                 string anim_name = pSequenceElem.GetAttribute("name");
                 marker.m_Name = anim_name;
                 if( pSequenceElem.HasAttribute("length") )
-                    float.TryParse(pSequenceElem.GetAttribute("length"), out marker.m_Time);
+                    float.TryParse(pSequenceElem.GetAttribute("length"), NumberStyles.Float, CultureInfo.InvariantCulture, out marker.m_Time);
                 marker.m_Time /= framerate;
                 // Counts only the "e" elements without "nobind", which sets the number of track
                 // slots. A bound element with no "k" child still takes part in this count but gets
@@ -685,7 +686,7 @@ namespace Jet.SVG
 
                 float duration = 0.0f;
                 if( pSequenceElem.HasAttribute( "length" ) )
-                    float.TryParse(pSequenceElem.GetAttribute("length"), out duration);
+                    float.TryParse(pSequenceElem.GetAttribute("length"), NumberStyles.Float, CultureInfo.InvariantCulture, out duration);
                 duration /= framerate;
 
                 // name
@@ -778,7 +779,7 @@ namespace Jet.SVG
 					{
                         if (pKeyElem.HasAttribute("t"))
                         {
-                            float.TryParse(pKeyElem.GetAttribute("t"), out frametime);
+                            float.TryParse(pKeyElem.GetAttribute("t"), NumberStyles.Float, CultureInfo.InvariantCulture, out frametime);
                             frametime /= framerate;
                         }
                         
@@ -790,46 +791,46 @@ namespace Jet.SVG
                         // the plain pair is missing or fails to parse. Scale, rotation and opacity
                         // follow the same rule.
                         if (pKeyElem.HasAttribute("dx") && pKeyElem.HasAttribute("dy")
-                            && float.TryParse(pKeyElem.GetAttribute("dx"), out dx) && float.TryParse(pKeyElem.GetAttribute("dy"), out dy))
+                            && float.TryParse(pKeyElem.GetAttribute("dx"), NumberStyles.Float, CultureInfo.InvariantCulture, out dx) && float.TryParse(pKeyElem.GetAttribute("dy"), NumberStyles.Float, CultureInfo.InvariantCulture, out dy))
                         {
                                 node.SetPosition(dx, dy, 0.0f);
                         }
                         else if (pKeyElem.HasAttribute("i-dx") && pKeyElem.HasAttribute("i-dy")
-                            && float.TryParse(pKeyElem.GetAttribute("i-dx"), out dx) && float.TryParse(pKeyElem.GetAttribute("i-dy"), out dy))
+                            && float.TryParse(pKeyElem.GetAttribute("i-dx"), NumberStyles.Float, CultureInfo.InvariantCulture, out dx) && float.TryParse(pKeyElem.GetAttribute("i-dy"), NumberStyles.Float, CultureInfo.InvariantCulture, out dy))
                         {
                                 node.SetPosition(dx, dy, 0.0f);
                         }
                         
                         //scale
                         if (pKeyElem.HasAttribute("sx") && pKeyElem.HasAttribute("sy")
-                            && float.TryParse(pKeyElem.GetAttribute("sx"), out sx) && float.TryParse(pKeyElem.GetAttribute("sy"), out sy))
+                            && float.TryParse(pKeyElem.GetAttribute("sx"), NumberStyles.Float, CultureInfo.InvariantCulture, out sx) && float.TryParse(pKeyElem.GetAttribute("sy"), NumberStyles.Float, CultureInfo.InvariantCulture, out sy))
                         {
                                 node.SetScale(sx, sy, 1.0f);
                         }
                         else if (pKeyElem.HasAttribute("i-sx") && pKeyElem.HasAttribute("i-sy")
-                            && float.TryParse(pKeyElem.GetAttribute("i-sx"), out sx) && float.TryParse(pKeyElem.GetAttribute("i-sy"), out sy))
+                            && float.TryParse(pKeyElem.GetAttribute("i-sx"), NumberStyles.Float, CultureInfo.InvariantCulture, out sx) && float.TryParse(pKeyElem.GetAttribute("i-sy"), NumberStyles.Float, CultureInfo.InvariantCulture, out sy))
                         {
                                 node.SetScale(sx, sy, 1.0f);
                         }
 
                         //rotation
                         float r = 0.0f;
-                        if (pKeyElem.HasAttribute("r") && float.TryParse(pKeyElem.GetAttribute("r"), out r))
+                        if (pKeyElem.HasAttribute("r") && float.TryParse(pKeyElem.GetAttribute("r"), NumberStyles.Float, CultureInfo.InvariantCulture, out r))
                         {
                                 node.SetRotation(r * (float)Math.PI / 180.0f);
                         }
-                        else if (pKeyElem.HasAttribute("i-r") && float.TryParse(pKeyElem.GetAttribute("i-r"), out r))
+                        else if (pKeyElem.HasAttribute("i-r") && float.TryParse(pKeyElem.GetAttribute("i-r"), NumberStyles.Float, CultureInfo.InvariantCulture, out r))
                         {
                                 node.SetRotation(r * (float)Math.PI / 180.0f);
                         }
                         
                         //opacity
                         float o = 0.0f;
-                        if (pKeyElem.HasAttribute("o") && float.TryParse(pKeyElem.GetAttribute("o"), out o))
+                        if (pKeyElem.HasAttribute("o") && float.TryParse(pKeyElem.GetAttribute("o"), NumberStyles.Float, CultureInfo.InvariantCulture, out o))
                         {
                                 node.SetOpacity(o);
                         }
-                        else if (pKeyElem.HasAttribute("i-o") && float.TryParse(pKeyElem.GetAttribute("i-o"), out o))
+                        else if (pKeyElem.HasAttribute("i-o") && float.TryParse(pKeyElem.GetAttribute("i-o"), NumberStyles.Float, CultureInfo.InvariantCulture, out o))
                         {
                                 node.SetOpacity(o);
                         }

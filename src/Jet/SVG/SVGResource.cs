@@ -5,6 +5,7 @@ using System.IO;
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
   /// <summary>
   /// Loads one layout into an SVGHierarchy, trying the binary .aeb first and then the UIT or SVG
   /// XML.
@@ -418,7 +419,7 @@ using UnityEngine;
         }
         if (select != string.Empty)
         {
-          opacity         = float.Parse(select);
+          opacity         = float.Parse(select, CultureInfo.InvariantCulture);
           node.SetOpacity(opacity);
         }
         select          = string.Empty;
@@ -448,7 +449,7 @@ using UnityEngine;
       value           = element.GetAttribute("opacity");
       if (value != string.Empty)
       {
-        opacity         = float.Parse(value);
+        opacity         = float.Parse(value, CultureInfo.InvariantCulture);
       }
       // Zero counts as absent, so an opacity of 0 is never applied here.
       if (opacity != 0.0f)
@@ -492,7 +493,7 @@ using UnityEngine;
       {
         float opacity;
         string value = element.GetAttribute("o");
-        if (float.TryParse(value, out opacity))
+        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out opacity))
         {
           pNode.SetOpacity(opacity);
         }
@@ -523,7 +524,7 @@ using UnityEngine;
         {
           int semiColonIndex = select.IndexOf(';');
           string opacityCharArr = select.Substring(8, semiColonIndex - 8);
-          shadowOpacity = float.Parse(opacityCharArr);
+          shadowOpacity = float.Parse(opacityCharArr, CultureInfo.InvariantCulture);
         }
         select = string.Empty;
         // distance
@@ -535,7 +536,7 @@ using UnityEngine;
         if (select != string.Empty)
         {
           string distanceCharArr = select.Substring(9);
-          shadowDistance = float.Parse(distanceCharArr);
+          shadowDistance = float.Parse(distanceCharArr, CultureInfo.InvariantCulture);
         }
         select = string.Empty;
         // angle
@@ -548,7 +549,7 @@ using UnityEngine;
         {
           int semiColonIndex = select.IndexOf(';');
           string angleCharArr = select.Substring(6, semiColonIndex - 6);
-          shadowAngle = float.Parse(angleCharArr);
+          shadowAngle = float.Parse(angleCharArr, CultureInfo.InvariantCulture);
         }
         tempGroup.SetShadow(shadowOpacity, shadowDistance, shadowAngle);
       }
@@ -569,12 +570,12 @@ using UnityEngine;
       xValue          = element.GetAttribute("x");
       if (xValue != string.Empty)
       {
-        x = float.Parse(xValue);
+        x = float.Parse(xValue, CultureInfo.InvariantCulture);
       }
       yValue          = element.GetAttribute("y");
       if (yValue != string.Empty)
       {
-        y = float.Parse(yValue);
+        y = float.Parse(yValue, CultureInfo.InvariantCulture);
       }
 
       // A zero x or y counts as absent and keeps the node's existing coordinate.
@@ -633,7 +634,7 @@ using UnityEngine;
             string[] Values = MatValues.Split(' ');
             try
             {
-              matRot = (float)System.Math.Atan2(Convert.ToDouble(Values[1]), Convert.ToDouble(Values[0]));
+              matRot = (float)System.Math.Atan2(Convert.ToDouble(Values[1], CultureInfo.InvariantCulture), Convert.ToDouble(Values[0], CultureInfo.InvariantCulture));
               unrotatedX = Convert.ToInt32(Values[4]);
               unrotatedY = Convert.ToInt32(Values[5]);
             }
@@ -657,8 +658,8 @@ using UnityEngine;
             float yT = 0.0f;
             try
             {
-              xT = (float)Convert.ToDouble(Values[0]);
-              yT = (float)Convert.ToDouble(Values[1]);
+              xT = (float)Convert.ToDouble(Values[0], CultureInfo.InvariantCulture);
+              yT = (float)Convert.ToDouble(Values[1], CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -682,13 +683,13 @@ using UnityEngine;
             float centerRot = 0.0f;
             if (Values.Length == 3)
             {
-              centerRot = float.Parse(Values[0]);
+              centerRot = float.Parse(Values[0], CultureInfo.InvariantCulture);
               node.SetRotation((float)(centerRot * System.Math.PI / 180));
             }
             else if (Values.Length == 1)
             {
               // A single angle is given in degrees and converted to radians.
-              centerRot = float.Parse(Values[0]);
+              centerRot = float.Parse(Values[0], CultureInfo.InvariantCulture);
               node.SetRotation((float)(centerRot * System.Math.PI / 180));
             }
           }
@@ -703,8 +704,8 @@ using UnityEngine;
             // When only one value parses, the second stays 1, so "scale(2)" gives (2, 1).
             try
             {
-              scaleX = float.Parse(Values[0]);
-              scaleY = float.Parse(Values[1]);
+              scaleX = float.Parse(Values[0], CultureInfo.InvariantCulture);
+              scaleY = float.Parse(Values[1], CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -731,12 +732,12 @@ using UnityEngine;
       Vector4 pos = pNode.GetPosition();
       // dx and dy replace the position components only when present and numeric. They are not
       // multiplied by SVG_ANIM_OPTIMIZED_SCALE.
-      if (element.HasAttribute("dx") && float.TryParse(element.GetAttribute("dx"), out value))
+      if (element.HasAttribute("dx") && float.TryParse(element.GetAttribute("dx"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       {
         pos.x = value;
       }
 
-      if (element.HasAttribute("dy") && float.TryParse(element.GetAttribute("dy"), out value))
+      if (element.HasAttribute("dy") && float.TryParse(element.GetAttribute("dy"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       {
         pos.y = value;
       }
@@ -744,20 +745,20 @@ using UnityEngine;
 
 			float scaleX, scaleY;
       // Scale is applied only when both sx and sy parse.
-      if (element.HasAttribute("sx") && element.HasAttribute("sy") && float.TryParse(element.GetAttribute("sx"), out scaleX) && float.TryParse(element.GetAttribute("sy"), out scaleY))
+      if (element.HasAttribute("sx") && element.HasAttribute("sy") && float.TryParse(element.GetAttribute("sx"), NumberStyles.Float, CultureInfo.InvariantCulture, out scaleX) && float.TryParse(element.GetAttribute("sy"), NumberStyles.Float, CultureInfo.InvariantCulture, out scaleY))
       {
         pNode.SetScale(new Vector4(scaleX, scaleY, 1.0f));
       }
 
       float rotation;
-      if (element.HasAttribute("r") && float.TryParse(element.GetAttribute("r"), out rotation))
+      if (element.HasAttribute("r") && float.TryParse(element.GetAttribute("r"), NumberStyles.Float, CultureInfo.InvariantCulture, out rotation))
       {
         // r is in degrees; 90 becomes about 1.5708 radians.
         pNode.SetRotation((float)(rotation * System.Math.PI / 180));
       }
 
       float ax, ay, w, h;
-      if (element.HasAttribute("width") && element.HasAttribute("height") && float.TryParse(element.GetAttribute("width"), out w) && float.TryParse(element.GetAttribute("height"), out h))
+      if (element.HasAttribute("width") && element.HasAttribute("height") && float.TryParse(element.GetAttribute("width"), NumberStyles.Float, CultureInfo.InvariantCulture, out w) && float.TryParse(element.GetAttribute("height"), NumberStyles.Float, CultureInfo.InvariantCulture, out h))
       {
         
       }
@@ -768,7 +769,7 @@ using UnityEngine;
         w = m_Width;
         h = m_Height;
       }
-      if (element.HasAttribute("ax") && element.HasAttribute("ay") && float.TryParse(element.GetAttribute("ax"), out ax) && float.TryParse(element.GetAttribute("ay"), out ay))
+      if (element.HasAttribute("ax") && element.HasAttribute("ay") && float.TryParse(element.GetAttribute("ax"), NumberStyles.Float, CultureInfo.InvariantCulture, out ax) && float.TryParse(element.GetAttribute("ay"), NumberStyles.Float, CultureInfo.InvariantCulture, out ay))
       {
         // ax and ay are fractions of the size, stored negated: ax 0.5 on an element 200 wide gives
         // an anchor x of -100.
@@ -815,10 +816,10 @@ using UnityEngine;
           continue;
 
         float x = 0.0f;
-        float.TryParse(coords[0], out x);
+        float.TryParse(coords[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x);
 
 				float y = 0.0f;
-				float.TryParse(coords[1], out y);
+				float.TryParse(coords[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
 
         pNode.AddPoint(new Vector3(x, y, 0.0f));
 			}
@@ -849,12 +850,12 @@ using UnityEngine;
       float value;
       // Width and height replace only the components given, starting from the node's current size.
       Vector2 size      = pNode.GetSize();
-      if (image.HasAttribute("width") && float.TryParse(image.GetAttribute("width"), out value))
+      if (image.HasAttribute("width") && float.TryParse(image.GetAttribute("width"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       {
         size.x = value * SVG_ANIM_OPTIMIZED_SCALE;
       }
 
-			if (image.HasAttribute("height") && float.TryParse(image.GetAttribute("height"), out value))
+			if (image.HasAttribute("height") && float.TryParse(image.GetAttribute("height"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 			{
         size.y = value * SVG_ANIM_OPTIMIZED_SCALE;
       }
@@ -884,12 +885,12 @@ using UnityEngine;
       float value;
       Vector2 size = pNode.GetSize();
 
-      if (image.HasAttribute("width") && float.TryParse(image.GetAttribute("width"), out value))
+      if (image.HasAttribute("width") && float.TryParse(image.GetAttribute("width"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       {
         size.x = value * SVG_ANIM_OPTIMIZED_SCALE;
       }
 
-      if (image.HasAttribute("height") && float.TryParse(image.GetAttribute("height"), out value))
+      if (image.HasAttribute("height") && float.TryParse(image.GetAttribute("height"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       {
         size.y = value * SVG_ANIM_OPTIMIZED_SCALE;
       }
@@ -910,10 +911,10 @@ using UnityEngine;
         // fractions of width and height for the corner size: a 300×100 box with "0.2,0.3,0,0" gets
         // corners of 60×30.
         string[] splits = split.Split(',');
-        splitT = Convert.ToSingle(splits[0]);
-        splitB = Convert.ToSingle(splits[1]);
-        splitL = Convert.ToSingle(splits[2]);
-        splitR = Convert.ToSingle(splits[3]);
+        splitT = Convert.ToSingle(splits[0], CultureInfo.InvariantCulture);
+        splitB = Convert.ToSingle(splits[1], CultureInfo.InvariantCulture);
+        splitL = Convert.ToSingle(splits[2], CultureInfo.InvariantCulture);
+        splitR = Convert.ToSingle(splits[3], CultureInfo.InvariantCulture);
         
         var cornerSize = new Vector2(size.x * splitT, size.y * splitB);
 
@@ -971,11 +972,11 @@ using UnityEngine;
       // 32.
       if (text.HasAttribute("width"))
       {
-        float.TryParse(text.GetAttribute("width"), out width);
+        float.TryParse(text.GetAttribute("width"), NumberStyles.Float, CultureInfo.InvariantCulture, out width);
       }
       if (text.HasAttribute("height"))
       {
-        float.TryParse(text.GetAttribute("height"), out height);
+        float.TryParse(text.GetAttribute("height"), NumberStyles.Float, CultureInfo.InvariantCulture, out height);
       }
       Vector2 size = new Vector2(width, height);
       pNode.SetTextBoxSize(size);
@@ -1002,7 +1003,7 @@ using UnityEngine;
       }
       if (text.HasAttribute("fontSize"))
       {
-        float.TryParse(text.GetAttribute("fontSize"), out fontSize);
+        float.TryParse(text.GetAttribute("fontSize"), NumberStyles.Float, CultureInfo.InvariantCulture, out fontSize);
       }
       // This copies the "c" colour read by ParseStylesUIT, so it must come after that call.
       pNode.SetFillColour(pNode.GetColour());
@@ -1191,7 +1192,7 @@ using UnityEngine;
       valueStr                  = image.GetAttribute("width");
       if (valueStr != string.Empty)
       {
-        value                   = float.Parse(valueStr);
+        value                   = float.Parse(valueStr, CultureInfo.InvariantCulture);
       }
       if (value != 0)
       {
@@ -1201,7 +1202,7 @@ using UnityEngine;
       valueStr                  = image.GetAttribute("height");
       if (valueStr != string.Empty)
       {
-        value                   = float.Parse(valueStr);
+        value                   = float.Parse(valueStr, CultureInfo.InvariantCulture);
       }
       if (value != 0)
       {
@@ -1239,14 +1240,14 @@ using UnityEngine;
 
       // x, y, width and height are stored for the text elements that follow. They persist until
       // the next new group resets them, and all four must be present numbers.
-      value                   = float.Parse(text.GetAttribute("x"));
+      value                   = float.Parse(text.GetAttribute("x"), CultureInfo.InvariantCulture);
 
       m_TextBoxOrigin.x       = value;
-      value                   = float.Parse(text.GetAttribute("y"));
+      value                   = float.Parse(text.GetAttribute("y"), CultureInfo.InvariantCulture);
       m_TextBoxOrigin.y       = value;
-      value                   = float.Parse(text.GetAttribute("width"));
+      value                   = float.Parse(text.GetAttribute("width"), CultureInfo.InvariantCulture);
       m_TextBoxSize.x         = value;
-      value                   = float.Parse(text.GetAttribute("height"));
+      value                   = float.Parse(text.GetAttribute("height"), CultureInfo.InvariantCulture);
       m_TextBoxSize.y         = value;
       // The id prefix decides the role: TextBox wraps, TextFit fits, HitBox adds a touch area and
       // ClipBox adds a touch area that also clips. Other names only update the stored box.
@@ -1388,7 +1389,7 @@ using UnityEngine;
       {
         try
         {
-          fontfloat = float.Parse(fontsize);
+          fontfloat = float.Parse(fontsize, CultureInfo.InvariantCulture);
         }
         catch {
           fontfloat = 0.0f;
@@ -1419,7 +1420,7 @@ using UnityEngine;
             nextChar           += 10;
             int endChar        = select.IndexOf("px");
             string fontSizeCharArr   = select.Substring( nextChar, endChar - nextChar);
-            fontSize                 = float.Parse(fontSizeCharArr);
+            fontSize                 = float.Parse(fontSizeCharArr, CultureInfo.InvariantCulture);
           }
           catch 
           {
@@ -1586,7 +1587,7 @@ using UnityEngine;
           fontsize  = string.Empty;
           fontfloat = 0.0f;
           fontsize  = tSpan.GetAttribute("font-size");
-          fontfloat = float.Parse(fontsize);
+          fontfloat = float.Parse(fontsize, CultureInfo.InvariantCulture);
 
           if (fontfloat != 0)
           {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
   /// <summary>
   /// Loads one layout into an SVGHierarchy, trying the binary .aeb first and then the UIT or SVG
   /// XML.
@@ -241,7 +242,7 @@ using UnityEngine;
         else if (pChild.Name == "animations")
         { }
 
-        pChild = (XmlElement)pChild.NextSibling;
+        pChild = Jet.Menus.XMLHelper.NextSiblingElement(pChild);
       }
 
       return true;
@@ -410,14 +411,15 @@ using UnityEngine;
       if (value != string.Empty)
       {
         string select = string.Empty;
-        if (value.Contains("opacity"))
+        if (value.Contains("opacity:"))
         {
-          int colorIndex  = value.IndexOf("opacity");
-          select          = value.Substring(colorIndex);
+          int colorIndex  = value.IndexOf("opacity:") + 8;
+          int endIndex    = value.IndexOf(';', colorIndex);
+          select          = (endIndex == -1) ? value.Substring(colorIndex) : value.Substring(colorIndex, endIndex - colorIndex);
         }
         if (select != string.Empty)
         {
-          opacity         = float.Parse(select);
+          opacity         = float.Parse(select, CultureInfo.InvariantCulture);
           node.SetOpacity(opacity);
         }
         select          = string.Empty;
@@ -447,7 +449,7 @@ using UnityEngine;
       value           = element.GetAttribute("opacity");
       if (value != string.Empty)
       {
-        opacity         = float.Parse(value);
+        opacity         = float.Parse(value, CultureInfo.InvariantCulture);
       }
       // Zero counts as absent, so an opacity of 0 is never applied here.
       if (opacity != 0.0f)
@@ -491,7 +493,7 @@ using UnityEngine;
       {
         float opacity;
         string value = element.GetAttribute("o");
-        if (float.TryParse(value, out opacity))
+        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out opacity))
         {
           pNode.SetOpacity(opacity);
         }
@@ -522,7 +524,7 @@ using UnityEngine;
         {
           int semiColonIndex = select.IndexOf(';');
           string opacityCharArr = select.Substring(8, semiColonIndex - 8);
-          shadowOpacity = float.Parse(opacityCharArr);
+          shadowOpacity = float.Parse(opacityCharArr, CultureInfo.InvariantCulture);
         }
         select = string.Empty;
         // distance
@@ -534,7 +536,7 @@ using UnityEngine;
         if (select != string.Empty)
         {
           string distanceCharArr = select.Substring(9);
-          shadowDistance = float.Parse(distanceCharArr);
+          shadowDistance = float.Parse(distanceCharArr, CultureInfo.InvariantCulture);
         }
         select = string.Empty;
         // angle
@@ -547,7 +549,7 @@ using UnityEngine;
         {
           int semiColonIndex = select.IndexOf(';');
           string angleCharArr = select.Substring(6, semiColonIndex - 6);
-          shadowAngle = float.Parse(angleCharArr);
+          shadowAngle = float.Parse(angleCharArr, CultureInfo.InvariantCulture);
         }
         tempGroup.SetShadow(shadowOpacity, shadowDistance, shadowAngle);
       }
@@ -568,12 +570,12 @@ using UnityEngine;
       xValue          = element.GetAttribute("x");
       if (xValue != string.Empty)
       {
-        x = float.Parse(xValue);
+        x = float.Parse(xValue, CultureInfo.InvariantCulture);
       }
       yValue          = element.GetAttribute("y");
       if (yValue != string.Empty)
       {
-        y = float.Parse(yValue);
+        y = float.Parse(yValue, CultureInfo.InvariantCulture);
       }
 
       // A zero x or y counts as absent and keeps the node's existing coordinate.
@@ -599,9 +601,9 @@ using UnityEngine;
           }
         }
 
-        string str = xValue.ToString();
+        string str = svgTransform.ToString();
         string[] splits = str.Split(' ');
-        int count = splits.Length - 1;
+        int count = splits.Length;
         for (int i = 0; i < count; i++)
         {
           int iComma = 0;
@@ -610,7 +612,7 @@ using UnityEngine;
           {
             var newString = new System.Text.StringBuilder(splits[i]);
             newString[iComma] = ' ';
-            splits[i] = newString.ToString();
+            splits[i] = newString.ToString().Replace(',', ' ');
           }
         }
 
@@ -623,8 +625,8 @@ using UnityEngine;
 
           if (trans.Contains("matrix"))
           {
-            float unrotatedX, unrotatedY;
-            unrotatedX = unrotatedY = 0.0f;
+            float unrotatedX, unrotatedY, matRot;
+            unrotatedX = unrotatedY = matRot = 0.0f;
             // The 7, 10, 7 and 6 below are the lengths of "matrix(", "translate(", "rotate(" and
             // "scale(". Each Substring takes the text between that prefix and ')'.
             int valChar = trans.IndexOf(')') - 7;
@@ -632,6 +634,7 @@ using UnityEngine;
             string[] Values = MatValues.Split(' ');
             try
             {
+              matRot = (float)System.Math.Atan2(Convert.ToDouble(Values[1], CultureInfo.InvariantCulture), Convert.ToDouble(Values[0], CultureInfo.InvariantCulture));
               unrotatedX = Convert.ToInt32(Values[4]);
               unrotatedY = Convert.ToInt32(Values[5]);
             }
@@ -641,7 +644,7 @@ using UnityEngine;
             finally
             {
               Vector4 tempPos2 = new Vector4(unrotatedX * SVG_ANIM_OPTIMIZED_SCALE, unrotatedY * SVG_ANIM_OPTIMIZED_SCALE, 0.0f, 0.0f);
-              node.SetRotation(unrotatedY);
+              node.SetRotation(matRot);
               node.SetPosition(tempPos2);
             }
 
@@ -655,8 +658,8 @@ using UnityEngine;
             float yT = 0.0f;
             try
             {
-              xT = (float)Convert.ToDouble(Values[0]);
-              yT = (float)Convert.ToDouble(Values[1]);
+              xT = (float)Convert.ToDouble(Values[0], CultureInfo.InvariantCulture);
+              yT = (float)Convert.ToDouble(Values[1], CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -680,12 +683,13 @@ using UnityEngine;
             float centerRot = 0.0f;
             if (Values.Length == 3)
             {
-              centerRot = float.Parse(Values[0]);
+              centerRot = float.Parse(Values[0], CultureInfo.InvariantCulture);
+              node.SetRotation((float)(centerRot * System.Math.PI / 180));
             }
             else if (Values.Length == 1)
             {
               // A single angle is given in degrees and converted to radians.
-              centerRot = float.Parse(Values[0]);
+              centerRot = float.Parse(Values[0], CultureInfo.InvariantCulture);
               node.SetRotation((float)(centerRot * System.Math.PI / 180));
             }
           }
@@ -700,8 +704,8 @@ using UnityEngine;
             // When only one value parses, the second stays 1, so "scale(2)" gives (2, 1).
             try
             {
-              scaleX = float.Parse(Values[0]);
-              scaleY = float.Parse(Values[1]);
+              scaleX = float.Parse(Values[0], CultureInfo.InvariantCulture);
+              scaleY = float.Parse(Values[1], CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -728,12 +732,12 @@ using UnityEngine;
       Vector4 pos = pNode.GetPosition();
       // dx and dy replace the position components only when present and numeric. They are not
       // multiplied by SVG_ANIM_OPTIMIZED_SCALE.
-      if (element.HasAttribute("dx") && float.TryParse(element.GetAttribute("dx"), out value))
+      if (element.HasAttribute("dx") && float.TryParse(element.GetAttribute("dx"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       {
         pos.x = value;
       }
 
-      if (element.HasAttribute("dy") && float.TryParse(element.GetAttribute("dy"), out value))
+      if (element.HasAttribute("dy") && float.TryParse(element.GetAttribute("dy"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       {
         pos.y = value;
       }
@@ -741,20 +745,20 @@ using UnityEngine;
 
 			float scaleX, scaleY;
       // Scale is applied only when both sx and sy parse.
-      if (element.HasAttribute("sx") && element.HasAttribute("sy") && float.TryParse(element.GetAttribute("sx"), out scaleX) && float.TryParse(element.GetAttribute("sy"), out scaleY))
+      if (element.HasAttribute("sx") && element.HasAttribute("sy") && float.TryParse(element.GetAttribute("sx"), NumberStyles.Float, CultureInfo.InvariantCulture, out scaleX) && float.TryParse(element.GetAttribute("sy"), NumberStyles.Float, CultureInfo.InvariantCulture, out scaleY))
       {
         pNode.SetScale(new Vector4(scaleX, scaleY, 1.0f));
       }
 
       float rotation;
-      if (element.HasAttribute("r") && float.TryParse(element.GetAttribute("r"), out rotation))
+      if (element.HasAttribute("r") && float.TryParse(element.GetAttribute("r"), NumberStyles.Float, CultureInfo.InvariantCulture, out rotation))
       {
         // r is in degrees; 90 becomes about 1.5708 radians.
         pNode.SetRotation((float)(rotation * System.Math.PI / 180));
       }
 
       float ax, ay, w, h;
-      if (element.HasAttribute("width") && element.HasAttribute("height") && float.TryParse(element.GetAttribute("width"), out w) && float.TryParse(element.GetAttribute("height"), out h))
+      if (element.HasAttribute("width") && element.HasAttribute("height") && float.TryParse(element.GetAttribute("width"), NumberStyles.Float, CultureInfo.InvariantCulture, out w) && float.TryParse(element.GetAttribute("height"), NumberStyles.Float, CultureInfo.InvariantCulture, out h))
       {
         
       }
@@ -765,7 +769,7 @@ using UnityEngine;
         w = m_Width;
         h = m_Height;
       }
-      if (element.HasAttribute("ax") && element.HasAttribute("ay") && float.TryParse(element.GetAttribute("ax"), out ax) && float.TryParse(element.GetAttribute("ay"), out ay))
+      if (element.HasAttribute("ax") && element.HasAttribute("ay") && float.TryParse(element.GetAttribute("ax"), NumberStyles.Float, CultureInfo.InvariantCulture, out ax) && float.TryParse(element.GetAttribute("ay"), NumberStyles.Float, CultureInfo.InvariantCulture, out ay))
       {
         // ax and ay are fractions of the size, stored negated: ax 0.5 on an element 200 wide gives
         // an anchor x of -100.
@@ -812,10 +816,10 @@ using UnityEngine;
           continue;
 
         float x = 0.0f;
-        float.TryParse(coords[0], out x);
+        float.TryParse(coords[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x);
 
 				float y = 0.0f;
-				float.TryParse(coords[1], out y);
+				float.TryParse(coords[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
 
         pNode.AddPoint(new Vector3(x, y, 0.0f));
 			}
@@ -846,12 +850,12 @@ using UnityEngine;
       float value;
       // Width and height replace only the components given, starting from the node's current size.
       Vector2 size      = pNode.GetSize();
-      if (image.HasAttribute("width") && float.TryParse(image.GetAttribute("width"), out value))
+      if (image.HasAttribute("width") && float.TryParse(image.GetAttribute("width"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       {
         size.x = value * SVG_ANIM_OPTIMIZED_SCALE;
       }
 
-			if (image.HasAttribute("height") && float.TryParse(image.GetAttribute("height"), out value))
+			if (image.HasAttribute("height") && float.TryParse(image.GetAttribute("height"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 			{
         size.y = value * SVG_ANIM_OPTIMIZED_SCALE;
       }
@@ -881,12 +885,12 @@ using UnityEngine;
       float value;
       Vector2 size = pNode.GetSize();
 
-      if (image.HasAttribute("width") && float.TryParse(image.GetAttribute("width"), out value))
+      if (image.HasAttribute("width") && float.TryParse(image.GetAttribute("width"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       {
         size.x = value * SVG_ANIM_OPTIMIZED_SCALE;
       }
 
-      if (image.HasAttribute("height") && float.TryParse(image.GetAttribute("height"), out value))
+      if (image.HasAttribute("height") && float.TryParse(image.GetAttribute("height"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       {
         size.y = value * SVG_ANIM_OPTIMIZED_SCALE;
       }
@@ -907,10 +911,10 @@ using UnityEngine;
         // fractions of width and height for the corner size: a 300×100 box with "0.2,0.3,0,0" gets
         // corners of 60×30.
         string[] splits = split.Split(',');
-        splitT = Convert.ToSingle(splits[0]);
-        splitB = Convert.ToSingle(splits[1]);
-        splitL = Convert.ToSingle(splits[2]);
-        splitR = Convert.ToSingle(splits[3]);
+        splitT = Convert.ToSingle(splits[0], CultureInfo.InvariantCulture);
+        splitB = Convert.ToSingle(splits[1], CultureInfo.InvariantCulture);
+        splitL = Convert.ToSingle(splits[2], CultureInfo.InvariantCulture);
+        splitR = Convert.ToSingle(splits[3], CultureInfo.InvariantCulture);
         
         var cornerSize = new Vector2(size.x * splitT, size.y * splitB);
 
@@ -968,11 +972,11 @@ using UnityEngine;
       // 32.
       if (text.HasAttribute("width"))
       {
-        float.TryParse(text.GetAttribute("width"), out width);
+        float.TryParse(text.GetAttribute("width"), NumberStyles.Float, CultureInfo.InvariantCulture, out width);
       }
       if (text.HasAttribute("height"))
       {
-        float.TryParse(text.GetAttribute("height"), out height);
+        float.TryParse(text.GetAttribute("height"), NumberStyles.Float, CultureInfo.InvariantCulture, out height);
       }
       Vector2 size = new Vector2(width, height);
       pNode.SetTextBoxSize(size);
@@ -999,7 +1003,7 @@ using UnityEngine;
       }
       if (text.HasAttribute("fontSize"))
       {
-        float.TryParse(text.GetAttribute("fontSize"), out fontSize);
+        float.TryParse(text.GetAttribute("fontSize"), NumberStyles.Float, CultureInfo.InvariantCulture, out fontSize);
       }
       // This copies the "c" colour read by ParseStylesUIT, so it must come after that call.
       pNode.SetFillColour(pNode.GetColour());
@@ -1188,7 +1192,7 @@ using UnityEngine;
       valueStr                  = image.GetAttribute("width");
       if (valueStr != string.Empty)
       {
-        value                   = float.Parse(valueStr);
+        value                   = float.Parse(valueStr, CultureInfo.InvariantCulture);
       }
       if (value != 0)
       {
@@ -1196,7 +1200,10 @@ using UnityEngine;
       }
       value                     = 0.0f;
       valueStr                  = image.GetAttribute("height");
-      value                     = float.Parse(valueStr);
+      if (valueStr != string.Empty)
+      {
+        value                   = float.Parse(valueStr, CultureInfo.InvariantCulture);
+      }
       if (value != 0)
       {
         size.y            = value * SVG_ANIM_OPTIMIZED_SCALE;
@@ -1233,28 +1240,28 @@ using UnityEngine;
 
       // x, y, width and height are stored for the text elements that follow. They persist until
       // the next new group resets them, and all four must be present numbers.
-      value                   = float.Parse(text.GetAttribute("x"));
+      value                   = float.Parse(text.GetAttribute("x"), CultureInfo.InvariantCulture);
 
       m_TextBoxOrigin.x       = value;
-      value                   = float.Parse(text.GetAttribute("y"));
+      value                   = float.Parse(text.GetAttribute("y"), CultureInfo.InvariantCulture);
       m_TextBoxOrigin.y       = value;
-      value                   = float.Parse(text.GetAttribute("width"));
+      value                   = float.Parse(text.GetAttribute("width"), CultureInfo.InvariantCulture);
       m_TextBoxSize.x         = value;
-      value                   = float.Parse(text.GetAttribute("height"));
+      value                   = float.Parse(text.GetAttribute("height"), CultureInfo.InvariantCulture);
       m_TextBoxSize.y         = value;
       // The id prefix decides the role: TextBox wraps, TextFit fits, HitBox adds a touch area and
       // ClipBox adds a touch area that also clips. Other names only update the stored box.
       if (name != string.Empty)
       {
-        if (string.Compare(name.Substring(0, 7), "TextBox") == 0)
+        if (name.StartsWith("TextBox", StringComparison.Ordinal))
         {
           m_TextBoxType       = SVGTextBoxType.SVGTextBox_Wrap;
         }
-        else if (string.Compare(name.Substring(0, 7), "TextFit") == 0)
+        else if (name.StartsWith("TextFit", StringComparison.Ordinal))
         {
           m_TextBoxType       = SVGTextBoxType.SVGTextBox_Fit;
         }
-        else if (name.Substring(0, 6).CompareTo("HitBox") == 0)
+        else if (name.StartsWith("HitBox", StringComparison.Ordinal))
         {
           SVGHitBox node      = new SVGHitBox();
           parent.AddChild(node);
@@ -1262,7 +1269,7 @@ using UnityEngine;
           ParseCoordinates(text, node);
           node.SetSize(m_TextBoxSize);
         }
-        else if (name.Substring(0, 7).CompareTo("ClipBox") == 0)
+        else if (name.StartsWith("ClipBox", StringComparison.Ordinal))
         {
           SVGHitBox node = new SVGHitBox();
           parent.AddChild(node);
@@ -1382,7 +1389,7 @@ using UnityEngine;
       {
         try
         {
-          fontfloat = float.Parse(fontsize);
+          fontfloat = float.Parse(fontsize, CultureInfo.InvariantCulture);
         }
         catch {
           fontfloat = 0.0f;
@@ -1413,7 +1420,7 @@ using UnityEngine;
             nextChar           += 10;
             int endChar        = select.IndexOf("px");
             string fontSizeCharArr   = select.Substring( nextChar, endChar - nextChar);
-            fontSize                 = float.Parse(fontSizeCharArr);
+            fontSize                 = float.Parse(fontSizeCharArr, CultureInfo.InvariantCulture);
           }
           catch 
           {
@@ -1580,7 +1587,7 @@ using UnityEngine;
           fontsize  = string.Empty;
           fontfloat = 0.0f;
           fontsize  = tSpan.GetAttribute("font-size");
-          fontfloat = float.Parse(fontsize);
+          fontfloat = float.Parse(fontsize, CultureInfo.InvariantCulture);
 
           if (fontfloat != 0)
           {
@@ -1593,7 +1600,7 @@ using UnityEngine;
           {
             font    = string.Copy(value);
           }
-          text2     = tSpan.Value;
+          text2     = Jet.Menus.XMLHelper.GetInnerText(tSpan);
           tSpan     = Jet.Menus.XMLHelper.FindNextSiblingElement(tSpan, "tspan");
         }
       }
@@ -1633,7 +1640,7 @@ using UnityEngine;
 
     private bool RecurseParse(XmlElement element, SVGEntity parent)
     {
-      for (XmlElement element2 = (XmlElement)element.FirstChild; null != element2; element2 = (XmlElement)element2.NextSibling)
+      for (XmlElement element2 = Jet.Menus.XMLHelper.FirstChildElement(element); null != element2; element2 = Jet.Menus.XMLHelper.NextSiblingElement(element2))
       {
         {
           if (element2.Name == "image")
@@ -2194,9 +2201,11 @@ using UnityEngine;
     // Records are stored depth first, each followed by its descendants. The child count says how
     // many following subtrees to unpack under this entity.
     int numChildren = entity.children;
+    SVGEntity childParent = newParent;
+    if (svgType == 1 && (entity.attributes & 0x10) == 0) childParent = ((SVGGroup)newParent).GetAnchor();
     for(int i=0; i<numChildren; ++i)
     {
-      UnpackNextAEBEntity(newParent, entities);
+      UnpackNextAEBEntity(childParent, entities);
     }
   }
 

@@ -536,14 +536,14 @@ public class CraftingBuilding : Building
 		
 		base.Update();
 		
-		int nowGameTime = (int)PlayerProfile.Instance().GetGameTime();
+		int nowGameTime = PlayerProfile.Instance().GetGameTime();
 		
 		for(int i=0;i<m_CraftingTasks.Count;++i) {
 			CraftingTask task = m_CraftingTasks[i];
 			// Game time since this task's last update; updating the stamp each frame stops time
 			// being counted twice.
-			int gameTimeToApply = (int)nowGameTime - (int)task.m_TimeLastUpdated;
-			task.m_TimeLastUpdated = (int)nowGameTime;
+			int gameTimeToApply = nowGameTime - task.m_TimeLastUpdated;
+			task.m_TimeLastUpdated = nowGameTime;
 
 			// A gap of over 30 s, such as time away, counts as a worker having arrived so the time
 			// is not lost.
@@ -584,7 +584,7 @@ public class CraftingBuilding : Building
 		if (!m_CraftCompleteAlert && IsCraftingCompleted())
 		{
 			m_CraftCompleteAlert = true;
-			Jet.Singleton<GameAlertManager>.Instance().AddAlert("Alert_CraftingComplete", this as Building);
+			Jet.Singleton<GameAlertManager>.Instance().AddAlert("Alert_CraftingComplete", this);
 		}
 		
 	}
@@ -650,16 +650,16 @@ public class CraftingBuilding : Building
 				currentTask = m_CraftingTasks[i];
 				// time passed since this task's last update; the tasks run side by side
 				var timeUntilFullyStocked = (long)PlayerProfile.Instance().GetGameTime() - (long)currentTask.m_TimeLastUpdated;
-				currentTask.m_TimeLastUpdated = (int)PlayerProfile.Instance().GetGameTime();
-				int amountRequired = (int)currentTask.m_TimeToComplete - (int)currentTask.m_TimeElapsed;
+				currentTask.m_TimeLastUpdated = PlayerProfile.Instance().GetGameTime();
+				int amountRequired = currentTask.m_TimeToComplete - currentTask.m_TimeElapsed;
 				// Each task takes only what it still needs.
 				if (amountRequired <= timeUntilFullyStocked) {
 					timeUntilFullyStocked -= amountRequired;
-					currentTask.m_TimeElapsed += (int)amountRequired;
+					currentTask.m_TimeElapsed += amountRequired;
 				} else  {
 					amountRequired = (int)timeUntilFullyStocked;
 					timeUntilFullyStocked = 0;
-					currentTask.m_TimeElapsed += (int)amountRequired;
+					currentTask.m_TimeElapsed += amountRequired;
 				}
 			}
 		}

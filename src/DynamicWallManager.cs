@@ -34,7 +34,7 @@ public class DynamicWallManager : Singleton<DynamicWallManager> {
 			{
 				for(int i = 0; i < m_Walls.Count; i++)
 				{
-					DynamicWall wall = (DynamicWall)m_Walls[i];
+					DynamicWall wall = m_Walls[i];
 					// The map must be complete before neighbour lookups, so it is built in a
 					// separate pass first.
 					m_WallMap[wall.GetLocationID()] = wall;
@@ -42,7 +42,7 @@ public class DynamicWallManager : Singleton<DynamicWallManager> {
 				
 				for(int i = 0; i < m_Walls.Count; i++)
 				{
-					DynamicWall wall = (DynamicWall)m_Walls[i];
+					DynamicWall wall = m_Walls[i];
 					
 					DynamicWall neighbor_plusx = GetWall(wall.GetLocationIDPlusXAxis());
 					DynamicWall neighbor_plusz = GetWall(wall.GetLocationIDPlusZAxis());	
@@ -68,7 +68,7 @@ public class DynamicWallManager : Singleton<DynamicWallManager> {
 		// refresh X chains
 		for(int i = 0; i < m_Walls.Count; i++)
 		{
-			DynamicWall wallRoot = (DynamicWall)m_Walls[i];
+			DynamicWall wallRoot = m_Walls[i];
 			// Walls already handled as part of an earlier chain are skipped, so each X run is
 			// processed once.
 			if(!wallRoot.GateRefreshDirtyX)
@@ -143,7 +143,7 @@ public class DynamicWallManager : Singleton<DynamicWallManager> {
 		// refresh Z chains
 		for(int i = 0; i < m_Walls.Count; i++)
 		{
-			DynamicWall wallRoot = (DynamicWall)m_Walls[i];
+			DynamicWall wallRoot = m_Walls[i];
 			// Same chain search and gate placement as the X pass, along the Z axis.
 			if(!wallRoot.GateRefreshDirtyZ)
 			{

@@ -527,7 +527,7 @@ public class HarvestableBuilding : Building
 
             string resId = action.GetResourceId(m_SeasonHarvestActionStarted);
 
-            HarvestClaimed += (int)misc;
+            HarvestClaimed += misc;
 
             Singleton<StatsManager>.Instance().OnWellBeingEvent(StatsManager.WellBeingEventId.eItemHarvest);
             Singleton<StatsManager>.Instance().AddToStat(action.StatGroup, misc, this);

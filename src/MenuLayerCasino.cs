@@ -744,11 +744,11 @@ public class MenuLayerCasino : MenuLayerYZMenu
             int xpPrizeAmount = (Economy.Instance().XpForNextLevel - Economy.Instance().XpForPreviousLevel) / 4;
             if (xpPrizeAmount < 1000)
             {
-                xpPrizeAmount = (int)(Mathf.CeilToInt(xpPrizeAmount / 100.0f) * 100);
+                xpPrizeAmount = Mathf.CeilToInt(xpPrizeAmount / 100.0f) * 100;
             }
             else if (xpPrizeAmount < 10000)
             {
-                xpPrizeAmount = (int)(Mathf.CeilToInt(xpPrizeAmount / 1000.0f) * 1000);
+                xpPrizeAmount = Mathf.CeilToInt(xpPrizeAmount / 1000.0f) * 1000;
             }
             else
             {
@@ -819,10 +819,10 @@ public class MenuLayerCasino : MenuLayerYZMenu
             int minHighValuePrizes = 1;
             // One extra guaranteed high-value wedge for each price step bought today, up to
             // maxBigPrizeCount. For example, start 10, increment 5 and price 25 give 1 + 3 = 4.
-            int increases = (int)Economy.Instance().CasinoSpinPremiumPrice - (int)SPIN_START_PRICE;
+            int increases = Economy.Instance().CasinoSpinPremiumPrice - SPIN_START_PRICE;
             if (increases > 0)
             {
-                increases /= (int)SPIN_PRICE_INCREMENT;
+                increases /= SPIN_PRICE_INCREMENT;
                 minHighValuePrizes += increases;
                 if (minHighValuePrizes > maxBigPrizeCount)
                 {

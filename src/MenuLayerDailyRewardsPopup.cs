@@ -38,9 +38,9 @@ public class MenuLayerDailyRewardsPopup : MenuLayerMessageBox
 			m_DayCount = root.Find(root, "DayCount", typeof(SVGText)) as SVGText;
 			m_Amount = root.Find(root, "VAR:RewardAmount", typeof(SVGText)) as SVGText;
 			m_Icon = root.Find(root, "RewardIcon01", typeof(SVGImage)) as SVGImage;
-			m_Tick = root.Find(root, "Icon_Tick", typeof(SVGEntity)) as SVGEntity;
-			m_ClaimButton = root.Find(root, "ClaimButton_NULL", typeof(SVGEntity)) as SVGEntity;
-			m_Claimed_NULL = root.Find(root, "Claimed_NULL", typeof(SVGEntity)) as SVGEntity;
+			m_Tick = root.Find(root, "Icon_Tick", typeof(SVGEntity));
+			m_ClaimButton = root.Find(root, "ClaimButton_NULL", typeof(SVGEntity));
+			m_Claimed_NULL = root.Find(root, "Claimed_NULL", typeof(SVGEntity));
 			m_RewardFrame = root.Find<SVGEntity>("HUD_MedMeterFrame");
 		}
 	}

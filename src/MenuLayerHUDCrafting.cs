@@ -323,7 +323,7 @@ public class MenuLayerHUDCrafting : MenuLayerSlideOutMenu
                 ingredientCard.m_Image = card.Find(card, "IngredientIcon" + i, typeof(SVGImage)) as SVGImage;
                 ingredientCard.m_Qty = card.Find(card, "IngredientQty" + i, typeof(SVGText)) as SVGText;
                 ingredientCard.m_Title = card.Find(card, "IngredientTitle" + i, typeof(SVGText)) as SVGText;
-                ingredientCard.m_Lozenge = card.Find(card, "IngredientBG" + i, typeof(SVGEntity)) as SVGEntity;
+                ingredientCard.m_Lozenge = card.Find(card, "IngredientBG" + i, typeof(SVGEntity));
                 ingredientCard.m_Qty.SetTextBoxType(SVGTextBoxType.SVGTextBox_Fit);
                 m_IngredientCards.Add(ingredientCard);
             } else {

@@ -403,7 +403,7 @@ public class MenuLayerHUDProgressIndicators : MenuLayerHUDBase
             m_CharacterMessageBubble = new CharacterMessage();
             svgCharacterMessage.SetVisible(false);
             m_CharacterMessageBubble.m_Root = svgCharacterMessage;
-            m_CharacterMessageBubble.m_MessageBubble = svgCharacterMessage.Find(svgCharacterMessage, "MessageBubble", typeof(SVGEntity)) as SVGEntity;
+            m_CharacterMessageBubble.m_MessageBubble = svgCharacterMessage.Find(svgCharacterMessage, "MessageBubble", typeof(SVGEntity));
         }
         m_CharacterMessages = GetSVGResource().Find("CharacterMessages");
 

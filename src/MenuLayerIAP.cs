@@ -236,8 +236,8 @@ public class MenuLayerIAP : MenuLayerYZMenu
 			newItem.m_Title = item.Find( item, "IAP_Title", typeof(SVGText) ) as SVGText;
 			newItem.m_Price = item.Find( item, "IAP_Price", typeof(SVGText) ) as SVGText;
 			newItem.m_Qty = item.Find( item, "IAP_Qty", typeof(SVGText) ) as SVGText;
-			newItem.m_QtyFrame = item.Find(item, "HUD_MedMeterFrame", typeof(SVGEntity)) as SVGEntity;
-		    newItem.m_Badge = item.Find(item, "IAP_Badge", typeof(SVGEntity)) as SVGEntity;
+			newItem.m_QtyFrame = item.Find(item, "HUD_MedMeterFrame", typeof(SVGEntity));
+		    newItem.m_Badge = item.Find(item, "IAP_Badge", typeof(SVGEntity));
 			newItem.m_BadgeText = item.Find( item, "IAP_BadgeText", typeof(SVGText) ) as SVGText; 
             newItem.m_BadgeText.SetTextBoxType(SVGTextBoxType.SVGTextBox_Fit);
 

@@ -36,7 +36,7 @@ public class MenuOptionAchievementItem : MenuOption
         base.SetMenuData(layer, svg, element);
 
         string name = element.GetAttribute("name");
-        SVGEntity root = m_SVGEntity.Find(m_SVGEntity, name) as SVGEntity;
+        SVGEntity root = m_SVGEntity.Find(m_SVGEntity, name);
 
         m_Title = root.Find(root, "AchievementTitle") as SVGText;
 
@@ -45,8 +45,8 @@ public class MenuOptionAchievementItem : MenuOption
 
         m_Reward = root.Find(root, "VAR:Reward") as SVGText;
         m_RewardNull = root.Find<SVGEntity>("Reward_Null");
-        m_ProgressBar = root.Find(root, "Progress_Null") as SVGEntity;
-        m_ClaimButton = root.Find(root, "Claim_Null") as SVGEntity;
+        m_ProgressBar = root.Find(root, "Progress_Null");
+        m_ClaimButton = root.Find(root, "Claim_Null");
 
         m_CountFill = root.Find(root, "ProgressFill") as SVGPanel;
         m_CountBackground = root.Find<SVGEntity>("ProgressBG");
@@ -58,7 +58,7 @@ public class MenuOptionAchievementItem : MenuOption
         {
             int starIndex = i + 1;
             // Star elements are named Star1 to Star3, one above the zero-based index.
-            m_Stars[i] = root.Find(root, "Star" + starIndex) as SVGEntity;
+            m_Stars[i] = root.Find(root, "Star" + starIndex);
         }
     }
 

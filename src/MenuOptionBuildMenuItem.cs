@@ -60,7 +60,7 @@ public class MenuOptionBuildMenuItem : Jet.Menus.MenuOption
 		
 		string name = element.GetAttribute("name");
 		
-		SVGEntity root 		= m_SVGEntity.Find(m_SVGEntity, name, typeof(SVGEntity)) as SVGEntity;
+		SVGEntity root 		= m_SVGEntity.Find(m_SVGEntity, name, typeof(SVGEntity));
 		m_Root 				= root;
 		m_Image 			= m_SVGEntity.Find(root, "ItemImage", typeof(SVGImage)) as SVGImage;
 		m_Label 			= m_SVGEntity.Find(root, "ItemName", typeof(SVGText)) as SVGText;

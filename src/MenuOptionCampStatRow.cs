@@ -35,7 +35,7 @@ public class MenuOptionCampStatRow : MenuOption
         base.SetMenuData(layer, svg, element);
 
         string name = element.GetAttribute("name");
-        SVGEntity root = m_SVGEntity.Find(m_SVGEntity, name) as SVGEntity;
+        SVGEntity root = m_SVGEntity.Find(m_SVGEntity, name);
 
         m_Root = root;
         m_Title0 = root.Find(root, "Key0") as SVGText;

@@ -77,7 +77,7 @@ public class MeshSequencer : MonoBehaviour {
 		{
 			// Frame index is elapsed seconds times FPS times speed, e.g. 0.5 s at 24 fps and speed
 			// 1 gives frame 12.
-			float framecount = m_FrameCounter*(float)m_CurrentAnimation.m_FPS * m_SpeedModifier;
+			float framecount = m_FrameCounter*m_CurrentAnimation.m_FPS * m_SpeedModifier;
 			for(int m=0;m<m_MeshFilterLayers.Count;++m)
 			{
 				// Assumes the animation has at least as many layers as filter layers;
@@ -151,7 +151,7 @@ public class MeshSequencer : MonoBehaviour {
 	
 	public int GetCurrentAnimationFrame()
 	{
-		return (int) (m_FrameCounter*(float)m_CurrentAnimation.m_FPS * m_SpeedModifier);
+		return (int) (m_FrameCounter*m_CurrentAnimation.m_FPS * m_SpeedModifier);
 	}
 	public void SetCurrentAnimationFrame(int frame)
 	{
@@ -174,7 +174,7 @@ public class MeshSequencer : MonoBehaviour {
 				{
 					// Frame count divided by FPS gives the layer's cycle time in seconds; 48
 					// frames at 24 fps gives 2.
-					float timeOfLayer = layer.m_Frames.Length / (float)m_CurrentAnimation.m_FPS;
+					float timeOfLayer = layer.m_Frames.Length / m_CurrentAnimation.m_FPS;
 					if(timeOfLayer>acceleration)
 					{
 						acceleration = timeOfLayer;

@@ -209,7 +209,7 @@ public class QuestManager
     {
       if (m_UIElementVisible[index])
       {
-        uiElements.Add((int)index);
+        uiElements.Add(index);
       }
     }
 

@@ -354,7 +354,7 @@ namespace Jet.Menus
 														// Still dragging past an edge: undo half this poll's
 														// movement, so the content follows the finger at
 														// half speed.
-														offset -= (Vector4)(m_Velocity*JETNode.g_PollRate * .5f);
+														offset -= m_Velocity*JETNode.g_PollRate * .5f;
 												} else
 												{
 														// Released past the top edge: keep 80% of the
@@ -375,7 +375,7 @@ namespace Jet.Menus
 												{
 														if(m_Touched)
 														{
-																offset -= (Vector4)(m_Velocity*JETNode.g_PollRate * .5f);
+																offset -= m_Velocity*JETNode.g_PollRate * .5f;
 														} else
 														{
 																// Eases back toward totalx the same way as the top
@@ -394,7 +394,7 @@ namespace Jet.Menus
 										{
 												if(m_Touched)
 												{
-														offset -= (Vector4)(m_Velocity*JETNode.g_PollRate * .5f);
+														offset -= m_Velocity*JETNode.g_PollRate * .5f;
 												} else
 												{
 														offset.y *=.8f;
@@ -410,7 +410,7 @@ namespace Jet.Menus
 												{
 														if(m_Touched)
 														{
-																offset -= (Vector4)(m_Velocity*JETNode.g_PollRate * .5f);
+																offset -= m_Velocity*JETNode.g_PollRate * .5f;
 														} else
 														{
 																float yOffset = offset.y - totaly;

@@ -320,7 +320,7 @@ namespace Jet.Menus
 			}
 			break;
 			case eMenuState.eState_Terminating:
-				m_TerminateTimer -= (float)g_PollRate;
+				m_TerminateTimer -= g_PollRate;
 				break;
 			}
 			base.Process ();

@@ -442,7 +442,7 @@ using System.Globalization;
       if (value != string.Empty)
       {
         col = WebToRgb(value);
-        node.SetColour((Color)col);
+        node.SetColour(col);
       }
 
       value           = string.Empty;
@@ -1939,10 +1939,10 @@ using System.Globalization;
     m_AEBStringTable = new byte[header.stringtable_size];
     // The string table is kept for later lookups. Names, sources, font families and text tags in
     // the entity records are offsets into it.
-    Array.Copy(bytes, (int) header.stringtable_offset, m_AEBStringTable, 0, (int) header.stringtable_size);
+    Array.Copy(bytes, header.stringtable_offset, m_AEBStringTable, 0, header.stringtable_size);
 
     byte[] entitydata = new byte[header.entitytable_size];
-    Array.Copy(bytes, (int) header.entitytable_offset, entitydata, 0, (int) header.entitytable_size);
+    Array.Copy(bytes, header.entitytable_offset, entitydata, 0, header.entitytable_size);
     
     // Unpack data into heirarchy
     MemoryStream stream = new MemoryStream(entitydata);
@@ -2186,11 +2186,11 @@ using System.Globalization;
     if (newParent != null)
     {
         newParent.SetName(name);
-        newParent.SetPosition(new Vector3((float) entity.px, (float) entity.py, 0.0f));
+        newParent.SetPosition(new Vector3(entity.px, entity.py, 0.0f));
         newParent.SetRotation(entity.r);
-        newParent.SetScale(new Vector3((float) entity.sx, (float) entity.sy, 1.0f));
+        newParent.SetScale(new Vector3(entity.sx, entity.sy, 1.0f));
         newParent.SetColour(entity.c);
-        newParent.SetAnchor(new Vector2((float) entity.ax, (float) entity.ay));
+        newParent.SetAnchor(new Vector2(entity.ax, entity.ay));
 
         if ((entity.attributes & 0x8) != 0)
         {

@@ -32,26 +32,22 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 		// Autosave stays off for every phase before eFinish.
 		GameWorld.GetInstance().AutoSave = (this.m_Phase == QuestTypeTutorialIntroFlyOver.Phase.eFinish);
 		// Nothing runs until the world is fully loaded, unless a scene load is in progress.
-		bool flag = !GameWorld.GetInstance().IsFullyLoaded() && !Game.Instance().IsLoadingScene();
-		if (flag)
+		if (!GameWorld.GetInstance().IsFullyLoaded() && !Game.Instance().IsLoadingScene())
 		{
 			return;
 		}
-		bool flag2 = this.m_CharacterToFollow == null;
-		if (flag2)
+		if (this.m_CharacterToFollow == null)
 		{
 			// The first person is followed. This indexes an empty people list as well, so at least
 			// one person must exist once the world has loaded.
 			this.m_CharacterToFollow = GameWorld.GetInstance().GetPeopleManager().GetAllPeople()[0].GetAICharacter();
 		}
-		bool flag3 = this.m_CharacterToFollow == null;
-		if (flag3)
+		if (this.m_CharacterToFollow == null)
 		{
 			return;
 		}
 		CameraController.GetInstance().SetMenusHasTouch();
-		bool flag4 = this.m_FollowEnable;
-		if (!flag4)
+		if (!this.m_FollowEnable)
 		{
 			// This runs before the phase switch and fills m_Keyframes when it is empty, so the
 			// m_Keyframes[0] reads below depend on it. Once m_FollowEnable is set, the fly-over is
@@ -95,8 +91,7 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 			FogOfWar.s_TutorialHideFog = true;
 			// When the path reaches the last keyframe, control hands over to normal camera mode
 			// for good.
-			bool flag5 = this.m_KeyFrame >= this.m_Keyframes.Count - 1 && this.m_CameraPathEnabled;
-			if (flag5)
+			if (this.m_KeyFrame >= this.m_Keyframes.Count - 1 && this.m_CameraPathEnabled)
 			{
 				this.m_CameraPathEnabled = false;
 				this.m_FollowEnable = true;
@@ -124,12 +119,11 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 				this.m_AllAI.Add(allPeople[i].GetAICharacter());
 			}
 			// Villagers with index above half the count are moved away from the rest. With 5
-			// villagers num is 2, so indices 3 and 4 move. With 4 villagers only index 3 moves.
-			int num = Mathf.FloorToInt((float)this.m_AllAI.Count * 0.5f);
+			// villagers middleIndex is 2, so indices 3 and 4 move. With 4 villagers only index 3 moves.
+			int middleIndex = Mathf.FloorToInt((float)this.m_AllAI.Count * 0.5f);
 			for (int j = 0; j < this.m_AllAI.Count; j++)
 			{
-				bool flag6 = j > num;
-				if (flag6)
+				if (j > middleIndex)
 				{
 					this.m_AllAI[j].TeleportToLocation(new Vector3(QuestTypeTutorial.GetFuzzyFloat(-28f, 0.15f), 5f, QuestTypeTutorial.GetFuzzyFloat(10f, 0.15f)));
 				}
@@ -142,14 +136,12 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 		case QuestTypeTutorialIntroFlyOver.Phase.eCheckLangauge:
 			if (GameWorld.GetInstance().IsFullyLoaded())
 			{
-				bool flag7 = PlayerProfile.Instance().GetLanguage() == PlayerProfile.Language.eNotSet;
-				if (flag7)
+				if (PlayerProfile.Instance().GetLanguage() == PlayerProfile.Language.eNotSet)
 				{
 					// Both branches advance only while the LanguageSelect menu is not open. With
 					// no language set, the menu is shown; otherwise the language steps are
 					// skipped.
-					bool flag8 = MenuRoot.Instance().GetCurrentMenuName() != "LanguageSelect";
-					if (flag8)
+					if (MenuRoot.Instance().GetCurrentMenuName() != "LanguageSelect")
 					{
 						this.m_Phase = QuestTypeTutorialIntroFlyOver.Phase.eShowLanguage;
 						this.SendStepCompleteAnalytic("CheckLangauge");
@@ -157,8 +149,7 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 				}
 				else
 				{
-					bool flag9 = MenuRoot.Instance().GetCurrentMenuName() != "LanguageSelect";
-					if (flag9)
+					if (MenuRoot.Instance().GetCurrentMenuName() != "LanguageSelect")
 					{
 						this.m_Phase = QuestTypeTutorialIntroFlyOver.Phase.eMoveAIToRocks;
 						this.SendStepCompleteAnalytic("CheckLangauge");
@@ -212,8 +203,7 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 			break;
 		case QuestTypeTutorialIntroFlyOver.Phase.eTrackAIToRocks:
 			CameraController.GetInstance().SetFocusOnCharacter(this.m_CharacterToFollow);
-			bool flag10 = !this.m_CharacterToFollow.IsTravelling();
-			if (flag10)
+			if (!this.m_CharacterToFollow.IsTravelling())
 			{
 				AICharacter.SetGlobalCelebration(true);
 				this.m_Phase = QuestTypeTutorialIntroFlyOver.Phase.eWaitForAI;
@@ -224,8 +214,7 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 			break;
 		case QuestTypeTutorialIntroFlyOver.Phase.eWaitForAI:
 			this.m_PhaseTimer -= Time.deltaTime;
-			bool flag11 = this.m_PhaseTimer <= 0f;
-			if (flag11)
+			if (this.m_PhaseTimer <= 0f)
 			{
 				AICharacter.SetGlobalCelebration(false);
 				this.m_Phase = QuestTypeTutorialIntroFlyOver.Phase.eMoveAIToCamp;
@@ -245,8 +234,7 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 			CameraController.GetInstance().SetFocusOnCharacter(this.m_CharacterToFollow);
 			// The step finishes only when the followed villager has stopped and every queued
 			// message, including Story1_5, has been shown.
-			bool flag12 = this.m_CharacterToFollow.IsTravelling() || MenuLayerMessage.GetMessageQueueCount() >= 1;
-			if (!flag12)
+			if (!(this.m_CharacterToFollow.IsTravelling() || MenuLayerMessage.GetMessageQueueCount() >= 1))
 			{
 				this.SendStepCompleteAnalytic("TrackAIToCamp");
 				this.m_Phase = QuestTypeTutorialIntroFlyOver.Phase.eFinish;
@@ -271,51 +259,43 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 	public void ProcessCameraFlyOver()
 	{
 		// The arrow keys step through keyframes, clamped to the list, and Return toggles the path.
-		bool keyUp = Input.GetKeyUp(KeyCode.UpArrow);
-		if (keyUp)
+		if (Input.GetKeyUp(KeyCode.UpArrow))
 		{
 			this.m_KeyFrameInterp = 0f;
 			this.m_KeyFrame++;
-			bool flag = this.m_KeyFrame > this.m_Keyframes.Count - 1;
-			if (flag)
+			if (this.m_KeyFrame > this.m_Keyframes.Count - 1)
 			{
 				this.m_KeyFrame = this.m_Keyframes.Count - 1;
 			}
 		}
 		else
 		{
-			bool keyUp2 = Input.GetKeyUp(KeyCode.DownArrow);
-			if (keyUp2)
+			if (Input.GetKeyUp(KeyCode.DownArrow))
 			{
 				this.m_KeyFrameInterp = 0f;
 				this.m_KeyFrame--;
-				bool flag2 = this.m_KeyFrame < 0;
-				if (flag2)
+				if (this.m_KeyFrame < 0)
 				{
 					this.m_KeyFrame = 0;
 				}
 			}
 		}
-		bool keyUp3 = Input.GetKeyUp(KeyCode.Return);
-		if (keyUp3)
+		if (Input.GetKeyUp(KeyCode.Return))
 		{
 			this.m_CameraPathEnabled = !this.m_CameraPathEnabled;
 			this.m_KeyFrameInterp = 0f;
 		}
-		bool flag3 = this.m_Keyframes.Count <= 0;
-		if (flag3)
+		if (this.m_Keyframes.Count <= 0)
 		{
 			// There are three viewpoints, each a position plus Euler angles in degrees.
 			this.m_Keyframes.Add(new QuestTypeTutorialIntroFlyOver.CameraKeyFrame(new Vector3(-65.75854f, 35f, -78.07384f), new Vector3(59.985f, 38.669f, 0f)));
 			this.m_Keyframes.Add(new QuestTypeTutorialIntroFlyOver.CameraKeyFrame(new Vector3(-41.47881f, 25f, -28.44798f), new Vector3(41.152f, 38.937f, 0f)));
 			this.m_Keyframes.Add(new QuestTypeTutorialIntroFlyOver.CameraKeyFrame(new Vector3(17.27858f, 29.99998f, 25.29004f), new Vector3(50.81f, 180f, -0.132f)));
 		}
-		bool cameraPathEnabled = this.m_CameraPathEnabled;
-		if (cameraPathEnabled)
+		if (this.m_CameraPathEnabled)
 		{
 			Camera camera = CameraController.GetInstance().GetCamera();
-			bool flag4 = this.m_KeyFrame < 0;
-			if (flag4)
+			if (this.m_KeyFrame < 0)
 			{
 				QuestTypeTutorialIntroFlyOver.CameraKeyFrame cameraKeyFrame = this.m_Keyframes[0];
 				this.m_KeyFrame = 0;
@@ -323,135 +303,119 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 				camera.transform.rotation = Quaternion.Euler(cameraKeyFrame.m_Rotation);
 				camera.transform.position = cameraKeyFrame.m_Position;
 			}
-			QuestTypeTutorialIntroFlyOver.CameraKeyFrame cameraKeyFrame2 = this.m_Keyframes[this.m_KeyFrame];
+			QuestTypeTutorialIntroFlyOver.CameraKeyFrame currentKeyFrame = this.m_Keyframes[this.m_KeyFrame];
 			camera.fieldOfView = 55f;
-			bool flag5 = false;
-			Vector3 vector = camera.transform.position;
-			bool flag6 = this.m_KeyFrame < this.m_Keyframes.Count - 1;
-			if (flag6)
+			bool reachedKeyFrame = false;
+			Vector3 target = camera.transform.position;
+			if (this.m_KeyFrame < this.m_Keyframes.Count - 1)
 			{
-				QuestTypeTutorialIntroFlyOver.CameraKeyFrame cameraKeyFrame3 = this.m_Keyframes[this.m_KeyFrame + 1];
+				QuestTypeTutorialIntroFlyOver.CameraKeyFrame nextKeyFrame = this.m_Keyframes[this.m_KeyFrame + 1];
 				// The turn rate grows as the camera leaves the current keyframe: d = min(0.2, dist
 				// * 0.3) + 0.01. At 0.5 units d is 0.16, and from about 0.67 units on it stays at
 				// 0.21.
-				float magnitude = (camera.transform.position - cameraKeyFrame2.m_Position).magnitude;
+				float magnitude = (camera.transform.position - currentKeyFrame.m_Position).magnitude;
 				float d = Mathf.Min(0.2f, magnitude * 0.3f) + 0.01f;
-				camera.transform.rotation = Quaternion.Slerp(camera.transform.rotation, Quaternion.Euler(cameraKeyFrame3.m_Rotation), Time.deltaTime * d);
-				vector = cameraKeyFrame3.m_Position;
+				camera.transform.rotation = Quaternion.Slerp(camera.transform.rotation, Quaternion.Euler(nextKeyFrame.m_Rotation), Time.deltaTime * d);
+				target = nextKeyFrame.m_Position;
 			}
 			else
 			{
 				// At the last keyframe, the camera turns toward that keyframe's own rotation at a
 				// fixed rate of 0.5.
-				camera.transform.rotation = Quaternion.Slerp(camera.transform.rotation, Quaternion.Euler(cameraKeyFrame2.m_Rotation), Time.deltaTime * 0.5f);
-				vector = cameraKeyFrame2.m_Position;
+				camera.transform.rotation = Quaternion.Slerp(camera.transform.rotation, Quaternion.Euler(currentKeyFrame.m_Rotation), Time.deltaTime * 0.5f);
+				target = currentKeyFrame.m_Position;
 			}
-			Vector3 vector2 = vector - camera.transform.position;
-			float num = 0.8f * Time.deltaTime;
+			Vector3 toTarget = target - camera.transform.position;
+			float turnStep = 0.8f * Time.deltaTime;
 			// The target speed is 0.4 * distance, clamped to 3.5..8. For example, 10 units away
 			// gives 4, 25 units gives 8, and 2 units gives 3.5. m_CameraSpeed eases toward it, so
 			// speed changes smoothly between keyframes.
-			float num2 = Mathf.Max(3.5f, Mathf.Min(vector2.magnitude * 0.4f, 8f));
-			this.m_CameraSpeed = Mathf.Lerp(this.m_CameraSpeed, num2, Time.deltaTime);
-			num2 = this.m_CameraSpeed * Time.deltaTime;
+			float step = Mathf.Max(3.5f, Mathf.Min(toTarget.magnitude * 0.4f, 8f));
+			this.m_CameraSpeed = Mathf.Lerp(this.m_CameraSpeed, step, Time.deltaTime);
+			step = this.m_CameraSpeed * Time.deltaTime;
 			// If this frame's step would overshoot, snap onto the target and advance to the next
 			// keyframe below.
-			bool flag7 = vector2.magnitude < num2;
-			if (flag7)
+			if (toTarget.magnitude < step)
 			{
-				flag5 = true;
-				camera.transform.position = vector;
+				reachedKeyFrame = true;
+				camera.transform.position = target;
 			}
 			else
 			{
 				// Each component of the travel direction moves toward the target direction by at
 				// most 0.8 * deltaTime per frame and is then renormalised, so the camera curves
 				// onto a new heading instead of turning at once. The stored direction starts as
-				// zero, and normalising a zero vector gives zero, so the first frames build up
+				// zero, and normalising a zero target gives zero, so the first frames build up
 				// from no heading.
-				Vector3 normalized = vector2.normalized;
-				Vector3 normalized2 = this.m_CameraMovementDirection.normalized;
-				bool flag8 = normalized2.x < normalized.x;
-				if (flag8)
+				Vector3 targetDirection = toTarget.normalized;
+				Vector3 direction = this.m_CameraMovementDirection.normalized;
+				if (direction.x < targetDirection.x)
 				{
-					normalized2.x += num;
-					bool flag9 = normalized2.x > normalized.x;
-					if (flag9)
+					direction.x += turnStep;
+					if (direction.x > targetDirection.x)
 					{
-						normalized2.x = normalized.x;
+						direction.x = targetDirection.x;
 					}
 				}
 				else
 				{
-					bool flag10 = normalized2.x > normalized.x;
-					if (flag10)
+					if (direction.x > targetDirection.x)
 					{
-						normalized2.x -= num;
-						bool flag11 = normalized2.x < normalized.x;
-						if (flag11)
+						direction.x -= turnStep;
+						if (direction.x < targetDirection.x)
 						{
-							normalized2.x = normalized.x;
+							direction.x = targetDirection.x;
 						}
 					}
 				}
-				bool flag12 = normalized2.y < normalized.y;
-				if (flag12)
+				if (direction.y < targetDirection.y)
 				{
-					normalized2.y += num;
-					bool flag13 = normalized2.y > normalized.y;
-					if (flag13)
+					direction.y += turnStep;
+					if (direction.y > targetDirection.y)
 					{
-						normalized2.y = normalized.y;
+						direction.y = targetDirection.y;
 					}
 				}
 				else
 				{
-					bool flag14 = normalized2.y > normalized.y;
-					if (flag14)
+					if (direction.y > targetDirection.y)
 					{
-						normalized2.y -= num;
-						bool flag15 = normalized2.y < normalized.y;
-						if (flag15)
+						direction.y -= turnStep;
+						if (direction.y < targetDirection.y)
 						{
-							normalized2.y = normalized.y;
+							direction.y = targetDirection.y;
 						}
 					}
 				}
-				bool flag16 = normalized2.z < normalized.z;
-				if (flag16)
+				if (direction.z < targetDirection.z)
 				{
-					normalized2.z += num;
-					bool flag17 = normalized2.z > normalized.z;
-					if (flag17)
+					direction.z += turnStep;
+					if (direction.z > targetDirection.z)
 					{
-						normalized2.z = normalized.z;
+						direction.z = targetDirection.z;
 					}
 				}
 				else
 				{
-					bool flag18 = normalized2.z > normalized.z;
-					if (flag18)
+					if (direction.z > targetDirection.z)
 					{
-						normalized2.z -= num;
-						bool flag19 = normalized2.z < normalized.z;
-						if (flag19)
+						direction.z -= turnStep;
+						if (direction.z < targetDirection.z)
 						{
-							normalized2.z = normalized.z;
+							direction.z = targetDirection.z;
 						}
 					}
 				}
-				this.m_CameraMovementDirection = normalized2.normalized;
-				camera.transform.position += this.m_CameraMovementDirection * num2;
+				this.m_CameraMovementDirection = direction.normalized;
+				camera.transform.position += this.m_CameraMovementDirection * step;
 			}
-			bool flag20 = flag5;
-			if (flag20)
+			if (reachedKeyFrame)
 			{
 				this.m_KeyFrameInterp = 0f;
 				this.m_KeyFrame++;
 				// The index clamps at the last keyframe, so the camera then keeps snapping to that
 				// final viewpoint. That lets the handover to follow mode in Process fire.
-				bool flag21 = this.m_KeyFrame > this.m_Keyframes.Count - 1;
-				if (flag21)
+				if (this.m_KeyFrame > this.m_Keyframes.Count - 1)
 				{
 					this.m_KeyFrame = this.m_Keyframes.Count - 1;
 				}
@@ -463,8 +427,7 @@ internal class QuestTypeTutorialIntroFlyOver : QuestTypeTutorial
 		base.DeSerialize(data);
 		// A quest that loads already complete never runs eStartUp, so the loading screen is turned
 		// off here instead.
-		bool flag = this.IsComplete();
-		if (flag)
+		if (this.IsComplete())
 		{
 			QuestManager.Instance().SetShouldShowLoading(false);
 		}

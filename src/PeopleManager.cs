@@ -332,54 +332,54 @@ public class PeopleManager
             m_NumPopulationDecreasesThisSeason = 0;
         }
         float wellBeing = Singleton<StatsManager>.Instance().GetWellBeing();
-        float floatSetting = SettingsDatabase.Instance().GetFloatSetting("POPULATION_INCREASE_MIN_WELLBEING");
-        float floatSetting2 = SettingsDatabase.Instance().GetFloatSetting("MAX_INCREASES_PER_SEASON");
+        float minWellBeingToIncrease = SettingsDatabase.Instance().GetFloatSetting("POPULATION_INCREASE_MIN_WELLBEING");
+        float maxIncreasesPerSeason = SettingsDatabase.Instance().GetFloatSetting("MAX_INCREASES_PER_SEASON");
         // The free-people threshold is an integer setting stored as a float so it can be compared
         // directly with the available count.
-        float floatSetting3 = SettingsDatabase.Instance().GetIntSetting("POPULATION_INCREASE_MIN_FREE_PEOPLE");
-        bool flag = wellBeing >= floatSetting;
-        bool flag2 = GetPopulationCount() < GetPopCap();
+        float minFreePeopleToIncrease = SettingsDatabase.Instance().GetIntSetting("POPULATION_INCREASE_MIN_FREE_PEOPLE");
+        bool wellBeingHighEnough = wellBeing >= minWellBeingToIncrease;
+        bool populationHasSpace = GetPopulationCount() < GetPopCap();
         // Only one increase and one decrease are allowed per game day; the day of the last change
         // is compared with the current game day.
-        bool flag3 = m_GameDayOfLastPopulationIncrease != PlayerProfile.Instance().GetGameDay();
-        bool flag4 = floatSetting2 > m_NumPopulationIncreasesThisSeason;
-        bool flag5 = Singleton<StatsManager>.Instance().GetThisSesssionStat("CraftComplete") > 0f;
-        bool flag6 = Singleton<StatsManager>.Instance().GetThisSesssionResourceCollectedStat("Water") > 0f;
-        bool flag7 = Singleton<StatsManager>.Instance().GetThisSesssionStat("StartRepair") > 0f;
-        bool flag8 = Singleton<StatsManager>.Instance().GetThisSesssionStat("QuestComplete") > 0f;
-        bool flag9 = GetAvailablePeopleCount() >= floatSetting3;
-        int intSetting = SettingsDatabase.Instance().GetIntSetting("POPULATION_DECREASE_MIN_PEOPLE");
-        int intSetting2 = SettingsDatabase.Instance().GetIntSetting("MIN_DAYS_WITHOUT_QUESTS");
-        int intSetting3 = SettingsDatabase.Instance().GetIntSetting("MAX_DECREASES_PER_SEASON");
-        float intSetting4 = SettingsDatabase.Instance().GetIntSetting("POPULATION_DECREASE_MAX_WELLBEING");
+        bool noIncreaseToday = m_GameDayOfLastPopulationIncrease != PlayerProfile.Instance().GetGameDay();
+        bool increasesLeftThisSeason = maxIncreasesPerSeason > m_NumPopulationIncreasesThisSeason;
+        bool craftFinishedThisSession = Singleton<StatsManager>.Instance().GetThisSesssionStat("CraftComplete") > 0f;
+        bool waterFetchedThisSession = Singleton<StatsManager>.Instance().GetThisSesssionResourceCollectedStat("Water") > 0f;
+        bool repairStartedThisSession = Singleton<StatsManager>.Instance().GetThisSesssionStat("StartRepair") > 0f;
+        bool questCompletedThisSession = Singleton<StatsManager>.Instance().GetThisSesssionStat("QuestComplete") > 0f;
+        bool enoughFreePeople = GetAvailablePeopleCount() >= minFreePeopleToIncrease;
+        int minPeopleToDecrease = SettingsDatabase.Instance().GetIntSetting("POPULATION_DECREASE_MIN_PEOPLE");
+        int minDaysWithoutQuests = SettingsDatabase.Instance().GetIntSetting("MIN_DAYS_WITHOUT_QUESTS");
+        int maxDecreasesPerSeason = SettingsDatabase.Instance().GetIntSetting("MAX_DECREASES_PER_SEASON");
+        float maxWellBeingToDecrease = SettingsDatabase.Instance().GetIntSetting("POPULATION_DECREASE_MAX_WELLBEING");
         int daysSinceLastQuestCompleted = QuestManager.Instance().GetDaysSinceLastQuestCompleted();
-        bool flag10 = wellBeing < intSetting4;
-        bool population = GetPopulationCount() > intSetting;
-        bool population1 = m_GameDayOfLastPopulationDecrease != PlayerProfile.Instance().GetGameDay();
-        bool flag11 = GetAvailablePeopleCount() > 0;
-        bool flag12 = intSetting3 > m_NumPopulationDecreasesThisSeason;
-        bool flag13 = daysSinceLastQuestCompleted > intSetting2;
+        bool wellBeingLowEnough = wellBeing < maxWellBeingToDecrease;
+        bool populationAboveMin = GetPopulationCount() > minPeopleToDecrease;
+        bool noDecreaseToday = m_GameDayOfLastPopulationDecrease != PlayerProfile.Instance().GetGameDay();
+        bool someoneIdle = GetAvailablePeopleCount() > 0;
+        bool decreasesLeftThisSeason = maxDecreasesPerSeason > m_NumPopulationDecreasesThisSeason;
+        bool noQuestForDays = daysSinceLastQuestCompleted > minDaysWithoutQuests;
         // This method only evaluates the rules; it never changes the population. Without the debug
         // string it returns null once the menu checks pass.
         if (processDebugString)
         {
             string text= "Population UP:";
-            text = text + "\n Wellbeing " + wellBeing + " >= " + floatSetting + " : " + flag;
-            text = text + "\n Population Space:" + flag2;
-            text = text + "\n No increases today:" + flag3;
-            text = text + "\n" + m_NumPopulationIncreasesThisSeason + " < " + floatSetting2 + " pop increases this season:" + flag4;
-            text = text + "\n Finished a craft this session:" + flag5;
-            text = text + "\n Finished a water fetch this session:" + flag6;
-            text = text + "\n Started a repair this session:" + flag7;
-            text = text + "\n completed a quest this session:" + flag8;
-            text = text + "\n" + GetAvailablePeopleCount() + " >= " + floatSetting3 + " free people:" + flag9;
+            text = text + "\n Wellbeing " + wellBeing + " >= " + minWellBeingToIncrease + " : " + wellBeingHighEnough;
+            text = text + "\n Population Space:" + populationHasSpace;
+            text = text + "\n No increases today:" + noIncreaseToday;
+            text = text + "\n" + m_NumPopulationIncreasesThisSeason + " < " + maxIncreasesPerSeason + " pop increases this season:" + increasesLeftThisSeason;
+            text = text + "\n Finished a craft this session:" + craftFinishedThisSession;
+            text = text + "\n Finished a water fetch this session:" + waterFetchedThisSession;
+            text = text + "\n Started a repair this session:" + repairStartedThisSession;
+            text = text + "\n completed a quest this session:" + questCompletedThisSession;
+            text = text + "\n" + GetAvailablePeopleCount() + " >= " + minFreePeopleToIncrease + " free people:" + enoughFreePeople;
             text += "\nPopulation DOWN:";
-            text = text + "\n Wellbeing " + wellBeing + " < " + intSetting4 + " : " + flag10;
-            text = text + "\n Population >:" + intSetting + ":" + population;
-            text = text + "\n No deaths today:" + population1;
-            text = text + "\n Someone idle:" + flag11;
-            text = text + "\n" + m_NumPopulationDecreasesThisSeason + " < " + intSetting3 + " pop decreases this season:" + flag12;
-            text = text + "\n" + daysSinceLastQuestCompleted + " Days since a quest >:" + intSetting2 + ":" + flag13;
+            text = text + "\n Wellbeing " + wellBeing + " < " + maxWellBeingToDecrease + " : " + wellBeingLowEnough;
+            text = text + "\n Population >:" + minPeopleToDecrease + ":" + populationAboveMin;
+            text = text + "\n No deaths today:" + noDecreaseToday;
+            text = text + "\n Someone idle:" + someoneIdle;
+            text = text + "\n" + m_NumPopulationDecreasesThisSeason + " < " + maxDecreasesPerSeason + " pop decreases this season:" + decreasesLeftThisSeason;
+            text = text + "\n" + daysSinceLastQuestCompleted + " Days since a quest >:" + minDaysWithoutQuests + ":" + noQuestForDays;
             return text;
         }
         return null;

@@ -133,98 +133,98 @@ public class CSVDatabase
 	public void LoadFromData(string data, bool handleDuplicateKeys = false, bool decodeBase64 = false)
 	{
 		Clear();
-		string[] array = data.Split('\n');
+		string[] lines = data.Split('\n');
 		m_parseIndex = 0;
-		if (array.Length > 2)
+		if (lines.Length > 2)
 		{
-			string[] array2 = array[0].Split(',');
-			for (int i = 0; i < array2.Length; i++)
+			string[] headers = lines[0].Split(',');
+			for (int i = 0; i < headers.Length; i++)
 			{
-				array2[i] = array2[i].Replace("\r", string.Empty);
-				array2[i] = array2[i].Trim();
+				headers[i] = headers[i].Replace("\r", string.Empty);
+				headers[i] = headers[i].Trim();
 			}
 			if (decodeBase64)
 			{
-				for (int j = 0; j < array2.Length; j++)
+				for (int j = 0; j < headers.Length; j++)
 				{
 					// Header names are decoded too, so column lookups use the decoded names.
-					array2[j] = global::Jet.CompressedString.base64_decode_to_string(array2[j]);
+					headers[j] = global::Jet.CompressedString.base64_decode_to_string(headers[j]);
 				}
 			}
-			for (int k = 1; k < array.Length; k++)
+			for (int k = 1; k < lines.Length; k++)
 			{
-				if (array[k].StartsWith("//"))
+				if (lines[k].StartsWith("//"))
 				{
 					continue;
 				}
-				if (array[k].Length == 0)
+				if (lines[k].Length == 0)
 				{
 					continue;
 				}
-				string[] array3 = array[k].Split(',');
+				string[] cells = lines[k].Split(',');
 				if (decodeBase64)
 				{
-					for (int l = 0; l < array3.Length; l++)
+					for (int l = 0; l < cells.Length; l++)
 					{
-						array3[l] = global::Jet.CompressedString.base64_decode_to_string(array3[l]);
+						cells[l] = global::Jet.CompressedString.base64_decode_to_string(cells[l]);
 					}
 					// When cells are encoded, a comment marker can only be seen after decoding, so
 					// the raw "//" check above is not enough.
-					if (array3[0].StartsWith("//"))
+					if (cells[0].StartsWith("//"))
 					{
 						continue;
 					}
 				}
-				for (int m = 0; m < array3.Length; m++)
+				for (int m = 0; m < cells.Length; m++)
 				{
-					array3[m] = array3[m].Replace("\r", string.Empty);
+					cells[m] = cells[m].Replace("\r", string.Empty);
 				}
 				// Skips lines whose cells are all empty, such as a trailing ",,,"; cells are not
 				// trimmed, so a cell holding only spaces counts as content.
-				bool flag = true;
-				for (int n = 0; n < array3.Length; n++)
+				bool allCellsEmpty = true;
+				for (int n = 0; n < cells.Length; n++)
 				{
-					if (array3[n].Length > 0)
+					if (cells[n].Length > 0)
 					{
-						flag = false;
+						allCellsEmpty = false;
 					}
 				}
-				if (flag)
+				if (allCellsEmpty)
 				{
 					continue;
 				}
-				if (array3.Length == 0)
+				if (cells.Length == 0)
 				{
 					continue;
 				}
-				CSVRow cSVRow = new CSVRow();
+				CSVRow row = new CSVRow();
 				// The header decides the columns: missing trailing cells become empty strings and
 				// extra cells are dropped.
-				for (int num = 0; num < array2.Length; num++)
+				for (int column = 0; column < headers.Length; column++)
 				{
-					string text = string.Empty;
-					if (num < array3.Length)
+					string cellText = string.Empty;
+					if (column < cells.Length)
 					{
-						text = array3[num];
+						cellText = cells[column];
 					}
-					text = text.Replace("\r", string.Empty);
-					CSVValue cSVValue = new CSVValue();
-					cSVValue.m_StringValue = text;
-					cSVValue.m_StringValueValid = true;
+					cellText = cellText.Replace("\r", string.Empty);
+					CSVValue cell = new CSVValue();
+					cell.m_StringValue = cellText;
+					cell.m_StringValueValid = true;
 					// Every cell keeps its text; the number is valid only when float.TryParse
 					// succeeds, so GetNumber falls back to its default for text cells.
-					if (float.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result))
+					if (float.TryParse(cellText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result))
 					{
-						cSVValue.m_NumberValue = result;
-						cSVValue.m_NumberValueValid = true;
+						cell.m_NumberValue = result;
+						cell.m_NumberValueValid = true;
 					}
-					cSVRow.AddValue(array2[num], cSVValue);
+					row.AddValue(headers[column], cell);
 				}
 				// The first header column is the primary key. Because every header column gets a
 				// value, this check holds whenever the header is non-empty.
-				if (cSVRow.GetValue(array2[0]) != null)
+				if (row.GetValue(headers[0]) != null)
 				{
-					InsertRow(ref cSVRow, array2[0], handleDuplicateKeys);
+					InsertRow(ref row, headers[0], handleDuplicateKeys);
 				}
 			}
 		}
@@ -244,17 +244,14 @@ public class CSVDatabase
 		string stringValue = newRow.GetValue(primaryKey).m_StringValue;
 		if (!m_Rows.ContainsKey(stringValue))
 		{
-			CSVValue cSVValue = new CSVValue();
-			CSVValue cSVValue2 = cSVValue;
-			int parseIndex;
+			CSVValue index = new CSVValue();
 			// Post-increment: this row takes the current counter value and the counter moves on by
 			// one.
-			m_parseIndex = (parseIndex = m_parseIndex) + 1;
-			cSVValue2.m_NumberValue = parseIndex;
-			cSVValue.m_NumberValueValid = true;
-			cSVValue.m_StringValue = cSVValue.m_NumberValue.ToString();
-			cSVValue.m_StringValueValid = true;
-			newRow.AddValue("index", cSVValue);
+			index.m_NumberValue = m_parseIndex++;
+			index.m_NumberValueValid = true;
+			index.m_StringValue = index.m_NumberValue.ToString();
+			index.m_StringValueValid = true;
+			newRow.AddValue("index", index);
 			m_Rows.Add(stringValue, newRow);
 		}
 		else if (handleDuplicateKeys)
@@ -273,15 +270,12 @@ public class CSVDatabase
 		string key = newRow.GetValue(primaryKey).m_StringValue + postfix;
 		if (!m_Rows.ContainsKey(key))
 		{
-			CSVValue cSVValue = new CSVValue();
-			CSVValue cSVValue2 = cSVValue;
-			int parseIndex;
-			m_parseIndex = (parseIndex = m_parseIndex) + 1;
-			cSVValue2.m_NumberValue = parseIndex;
-			cSVValue.m_NumberValueValid = true;
-			cSVValue.m_StringValue = cSVValue.m_NumberValue.ToString();
-			cSVValue.m_StringValueValid = true;
-			newRow.AddValue("index", cSVValue);
+			CSVValue index = new CSVValue();
+			index.m_NumberValue = m_parseIndex++;
+			index.m_NumberValueValid = true;
+			index.m_StringValue = index.m_NumberValue.ToString();
+			index.m_StringValueValid = true;
+			newRow.AddValue("index", index);
 			m_Rows.Add(key, newRow);
 		}
 		else

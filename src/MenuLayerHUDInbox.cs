@@ -181,17 +181,17 @@ public class MenuLayerHUDInbox : MenuLayerYZMenu
 			case MenuAction.eClaim4:
 			case MenuAction.eClaim5:
 			{
-				int num = menuEvent - 1220;
-				int virtualIndex = m_ScrollPanel.GetVirtualIndex(num);
+				int card = menuEvent - (int)MenuAction.eClaim1;
+				int virtualIndex = m_ScrollPanel.GetVirtualIndex(card);
 				// The card slot (0-4) maps to a message through the scroll panel's virtual index,
 				// so the claim hits the message shown in that card even after scrolling.
 				FacebookMessage facebookMessage = m_Messages[virtualIndex];
-				bool flag = facebookMessage.HasMessageData();
-				bool flag2 = facebookMessage.ClaimGift();
-				bool flag3 = facebookMessage.SendGift();
+				bool hasMessageData = facebookMessage.HasMessageData();
+				bool claimed = facebookMessage.ClaimGift();
+				bool sent = facebookMessage.SendGift();
 				// A message leaves the list once its gift is claimed or sent, or when it carries
 				// no message data at all; otherwise it stays for another try.
-				if (flag2 || flag3 || !flag)
+				if (claimed || sent || !hasMessageData)
 				{
 					m_Messages.RemoveAt(virtualIndex);
 				}

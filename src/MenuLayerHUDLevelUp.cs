@@ -44,7 +44,7 @@ public class MenuLayerHUDLevelUp : MenuLayerHUDBase
 
 	public override bool Instance()
 	{
-		bool num = base.Instance();
+		bool ret = base.Instance();
 		m_LevelText = GetSVGResource().FindText("LevelDisplay");
 		GetSVGResource().Find("AdvertPopupNull").SetShouldFlushText(bFlushText: true);
 		m_RewardsNull = GetSVGResource().Find("Rewards_NULL");
@@ -64,7 +64,7 @@ public class MenuLayerHUDLevelUp : MenuLayerHUDBase
 		m_ParticleSystem = new SVGParticleSystem();
 		GetSVGResource().Find("VFX_SparkleExplosion_NULL").AddChild(m_ParticleSystem);
 		GetSVGResource().FindText("SHARE").SetFontSize(50f);
-		return num;
+		return ret;
 	}
 
 	public override void EnterPage()
@@ -106,66 +106,66 @@ public class MenuLayerHUDLevelUp : MenuLayerHUDBase
 		{
 			m_RewardObjects[i].SetVisible(visible: false);
 		}
-		int num2 = 0;
+		int filledSlots = 0;
 		// Slots fill in a fixed order, coins, premium, people, then resources; anything past the
 		// third slot is dropped from display.
-		if (m_Rewards.m_Coins > 0 && num2 < m_RewardObjects.Count)
+		if (m_Rewards.m_Coins > 0 && filledSlots < m_RewardObjects.Count)
 		{
-			m_RewardObjects[num2].SetVisible(visible: true);
-			m_RewardImages[num2].SetTexture("HUD_Icon_Currency.png");
+			m_RewardObjects[filledSlots].SetVisible(visible: true);
+			m_RewardImages[filledSlots].SetTexture("HUD_Icon_Currency.png");
 			if (m_AdvertAwardToApply)
 			{
-				m_RewardAmounts[num2].SetText((m_Rewards.m_Coins * 2).ToString());
+				m_RewardAmounts[filledSlots].SetText((m_Rewards.m_Coins * 2).ToString());
 			}
 			else
 			{
-				m_RewardAmounts[num2].SetText(m_Rewards.m_Coins.ToString());
+				m_RewardAmounts[filledSlots].SetText(m_Rewards.m_Coins.ToString());
 			}
-			m_RewardTitles[num2].SetTextTag("Coins");
-			num2++;
+			m_RewardTitles[filledSlots].SetTextTag("Coins");
+			filledSlots++;
 		}
-		if (m_Rewards.m_Premium > 0 && num2 < m_RewardObjects.Count)
+		if (m_Rewards.m_Premium > 0 && filledSlots < m_RewardObjects.Count)
 		{
-			m_RewardObjects[num2].SetVisible(visible: true);
-			m_RewardImages[num2].SetTexture("HUD_Icon_PremiumCurrency.png");
-			m_RewardAmounts[num2].SetText(m_Rewards.m_Premium.ToString());
-			m_RewardTitles[num2].SetTextTag("Premium");
-			num2++;
+			m_RewardObjects[filledSlots].SetVisible(visible: true);
+			m_RewardImages[filledSlots].SetTexture("HUD_Icon_PremiumCurrency.png");
+			m_RewardAmounts[filledSlots].SetText(m_Rewards.m_Premium.ToString());
+			m_RewardTitles[filledSlots].SetTextTag("Premium");
+			filledSlots++;
 		}
-		if (m_Rewards.m_People > 0 && num2 < m_RewardObjects.Count)
+		if (m_Rewards.m_People > 0 && filledSlots < m_RewardObjects.Count)
 		{
-			m_RewardObjects[num2].SetVisible(visible: true);
-			m_RewardImages[num2].SetTexture("HUDResourceIcon_People.png");
-			m_RewardAmounts[num2].SetText(m_Rewards.m_People.ToString());
+			m_RewardObjects[filledSlots].SetVisible(visible: true);
+			m_RewardImages[filledSlots].SetTexture("HUDResourceIcon_People.png");
+			m_RewardAmounts[filledSlots].SetText(m_Rewards.m_People.ToString());
 			if (m_Rewards.m_People == 1)
 			{
-				m_RewardTitles[num2].SetTextTag("Person");
+				m_RewardTitles[filledSlots].SetTextTag("Person");
 			}
 			else
 			{
-				m_RewardTitles[num2].SetTextTag("People");
+				m_RewardTitles[filledSlots].SetTextTag("People");
 			}
-			num2++;
+			filledSlots++;
 		}
 		{
 			foreach (KeyValuePair<string, int> resource in m_Rewards.m_Resources)
 			{
 				if (resource.Value > 0)
 				{
-					if (num2 < m_RewardObjects.Count)
+					if (filledSlots < m_RewardObjects.Count)
 					{
-						m_RewardObjects[num2].SetVisible(visible: true);
-						Singleton<Economy>.Instance().SetResourceIcon(m_RewardImages[num2], resource.Key);
-						m_RewardAmounts[num2].SetText(resource.Value.ToString());
-						m_RewardTitles[num2].SetTextTag(resource.Key);
-						num2++;
+						m_RewardObjects[filledSlots].SetVisible(visible: true);
+						Singleton<Economy>.Instance().SetResourceIcon(m_RewardImages[filledSlots], resource.Key);
+						m_RewardAmounts[filledSlots].SetText(resource.Value.ToString());
+						m_RewardTitles[filledSlots].SetTextTag(resource.Key);
+						filledSlots++;
 					}
 				}
 			}
 		}
 		// Centres the reward row by how many slots are filled: one at 0, two at -198, three or
 		// more at -397.
-		switch (num2)
+		switch (filledSlots)
 		{
 		case 1:
 			m_RewardsNull.SetPositionX(0f);

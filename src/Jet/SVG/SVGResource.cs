@@ -1536,12 +1536,12 @@ using System.Globalization;
         }
       }
       
-      string text2          = Jet.Menus.XMLHelper.GetInnerText(text);
+      string textTag        = Jet.Menus.XMLHelper.GetInnerText(text);
       XmlElement tSpan      = Jet.Menus.XMLHelper.FindChildElement(text, "tspan");
       bool tSpanValid       = true;
       while (tSpanValid)
       {
-        if (text2 != null)
+        if (textTag != null)
         {
           node.SetDictionary("Localization.xml");
           node.SetFont(font);
@@ -1567,7 +1567,7 @@ using System.Globalization;
             node.SetAlignment(SVGTextAlignmentHorz.SVGTextAlignmentHorz_Left);
           }
           
-          node.SetTextTag(text2);
+          node.SetTextTag(textTag);
         }
         node.Update();
         tSpanValid        = false;
@@ -1600,7 +1600,7 @@ using System.Globalization;
           {
             font    = string.Copy(value);
           }
-          text2     = Jet.Menus.XMLHelper.GetInnerText(tSpan);
+          textTag   = Jet.Menus.XMLHelper.GetInnerText(tSpan);
           tSpan     = Jet.Menus.XMLHelper.FindNextSiblingElement(tSpan, "tspan");
         }
       }

@@ -95,9 +95,9 @@ public class MenuLayerHUDAchievements : MenuLayerYZMenu
 			case MenuAction.eClaim3:
 			case MenuAction.eClaim4:
 				{
-					// The claim actions are consecutive from 1510, so this gives the visible slot
-					// 0 to 4; e.g. eClaim2 (1512) maps to slot 2.
-					int Index = menuEvent - 1510;
+					// The claim actions are consecutive from eClaim0 (1510), so this gives the visible
+					// slot 0 to 4; e.g. eClaim2 (1512) maps to slot 2.
+					int Index = menuEvent - (int)MenuAction.eClaim0;
 					int virtualIndex = m_ScrollPanel.GetVirtualIndex(Index);
 
 					var achievements = AchievementsDatabase.Instance().GetAchievements();

@@ -143,8 +143,8 @@ public class MenuLayerHUDInbox : MenuLayerYZMenu
 			switch ((MenuAction)menuEvent)
 			{
 			default:
-				// eExit has no case label, so the exit event is matched here by its raw value.
-				if (menuEvent == 1201)
+				// eExit has no case label, so the exit event is matched here.
+				if (menuEvent == (int)MenuAction.eExit)
 				{
 					Close();
 					MenuRoot.Instance().GetMenuVars().MenuEvent = 0;

@@ -114,23 +114,7 @@ namespace Jet.Menus
 								}
 						}
 
-						// In full screen, or without a clip box, the scroll area is the screen
-						// minus m_FullScreenScrollAreaBorder on each side, as a fraction of the
-						// screen.
-						if (m_ClipBox != null && !m_FullScreen)
-						{
-								// get the scroll area
-								Vector2 tl,br;
-								m_ClipBox.GetBounds(out tl,out br);
-								m_ScrollAreaTL = tl;
-								m_ScrollAreaBR = br;
-						} else
-						{
-								// use the entire screen as the scroll area
-								m_ScrollAreaTL = GetLayer().ScreenSpaceToSVGSpace(new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
-								m_ScrollAreaBR = GetLayer().ScreenSpaceToSVGSpace(Vector2.one-new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
-
-						}
+						SetScrollArea();
 
 						if(m_SVGGroup != null)
 						{
@@ -545,23 +529,35 @@ namespace Jet.Menus
 				
 				}
 
+				/// <summary>
+				/// The clip box's bounds, or in full screen or without a clip box the screen minus
+				/// m_FullScreenScrollAreaBorder on each side, as a fraction of the screen.
+				/// </summary>
+				private void SetScrollArea()
+				{
+						if (m_ClipBox != null && !m_FullScreen)
+						{
+								// get the scroll area
+								Vector2 tl,br;
+								m_ClipBox.GetBounds(out tl,out br);
+								m_ScrollAreaTL = tl;
+								m_ScrollAreaBR = br;
+						} else
+						{
+								// use the entire screen as the scroll area
+								m_ScrollAreaTL = GetLayer().ScreenSpaceToSVGSpace(new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
+								m_ScrollAreaBR = GetLayer().ScreenSpaceToSVGSpace(Vector2.one-new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
+
+						}
+				}
+
 				public void LockScrollOffset(Vector4 pos, bool animateTransition = false, bool releaseLockWhenAnimated = false)
 				{
 						
 						m_AnimateToLockedPos = animateTransition;
 						m_ReleaseLockWhenAnimatedToLockPos = releaseLockWhenAnimated;
 
-						if (m_ClipBox != null && !m_FullScreen)
-						{
-								Vector2 clipTL,clipBR;
-								m_ClipBox.GetBounds(out clipTL,out clipBR);
-								m_ScrollAreaTL = clipTL;
-								m_ScrollAreaBR = clipBR;
-						} else
-						{
-						m_ScrollAreaTL = GetLayer().ScreenSpaceToSVGSpace(new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
-						m_ScrollAreaBR = GetLayer().ScreenSpaceToSVGSpace(Vector2.one-new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
-						}
+						SetScrollArea();
 
 						GetStartPositionAndSpacing();
 
@@ -644,20 +640,7 @@ namespace Jet.Menus
 				public void Reset()
 				{
 						m_Touched = false;
-						if (m_ClipBox != null && !m_FullScreen)
-						{
-								// get the scroll area
-								Vector2 tl,br;
-								m_ClipBox.GetBounds(out tl,out br);
-								m_ScrollAreaTL = tl;
-								m_ScrollAreaBR = br;
-						} else
-						{
-								// use the entire screen as the scroll area
-								m_ScrollAreaTL = GetLayer().ScreenSpaceToSVGSpace(new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
-								m_ScrollAreaBR = GetLayer().ScreenSpaceToSVGSpace(Vector2.one-new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
-
-						}
+						SetScrollArea();
 						// The scroll area's bottom is clamped to the screen bottom so recycling in
 						// portrait does not count off-screen rows as visible.
 						if (m_ScrollAreaBR.y > m_ScreenBottomClamp)

@@ -144,15 +144,7 @@ namespace Jet.Menus
 			if(null != m_ClipBox){
 				m_Recycling = true;
 			}
-			if(null != m_ClipBox && false == m_FullScreen){
-				Vector2 ouput1, ouput2;
-				m_ClipBox.GetBounds(out ouput1, out ouput2);
-				m_ScrollAreaTL = ouput1;
-				m_ScrollAreaBR = ouput2;
-			}else{
-				m_ScrollAreaTL = GetLayer().ScreenSpaceToSVGSpace(new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder) );
-				m_ScrollAreaBR = GetLayer().ScreenSpaceToSVGSpace(Vector2.one - new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
-			}
+			SetScrollArea();
 			
 			if(null != m_SVGGroup)
 			{
@@ -483,6 +475,23 @@ namespace Jet.Menus
 		}
 		
 		/// <summary>
+		/// The clip box's bounds, or in full screen or without a clip box the screen minus
+		/// m_FullScreenScrollAreaBorder on each side.
+		/// </summary>
+		private void SetScrollArea()
+		{
+			if(null != m_ClipBox && false == m_FullScreen){
+				Vector2 ouput1, ouput2;
+				m_ClipBox.GetBounds(out ouput1, out ouput2);
+				m_ScrollAreaTL = ouput1;
+				m_ScrollAreaBR = ouput2;
+			}else{
+				m_ScrollAreaTL = GetLayer().ScreenSpaceToSVGSpace(new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder) );
+				m_ScrollAreaBR = GetLayer().ScreenSpaceToSVGSpace(Vector2.one - new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
+			}
+		}
+		
+		/// <summary>
 		/// Clamps the requested offset between 0 and the far scroll limit, stops any motion and
 		/// locks; without animation the offset applies at once.
 		/// </summary>
@@ -490,15 +499,7 @@ namespace Jet.Menus
 		{
 			m_AnimateToLockedPos = animateTransition;
 			m_ReleaseLockWhenAnimatedToLockPos = releaseLockWhenAnimated;
-			if(null != m_ClipBox && !m_FullScreen){
-				Vector2 clipTL, clipBR;
-				m_ClipBox.GetBounds(out clipTL, out clipBR);
-				m_ScrollAreaTL = clipTL;
-				m_ScrollAreaBR = clipBR;
-			}else{
-			m_ScrollAreaTL = GetLayer().ScreenSpaceToSVGSpace(new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder) );
-			m_ScrollAreaBR = GetLayer().ScreenSpaceToSVGSpace(Vector2.one - new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
-			}
+			SetScrollArea();
 			
             GetStartPositionAndSpacing();
 
@@ -583,16 +584,7 @@ namespace Jet.Menus
 			m_Touched = false;
 			
 						
-			if(null != m_ClipBox  && !m_FullScreen){
-				Vector2 result1, result2;
-				m_ClipBox.GetBounds(out result1, out result2);
-				m_ScrollAreaTL = result1;
-				m_ScrollAreaBR = result2;
-				
-			}else{
-				m_ScrollAreaTL = GetLayer().ScreenSpaceToSVGSpace(new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder) );
-				m_ScrollAreaBR = GetLayer().ScreenSpaceToSVGSpace(Vector2.one - new Vector2(m_FullScreenScrollAreaBorder,m_FullScreenScrollAreaBorder));
-			}
+			SetScrollArea();
 			
 			if(m_ScrollAreaBR.y > m_ScreenBottomClamp){
 				m_ScrollAreaBR.y = m_ScreenBottomClamp;

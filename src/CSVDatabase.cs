@@ -236,6 +236,21 @@ public class CSVDatabase
 	}
 
 	/// <summary>
+	/// Adds the "index" column to a row about to be stored.
+	/// </summary>
+	private void AddIndex(CSVRow row)
+	{
+		CSVValue index = new CSVValue();
+		// Post-increment: this row takes the current counter value and the counter moves on by
+		// one.
+		index.m_NumberValue = m_parseIndex++;
+		index.m_NumberValueValid = true;
+		index.m_StringValue = index.m_NumberValue.ToString();
+		index.m_StringValueValid = true;
+		row.AddValue("index", index);
+	}
+
+	/// <summary>
 	/// Each stored row gets an "index" column holding its insertion order from 0. A repeated key is
 	/// dropped unless handleDuplicateKeys is set.
 	/// </summary>
@@ -244,14 +259,7 @@ public class CSVDatabase
 		string stringValue = newRow.GetValue(primaryKey).m_StringValue;
 		if (!m_Rows.ContainsKey(stringValue))
 		{
-			CSVValue index = new CSVValue();
-			// Post-increment: this row takes the current counter value and the counter moves on by
-			// one.
-			index.m_NumberValue = m_parseIndex++;
-			index.m_NumberValueValid = true;
-			index.m_StringValue = index.m_NumberValue.ToString();
-			index.m_StringValueValid = true;
-			newRow.AddValue("index", index);
+			AddIndex(newRow);
 			m_Rows.Add(stringValue, newRow);
 		}
 		else if (handleDuplicateKeys)
@@ -270,12 +278,7 @@ public class CSVDatabase
 		string key = newRow.GetValue(primaryKey).m_StringValue + postfix;
 		if (!m_Rows.ContainsKey(key))
 		{
-			CSVValue index = new CSVValue();
-			index.m_NumberValue = m_parseIndex++;
-			index.m_NumberValueValid = true;
-			index.m_StringValue = index.m_NumberValue.ToString();
-			index.m_StringValueValid = true;
-			newRow.AddValue("index", index);
+			AddIndex(newRow);
 			m_Rows.Add(key, newRow);
 		}
 		else

@@ -102,10 +102,10 @@ public class CloudDatabaseManager : Singleton<CloudDatabaseManager>
 		switch (m_ServerMode)
 		{
 			case ServerMode.eLive:
-				return "http://cdn.eden-data.example/"+SURVIVAL_VERSION+"/";
+				return "https://cdn.eden-data.example/"+SURVIVAL_VERSION+"/";
 
 			case ServerMode.eStaging:
-				return "http://staging.eden-data.example/media/"+SURVIVAL_VERSION+"/";
+				return "https://staging.eden-data.example/media/"+SURVIVAL_VERSION+"/";
 
 			case ServerMode.eOffline:
 				return string.Empty;

@@ -4,8 +4,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -27,8 +30,10 @@ namespace GameTests
 	public class OnlineJobsTests
 	{
 		/// <summary>
-		/// A small HTTP server on this machine that the game's http_proxy points at while it is up:
-		/// a GET is answered with the file named by its path's last part, and each path is recorded.
+		/// A small HTTPS server on this machine that the game's http_proxy points at while it is up:
+		/// each request's tunnel ends here under a certificate for the content hosts, which this user
+		/// trusts while the server is up; a GET is answered with the file named by its path's last
+		/// part, and each path is recorded.
 		/// </summary>
 		sealed class CloudServer : IDisposable
 		{
@@ -36,9 +41,20 @@ namespace GameTests
 			public readonly List<string> Requested = new List<string>();
 			readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
 			readonly string m_Proxy;
+			readonly X509Certificate2 m_Certificate;
 
 			public CloudServer()
 			{
+				CertificateRequest request = new CertificateRequest("CN=cdn.eden-data.example", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+				SubjectAlternativeNameBuilder names = new SubjectAlternativeNameBuilder();
+				names.AddDnsName("cdn.eden-data.example");
+				request.CertificateExtensions.Add(names.Build());
+				m_Certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+				using (X509Store trusted = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+				{
+					trusted.Open(OpenFlags.ReadWrite);
+					trusted.Add(X509CertificateLoader.LoadCertificate(m_Certificate.RawData));
+				}
 				// GameRunner's first use points http_proxy at a closed port: that comes first, so the
 				// server's own setting is not overwritten and the closed port is handed back.
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GameRunner).TypeHandle);
@@ -55,10 +71,17 @@ namespace GameTests
 					while (true)
 					{
 						using (TcpClient client = m_Listener.AcceptTcpClient())
-						using (NetworkStream stream = client.GetStream())
+						using (NetworkStream tunnel = client.GetStream())
+						using (SslStream stream = new SslStream(tunnel))
 						{
-							StreamReader reader = new StreamReader(stream);
-							string path = new Uri(reader.ReadLine().Split(' ')[1]).AbsolutePath;
+							StreamReader reader = new StreamReader(tunnel);
+							while (!string.IsNullOrEmpty(reader.ReadLine()))
+							{
+							}
+							tunnel.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"));
+							stream.AuthenticateAsServer(m_Certificate);
+							reader = new StreamReader(stream);
+							string path = reader.ReadLine().Split(' ', '?')[1];
 							while (!string.IsNullOrEmpty(reader.ReadLine()))
 							{
 							}
@@ -97,6 +120,11 @@ namespace GameTests
 			{
 				m_Listener.Stop();
 				Environment.SetEnvironmentVariable("http_proxy", m_Proxy);
+				using (X509Store trusted = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+				{
+					trusted.Open(OpenFlags.ReadWrite);
+					trusted.Remove(m_Certificate);
+				}
 			}
 		}
 

@@ -56,6 +56,7 @@ public class CharacterRenderTool : MonoBehaviour
 
         // Runs the game 100 times faster so animations finish quickly between captures.
         Time.timeScale = 100.0f;
+        m_RenderDirectory = Application.persistentDataPath;
         RegisterDebugMenu();
 
         if (m_Camera == null)
